@@ -10,7 +10,6 @@ using Pic = DocumentFormat.OpenXml.Drawing.Pictures;
 using Wp = DocumentFormat.OpenXml.Drawing.Wordprocessing;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 using CustProps = DocumentFormat.OpenXml.CustomProperties;
-using ColorUtils;
 
 namespace MeldeRa
 {
@@ -415,6 +414,34 @@ namespace MeldeRa
 			{
 				UpdateRefsInText(child, mergeMaps, partMap);
 			}
+		}
+
+		// Point one node of a merged tree at the merged parts, numbering, comments, notes and bookmarks.
+		private void UpdateRefsInNode(OpenXmlElement node, MergeMaps mergeMaps, Dictionary<string, string> partMap)
+		{
+			foreach (OpenXmlAttribute attr in node.GetAttributes())
+			{
+				string newId;
+				if (attr.NamespaceUri == "http://schemas.openxmlformats.org/officeDocument/2006/relationships"
+					&& partMap.TryGetValue(attr.Value, out newId))
+					node.SetAttribute(new OpenXmlAttribute(attr.Prefix, attr.LocalName, attr.NamespaceUri, newId));
+			}
+
+			string newRef;
+			long newNoteId;
+			if (node is W.Document)
+				UpdateNumIdRefs(mergeMaps.NumMap, (WordprocessingDocument)((W.Document)node).MainDocumentPart.OpenXmlPackage);
+			else if ((node is W.CommentReference || node is W.CommentRangeStart || node is W.CommentRangeEnd)
+				&& mergeMaps.CommentMap.TryGetValue(GetCmtID(node), out newRef))
+				SetCmtID(node, newRef);
+			else if (node is W.FootnoteReference && mergeMaps.FootnoteMap.TryGetValue(((W.FootnoteReference)node).Id.Value, out newNoteId))
+				((W.FootnoteReference)node).Id.Value = newNoteId;
+			else if (node is W.EndnoteReference && mergeMaps.EndnoteMap.TryGetValue(((W.EndnoteReference)node).Id.Value, out newNoteId))
+				((W.EndnoteReference)node).Id.Value = newNoteId;
+			else if (node is W.BookmarkStart && mergeMaps.BookmarkMap.TryGetValue(((W.BookmarkStart)node).Id.Value, out newRef))
+				((W.BookmarkStart)node).Id.Value = newRef;
+			else if (node is W.BookmarkEnd && mergeMaps.BookmarkMap.TryGetValue(((W.BookmarkEnd)node).Id.Value, out newRef))
+				((W.BookmarkEnd)node).Id.Value = newRef;
 		}
 
 		private string CalcNewBookmarkId()

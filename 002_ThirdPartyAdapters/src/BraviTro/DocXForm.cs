@@ -5036,6 +5036,21 @@ namespace MeldeRa
       return false;
     }
 
+    // True when the two nodes are the start and the end (in either order) of the same range.
+    protected internal static bool IsCrossStructureMatch(OpenXmlElement node1, OpenXmlElement node2)
+    {
+      if (!IsCrossStructureNode(node1) || !IsCrossStructureNode(node2)
+        || IsCrossStructureStartNode(node1) == IsCrossStructureStartNode(node2))
+        return false;
+
+      OpenXmlElement start = IsCrossStructureStartNode(node1) ? node1 : node2;
+      OpenXmlElement end = start == node1 ? node2 : node1;
+      string family = start.LocalName.Substring(0, start.LocalName.Length - "Start".Length);
+      return end.LocalName == family + "End"
+        && start.GetAttributes().FirstOrDefault(a => a.LocalName == "id").Value
+          == end.GetAttributes().FirstOrDefault(a => a.LocalName == "id").Value;
+    }
+
     protected static bool IsCodeNode(OpenXmlElement node)
     {
       if (node == null)

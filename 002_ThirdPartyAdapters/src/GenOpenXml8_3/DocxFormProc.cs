@@ -80,7 +80,10 @@ namespace MeldeRa
             try
             {
                 if (sFileName.Length > 0)
-                    this.m_file.Open(sFileName, true);
+                {
+                    if (!this.m_file.Open(sFileName, true))
+                        throw new Exception(this.m_file.Error);
+                }
                 else
                     this.m_file.New();
 
@@ -99,7 +102,8 @@ namespace MeldeRa
         {
             try
             {
-                this.m_file.OpenXml(xml, true);
+                if (!this.m_file.OpenXml(xml, true))
+                    throw new Exception(this.m_file.Error);
 
                 ProcessOpen();
                 Validate();
@@ -686,7 +690,7 @@ namespace MeldeRa
 
         int m_nextCmtId = 1;
 
-        private DocumentFormat.OpenXml.Wordprocessing.Document CreateNewDocument()
+        internal static DocumentFormat.OpenXml.Wordprocessing.Document CreateNewDocument()
         {
             DocumentFormat.OpenXml.Wordprocessing.Document document = new DocumentFormat.OpenXml.Wordprocessing.Document()
             {
@@ -723,7 +727,7 @@ namespace MeldeRa
             return document;
         }
 
-        private DocumentFormat.OpenXml.Wordprocessing.Settings CreateDocSettings()
+        internal static DocumentFormat.OpenXml.Wordprocessing.Settings CreateDocSettings()
         {
             DocumentFormat.OpenXml.Wordprocessing.Settings settings = new DocumentFormat.OpenXml.Wordprocessing.Settings()
             {

@@ -12,7 +12,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 namespace MeldeRa {
 	public partial class DocxFormProc : DocxBaseFormProc, INotesBroker {
 		#region Abstract Member Overrides
-		public override DocxCode ReadNextCode(ref char ch) {
+		public DocxCode ReadNextCode(ref char ch) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -31,7 +31,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override DocxCode ReadPrevCode(ref char ch) {
+		public DocxCode ReadPrevCode(ref char ch) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -50,7 +50,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override DocxCode PeekAtNextCode(ref char ch) {
+		public DocxCode PeekAtNextCode(ref char ch) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -70,11 +70,11 @@ namespace MeldeRa {
 		#endregion
 
 		#region Base Class Method Overrides
-		public override void GetErrorTxt(out string error) {
+		public void GetErrorTxt(out string error) {
 			error = m_error;
 		}
 
-		public override bool Insert(string txt) {
+		public bool Insert(string txt) {
 			try {
 				if (null != m_txtBldr  &&  m_txtBldr.InRun) {
 					return m_txtBldr.Insert(txt);
@@ -88,7 +88,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override bool Insert(DocxCode code) {
+		public bool Insert(DocxCode code) {
 			try {
 				bool fRet = true;
 
@@ -119,7 +119,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override bool IsValidFileInsertPos(DocxFormProcMkr mkr, InsertOptions options, out string error) {
+		public bool IsValidFileInsertPos(DocxFormProcMkr mkr, InsertOptions options, out string error) {
 			try {
 				// Unsupported is returned if we are not positioned on a run level char.
 				error = "Unsupported location for a file insertion.";
@@ -157,7 +157,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override bool InsertFile(string sFileName, FileType type, DocxFormProcMkr mkr) {
+		public bool InsertFile(string sFileName, FileType type, DocxFormProcMkr mkr) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -197,7 +197,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override bool InsertFileBuf(byte[] byteArray, FileType type, DocxFormProcMkr mkr) {
+		public bool InsertFileBuf(byte[] byteArray, FileType type, DocxFormProcMkr mkr) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -251,7 +251,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override bool InsertFormProc(DocxFormProcMkr mkr, DocxFormProc formProc, InsertOptions options) {
+		public bool InsertFormProc(DocxFormProcMkr mkr, DocxFormProc formProc, InsertOptions options) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -268,7 +268,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override bool InsertCode(DocxCode code) {
+		public bool InsertCode(DocxCode code) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -304,7 +304,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override void SetContiguousDeleteMode(bool bOn) {
+		public void SetContiguousDeleteMode(bool bOn) {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only
@@ -348,7 +348,7 @@ namespace MeldeRa {
 			}
 		}
 
-		public override bool AppendPara() {
+		public bool AppendPara() {
 			try {
 #if _VALIDATE
 				Validate(); // Testing Only

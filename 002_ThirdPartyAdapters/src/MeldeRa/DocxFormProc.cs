@@ -648,25 +648,6 @@ namespace MeldeRa
 						}
 				}
 
-				void LoadDrawingElementIds(OpenXmlElement srcRoot,
-					DocIDInfo dstInfo,
-					Dictionary<uint, OpenXmlElement> srcCNcPrIDs,
-					List<A.ConnectionType> drawingIdNodeRefs)
-				{
-						//For each drawing element in the document, load up the <c:cNvPr> and <c:docPr> ids
-						IEnumerable<OpenXmlElement> drawingIdNodes =
-										srcRoot.Descendants<A.NonVisualDrawingProperties>().
-										Concat(srcRoot.Descendants<Pic.NonVisualDrawingProperties>()).
-											Concat(srcRoot.Descendants<Dw.DocProperties>()).
-											Concat(srcRoot.Descendants<C.NonVisualDrawingProperties>());
-
-						foreach (OpenXmlElement node in drawingIdNodes)
-						{
-								AddUniqueNodeId(node, dstInfo, srcCNcPrIDs, drawingIdNodeRefs);
-						}
-
-				}
-
 				/// <summary>
 				/// Checks the uniqueness of a drawing's creator ID, and if not unique, creates a new one.
 				/// </summary>

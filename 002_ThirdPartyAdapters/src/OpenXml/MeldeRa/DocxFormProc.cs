@@ -271,12 +271,6 @@ namespace MeldeRa
 			}
 		}
 
-		private struct DocIDInfo
-		{
-			public Dictionary<UInt32, OpenXmlElement> cNvPrIDs;
-			public Dictionary<UInt32, OpenXmlElement> docPrIDs;
-		}
-
 		private void UpdateNumIdRefs(Dictionary<int, NumMergeInfo> numDict, WordprocessingDocument src)
 		{
 			//

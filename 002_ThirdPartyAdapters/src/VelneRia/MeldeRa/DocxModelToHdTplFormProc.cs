@@ -390,7 +390,7 @@ namespace MeldeRa
 
                         if (h == null)
                             continue;
-                        if (IsCrossStructureMatch(l, h))
+                        if (DocxBaseFormProc.IsCrossStructureMatch(l, h))
                         {
                             crossNodes[o] = null;
                             crossNodes[i] = null;

@@ -344,6 +344,17 @@ namespace MeldeRa
             return cmtId;
         }
 
+        // The w:id of a CommentReference, CommentRangeStart or CommentRangeEnd.
+        private static string GetCmtID(OpenXmlElement node)
+        {
+            return node.GetAttribute("id", node.NamespaceUri).Value;
+        }
+
+        private static void SetCmtID(OpenXmlElement node, string cmtId)
+        {
+            node.SetAttribute(new OpenXmlAttribute(node.Prefix, "id", node.NamespaceUri, cmtId));
+        }
+
         private void ReplicateTreeComments(OpenXmlElement root)
         {
             if (m_comments == null) return;

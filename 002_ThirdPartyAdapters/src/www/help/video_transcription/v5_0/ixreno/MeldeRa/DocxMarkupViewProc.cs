@@ -181,7 +181,7 @@ namespace MeldeRa
                 return false;
             }
             
-            m_bAtField = FindNextFieldEx(ref m_curPos, m_bAtField);
+            m_bAtField = FindNextFieldEx(ref m_curPos, m_bAtField, null);
             m_mkrRepository.UpdateMarkerPos(m_curPos);
             Validate();
             return m_bAtField;
@@ -208,7 +208,7 @@ namespace MeldeRa
 
         public bool Insert(string text)
         {
-            return Insert(text, false);
+            return Insert(text, false, null);
         }
 
         public bool CreateNewFootnote(out FootnoteEndnoteType newNote)
