@@ -1108,7 +1108,7 @@ namespace MeldeRa
       {
         Text txtNode = (Text)node;
         string sText = txtNode.Text;
-        textAt.SetTxtOffset(textAt.NodeTxtOffset - sText.Length, sText.Length, false);
+        textAt.SetTxtOffset(textAt.NodeTxtOffset - sText.Length, sText.Length - 1, false);
 
         if (sText.Length > 0)
           ch = sText[sText.Length - 1];
@@ -1155,6 +1155,7 @@ namespace MeldeRa
                 }
                 child = grandchild;
             }
+            node = child;
             return true;
         }
 
@@ -2900,10 +2901,7 @@ namespace MeldeRa
           Text textRun = (Text)textMkr.Node;
           string sText = textRun.Text;
           if (sText.Length > 0)
-          {
-            ch = sText[0];
-            return DocxCode.TextCharCode;
-          }
+            return FindNextCodeEx(mkr, out ch);
 
           textMkr.SetPosToNodeEnd();
         }
