@@ -32,6 +32,7 @@ static class Docs
             main.Document = new Document(new Body(body));
             main.AddNewPart<DocumentSettingsPart>().Settings = new Settings();
             main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles();
+            main.AddNewPart<FontTablePart>().Fonts = new Fonts();
             extra?.Invoke(main);
         }
         return path;

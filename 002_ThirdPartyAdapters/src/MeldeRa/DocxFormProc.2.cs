@@ -260,7 +260,7 @@ namespace MeldeRa {
 #if _VALIDATE
 				Validate(); // Testing Only
 #endif
-				return HasError();
+				return !HasError();
 			}
 			catch (Exception exc) {
 				m_error = exc.Message;
