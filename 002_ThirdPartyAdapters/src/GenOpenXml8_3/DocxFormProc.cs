@@ -202,6 +202,7 @@ namespace MeldeRa
                     {
                         SavePartDom(this.m_doc.MainDocumentPart.WordprocessingCommentsPart);
                     }
+                    SavePartDom(this.m_doc.MainDocumentPart.DocumentSettingsPart);
                 }
             }
             catch (Exception ex)
