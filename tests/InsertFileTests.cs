@@ -12,7 +12,7 @@ using PIC = DocumentFormat.OpenXml.Drawing.Pictures;
 public class InsertFileTests
 {
     // A document that brings a style, a numbered list, a footnote, a comment and an image.
-    static string WriteRichDoc(string text)
+    internal static string WriteRichDoc(string text)
     {
         string imageId = null;
         Paragraph para = new Paragraph(

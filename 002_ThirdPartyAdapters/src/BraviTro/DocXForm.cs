@@ -2472,10 +2472,10 @@ namespace MeldeRa
           if (txtNode.Text.Length > 0)
           {
             textAt.Node = txtNode;
-            textAt.SetTxtOffset(0, 0, true);
+            textAt.SetTxtOffset(0, 1, false);
 
             ch = txtNode.Text[0];
-            return DocxCode.TextCharCode;
+            return GetTextCode(ch);
           }
         }
       }
@@ -2524,6 +2524,7 @@ namespace MeldeRa
         string sText = textRun.Text;
         if (sText.Length > 0)
           ch = sText[0];
+        textAt.SetTxtOffset(textAt.NodeTxtOffset, 1, false);
         return GetTextCode(ch);
       }
       else
