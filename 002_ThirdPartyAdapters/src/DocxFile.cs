@@ -157,6 +157,8 @@ namespace MeldeRa
                     part.RootElement.Save();
             }
             m_partsToSave.Clear();
+            // the readers and processors also edit other parts' trees in place
+            m_doc.Save();
             m_doc.Package.Flush();
         }
 

@@ -202,7 +202,6 @@ namespace MeldeRa
                     {
                         SavePartDom(this.m_doc.MainDocumentPart.WordprocessingCommentsPart);
                     }
-                    SavePartDom(this.m_doc.MainDocumentPart.DocumentSettingsPart);
                 }
             }
             catch (Exception ex)

@@ -53,6 +53,10 @@ namespace MeldeRa {
         }
 
         private void MarkSpecialNotes() {
+            if (m_doc.MainDocumentPart.FootnotesPart != null && m_doc.MainDocumentPart.FootnotesPart.Footnotes != null)
+                MarkSeparatorsAsUsed(m_doc.MainDocumentPart.FootnotesPart.Footnotes.Elements<Footnote>(), _usedFootnoteIds);
+            if (m_doc.MainDocumentPart.EndnotesPart != null && m_doc.MainDocumentPart.EndnotesPart.Endnotes != null)
+                MarkSeparatorsAsUsed(m_doc.MainDocumentPart.EndnotesPart.Endnotes.Elements<Endnote>(), _usedEndnoteIds);
             var docSettings = m_doc.MainDocumentPart.DocumentSettingsPart.Settings;
             foreach (var element in docSettings) {
                 if (element is FootnoteDocumentWideProperties) {
@@ -123,6 +127,7 @@ namespace MeldeRa {
             _analyzeResults.hasUnusedHeadersAndFooters = false;
             bool changed = ProcessContent(opts);
             if (opts.removeUnusedHdrFtr) {
+                MarkSpecialNotes();
                 RecordOrphanedParts(_usedHeaderIds, m_doc.MainDocumentPart.HeaderParts);
                 RecordOrphanedParts(_usedFooterIds, m_doc.MainDocumentPart.FooterParts);
                 if (m_doc.MainDocumentPart.WordprocessingCommentsPart != null)
@@ -182,6 +187,52 @@ namespace MeldeRa {
             FilterStyles();
             FilterDocSettings();
             return Read();
+        }
+
+        // Visit one node of the content: accept its tracked changes, filter its rsids and the marks that
+        // the options name, and record the headers, footers, comments and notes that the content uses.
+        protected override bool VisitTree(OpenXmlElement root, ref OpenXmlElement afterRoot) {
+            if (_opts.acceptChanges) {
+                AcceptChanges(ref root, ref afterRoot);
+                if (root == null)
+                    return true;
+            }
+            FilterRsids(root);
+            bool remove = false;
+            if (root is BookmarkStart && ((BookmarkStart)root).Name == "_GoBack" && _opts.removeGoBackBkmk) {
+                _analyzeResults.hasGoBackBkmk = true;
+                _goBackBkmkId = ((BookmarkStart)root).Id;
+                remove = true;
+            }
+            else if (root is BookmarkEnd && ((BookmarkEnd)root).Id == _goBackBkmkId)
+                remove = true;
+            else if (root is ProofError && _opts.removeProofing) {
+                _analyzeResults.hasProofErrors = true;
+                remove = true;
+            }
+            else if (root is LastRenderedPageBreak && _opts.removeLastRenderedBreaks)
+                remove = true;
+            else if (root is CommentRangeStart || root is CommentRangeEnd || root is CommentReference) {
+                if (_opts.removeComments) {
+                    _analyzeResults.hasComments = true;
+                    remove = true;
+                }
+                else
+                    _usedCommentIds.Add(root.GetAttribute("id", _WML).Value);
+            }
+            else if (root is HeaderReference)
+                _usedHeaderIds.Add(((HeaderReference)root).Id);
+            else if (root is FooterReference)
+                _usedFooterIds.Add(((FooterReference)root).Id);
+            else if (root is FootnoteReference)
+                _usedFootnoteIds.Add(((FootnoteReference)root).Id.ToString());
+            else if (root is EndnoteReference)
+                _usedEndnoteIds.Add(((EndnoteReference)root).Id.ToString());
+            if (remove && !_analyzeOnly) {
+                root.Remove();
+                return true;
+            }
+            return base.VisitTree(root, ref afterRoot);
         }
 
         // An empty run has no text elements, drawings, pict, etc. It may have run properties.
@@ -680,7 +731,7 @@ namespace MeldeRa {
             if (!_opts.removeComments || m_doc.MainDocumentPart.WordprocessingCommentsPart == null)
                 return;
             Comments comments = m_doc.MainDocumentPart.WordprocessingCommentsPart.Comments;
-            if (comments != null) {
+            if (comments != null && comments.HasChildren) {
                 if (_analyzeOnly) {
                     _analyzeResults.hasTrackedChanges = true;
                     return;
