@@ -47,8 +47,9 @@ public class DotCodeTests
         Assert.Equal("/L", Next(proc));
         Assert.True(proc.EndLink());
         Assert.Equal("SYM", Next(proc));
-        foreach (DocxDotCodeFormProc.SymbolCode code in Enum.GetValues(typeof(DocxDotCodeFormProc.SymbolCode)))
-            Assert.True(proc.Insert(code), code.ToString());
+        foreach (DocxDotCodeFormProc.SymbolCode code in Enum.GetValues(typeof(DocxDotCodeFormProc.SymbolCode)).Cast<DocxDotCodeFormProc.SymbolCode>().Distinct())
+            Assert.Equal(code != DocxDotCodeFormProc.SymbolCode.Unknown, proc.Insert(code));
+        Assert.True(proc.Insert(DocxDotCodeFormProc.SymbolCode.LsQuote) && proc.Insert(DocxDotCodeFormProc.SymbolCode.PgType));
         Assert.Equal("TBL", Next(proc));
         Assert.True(proc.BeginTable() && proc.BeginRow(new DocxDotCodeFormProc.DocxTblRowDef { ColCnt = 2 }));
         Assert.True(proc.BeginCell() && proc.Insert("c1") && proc.EndCell() && proc.BeginCell() && proc.Insert("c2") && proc.EndCell());
@@ -75,7 +76,7 @@ public class DotCodeTests
             Hyperlink link = body.Descendants<Hyperlink>().Single();
             Assert.Equal("link", link.InnerText);
             Assert.Equal("http://example.com/", doc.MainDocumentPart.HyperlinkRelationships.Single(r => r.Id == link.Id).Uri.ToString());
-            Assert.Contains("‘“\u00A0¶’”§", string.Concat(body.Descendants<Text>().Select(t => t.Text)));
+            Assert.Contains("‘“\u00A0¶’”§•–—…‘¶", string.Concat(body.Descendants<Text>().Select(t => t.Text)));
             Assert.Single(body.Descendants<NoBreakHyphen>());
             Assert.Single(body.Descendants<TabChar>());
             Assert.Contains(body.Descendants<Break>(), b => b.Type != null && b.Type.Value == BreakValues.Page);

@@ -5,7 +5,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
-using b;
+using c;
 
 internal partial class Module1
 {
@@ -13,22 +13,22 @@ internal partial class Module1
 	internal static int jv;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State jy;
+	internal static c.Progress.State jy;
 
 	[FixedAddressValueType]
 	internal static bool ka;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State kd;
+	internal static c.Progress.State kd;
 
 	[FixedAddressValueType]
 	internal static int kf;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State ki;
+	internal static c.Progress.State ki;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State kl;
+	internal static c.Progress.State kl;
 
 	[FixedAddressValueType]
 	internal static unsafe void* la;
@@ -63,37 +63,30 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	public unsafe static extern void* EncodePointer(void* Ptr);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zb(CSpeedStr* p0, char* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void* @new(uint p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int __CxxQueryExceptionSize();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int __CxxDetectRethrow(void* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern CSpeedStr* zc(CSpeedStr* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zd(CSpeedStr* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void ze(CSpeedStr* p0);
@@ -102,27 +95,22 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void zf(CSpanList* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void delete(void* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zg(void* p0);
@@ -140,12 +128,10 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static extern bool zj(CBaseDotCmdFormProc* p0, char* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void* __RTDynamicCast(void* p0, int p1, void* p2, void* p3, int p4);
@@ -154,37 +140,30 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void zk(CSpanItem* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void* memmove(void* p0, void* p1, uint p2);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zl(sbyte* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zm(sbyte* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern std.exception* zn(std.exception* p0, std.exception* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern std.exception* zn(std.exception* p0, sbyte** p1);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zo(std.exception* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern char* zp(RWWString* p0);
@@ -193,57 +172,46 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern std.i* UTF8ToWide(std.i* p0, sbyte* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern HDFileName* zq(HDFileName* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zr(HDFileName* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern RWWString* zs(HDFileName* p0, RWWString* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zt(HDFileName* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int CopyFileW(char* p0, char* p1, int p2);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern HWND__* GetActiveWindow();
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int MessageBoxW(HWND__* p0, char* p1, char* p2, uint p3);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zu(RWWString* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern std._Container_base12* zv(std._Container_base12* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zw(std._Container_base12* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void zx(std._Container_base12* p0);
@@ -279,12 +247,10 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static extern bool aae(CSpanList* p0, HDFormProc.ITextFormProc* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void SysFreeString(char* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern FileType GetFileType(HDFileName* p0);
@@ -297,7 +263,6 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern CTxtFormProc* aaf(CTxtFormProc* p0, std.i* p1, HDFormProc.FormProcMode p2);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern HDFileName* zq(HDFileName* p0, char* p1);
@@ -330,12 +295,10 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern HDFormProc.ISpanItem* aak(CTextFormProc* p0, char* p1, char* p2, HDFormProc.STMT_TYPE p3);
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern RWCollectable* aal(RWOrdered* p0, uint p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern char* wcsncpy(char* p0, char* p1, uint p2);
@@ -344,7 +307,6 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void* _getFiberPtrId();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void _amsg_exit(int p0);
@@ -353,25 +315,40 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal static extern void __security_init_cookie();
 
-	[DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void Sleep(uint p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void _cexit();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void terminate();
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void vx(SDocxInsertLevel* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern std.i* og(std.i* p0, std.i* p1, uint p2, uint p3);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void oh(std.i* p0, [MarshalAs(UnmanagedType.U1)] bool p1, uint p2);
+
+	internal const uint fy = uint.MaxValue;
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool aam(IFieldParser* p0, char* p1, [MarshalAs(UnmanagedType.U1)] bool p2, CDocxTextBuilder* p3);
 
 	internal unsafe static void delete(void* c, void* r)
 	{
@@ -435,7 +412,7 @@ internal partial class Module1
 	{
 		char entity = default(char);
 		bool isChar = default(bool);
-		bool result = nv((k*)((int)c + 40)).GetPrevEntity(ref isChar, ref entity);
+		bool result = nv((k*)((int)c + 40)).GetPrevEntity(out isChar, out entity);
 		bool result2;
 		if (result)
 		{
@@ -451,7 +428,7 @@ internal partial class Module1
 	{
 		char entity = default(char);
 		bool isChar = default(bool);
-		bool result = nv((k*)((int)c + 40)).GetNextEntity(ref isChar, ref entity, bSkipSpace);
+		bool result = nv((k*)((int)c + 40)).GetNextEntity(out isChar, out entity, bSkipSpace);
 		bool result2;
 		if (result)
 		{
@@ -467,7 +444,7 @@ internal partial class Module1
 	{
 		char entity = default(char);
 		bool isChar = default(bool);
-		bool result = nv((k*)((int)c + 40)).GetCurEntity(ref isChar, ref entity);
+		bool result = nv((k*)((int)c + 40)).GetCurEntity(out isChar, out entity);
 		bool result2;
 		if (result)
 		{
@@ -490,6 +467,31 @@ internal partial class Module1
 	{
 		bool result = nv((k*)((int)r + 40)).SetEntityChar((char)c);
 		return result;
+	}
+
+	internal static MeldeRa.CharProp mk(HDFormProc.CharProp prop)
+	{
+		switch (prop)
+		{
+		case HDFormProc.CharProp.CP_CAPS:
+			return MeldeRa.CharProp.CP_CAPS;
+		case HDFormProc.CharProp.CP_BOLD:
+			return MeldeRa.CharProp.CP_BOLD;
+		case HDFormProc.CharProp.CP_HIDDEN:
+			return MeldeRa.CharProp.CP_HIDDEN;
+		case HDFormProc.CharProp.CP_ITALICS:
+			return MeldeRa.CharProp.CP_ITALICS;
+		case HDFormProc.CharProp.CP_SMALL_CAPS:
+			return MeldeRa.CharProp.CP_SMALL_CAPS;
+		case HDFormProc.CharProp.CP_UNDERLINE:
+			return MeldeRa.CharProp.CP_UNDERLINE;
+		case HDFormProc.CharProp.CP_STRIKE:
+			return MeldeRa.CharProp.CP_STRIKE;
+		case HDFormProc.CharProp.CP_LCAPS:
+			return MeldeRa.CharProp.CP_LCAPS;
+		default:
+			return MeldeRa.CharProp.CP_TCAPS;
+		}
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -993,6 +995,24 @@ internal partial class Module1
 		return result;
 	}
 
+	internal unsafe static void pu(CDocXFormProc* c, CDocXFormProc* formProc)
+	{
+		ur((j*)((int)c + 184), nq((j*)((int)formProc + 184)));
+		*(int*)((int)c + 140) = *(int*)((int)formProc + 140);
+		*(int*)((int)c + 144) = *(int*)((int)formProc + 144);
+		*(int*)((int)c + 148) = *(int*)((int)formProc + 148);
+		*(sbyte*)((int)c + 180) = *(sbyte*)((int)formProc + 180);
+		*(sbyte*)((int)c + 188) = *(sbyte*)((int)formProc + 188);
+	}
+
+	internal unsafe static void tp(CDocXFormProc* c, MeldeRa.DocxFormProc formProc, char* szFilename, [MarshalAs(UnmanagedType.U1)] bool bUnfold)
+	{
+		if (formProc.Open(new string(szFilename)) && bUnfold)
+		{
+			formProc.Unfold();
+		}
+	}
+
 	internal unsafe static void pw(CDocXFormProc* c, char* szFilename, [MarshalAs(UnmanagedType.U1)] bool bUnfold)
 	{
 		ur((j*)((int)c + 184), tq(c));
@@ -1195,7 +1215,7 @@ internal partial class Module1
 	internal unsafe static bool uk(CDocxTextBuilder* c, [MarshalAs(UnmanagedType.U1)] bool bIsEndnote, int* pnId)
 	{
 		int id = default(int);
-		bool result = ux((bg*)((int)c + 4)).BeginFootnoteRef(bIsEndnote, ref id);
+		bool result = ux((bg*)((int)c + 4)).BeginFootnoteRef(bIsEndnote, out id);
 		bool result2;
 		*pnId = id;
 		result2 = result;
@@ -1227,6 +1247,27 @@ internal partial class Module1
 			result = false;
 		}
 		return result;
+	}
+
+	internal unsafe static void FoldTemplate(MeldeRa.DocxMarkupViewProc docxMarkupViewProc, IFieldParser* pParser)
+	{
+		CDocxTextBuilder cDocxTextBuilder;
+		ut((bg*)((int)(&cDocxTextBuilder) + 4));
+		uv((bg*)((int)(&cDocxTextBuilder) + 4), docxMarkupViewProc.CreateTextBuilder());
+		while (docxMarkupViewProc.GetNextField())
+		{
+			string fldTxt = null;
+			bool inTbl = false;
+			docxMarkupViewProc.GetFieldInfo(out fldTxt, out inTbl);
+			fixed (char* szFldTxt = fldTxt)
+			{
+				aam(pParser, szFldTxt, inTbl, &cDocxTextBuilder);
+			}
+			docxMarkupViewProc.FoldField(tw(&cDocxTextBuilder));
+			tv(&cDocxTextBuilder);
+		}
+		docxMarkupViewProc.CompleteTextBuilderMerges(tw(&cDocxTextBuilder));
+		uu((bg*)((int)(&cDocxTextBuilder) + 4));
 	}
 
 	[SecuritySafeCritical]

@@ -703,7 +703,20 @@ namespace MeldeRa
             SC_RA, 
             SC_RQ, 
             SC_SC, 
-            SC_TC 
+            SC_TC,
+            Unknown,
+            Bullet,
+            EnDash,
+            EmDash,
+            Ellipsis,
+            LsQuote = SC_LA,
+            LdQuote = SC_LQ,
+            RsQuote = SC_RA,
+            RdQuote = SC_RQ,
+            NbSp = SC_NS,
+            NbHyphen = SC_NH,
+            SgType = SC_SC,
+            PgType = SC_PC
         };
 
         public bool Insert(SymbolCode sc)
@@ -725,6 +738,10 @@ namespace MeldeRa
                     case SymbolCode.SC_RQ: { return Insert("”"); }
                     case SymbolCode.SC_SC: { return Insert("§"); }
                     case SymbolCode.SC_TC: { return InsertAtTextLevel(m_curPos, new TabChar()); }
+                    case SymbolCode.Bullet: { return Insert("•"); }
+                    case SymbolCode.EnDash: { return Insert("–"); }
+                    case SymbolCode.EmDash: { return Insert("—"); }
+                    case SymbolCode.Ellipsis: { return Insert("…"); }
                     default: return false;
                 }
 
