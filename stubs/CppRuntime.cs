@@ -3,16 +3,16 @@
 // parts 001 and 003, so that their Module1 code compiles.
 using System;
 
+internal enum __enative_startup_state { __uninitialized, __initializing, __initialized }
+
 namespace c
 {
     internal static class Progress
     {
-        internal enum State { NotStarted, Started, Completed }
+        internal enum State { NotStarted, Uninitialized = NotStarted, Started, Completed }
     }
 
     internal struct LanguageSupport { }
-
-    internal enum __enative_startup_state { __uninitialized, __initializing, __initialized }
 
     internal class ModuleLoadException : Exception
     {

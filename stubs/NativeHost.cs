@@ -15,7 +15,10 @@ internal struct CTxtFormProc { }
 internal struct CTextFormProc { }
 internal struct RWCollectable { }
 internal struct RWOrdered { }
-internal struct RWWString { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct RWWString // a RogueWave string: one pointer
+{
+    internal enum caseCompare { exact, ignoreCase }
+}
 internal struct HDFileName { }
 internal struct HWND__ { }
 internal struct SDocxInsertLevel { }
