@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using MeldeRa;
 using Xunit;
 using Code = MeldeRa.DocxBaseFormProc.DocxCode;
@@ -66,10 +69,33 @@ public class CodeEditingTests
         for (int i = 0; i < 3; i++)
             proc.ReadNextCode(ref ch);
         proc.GetPos(end);
+        proc.SetPos(start);
+        proc.ReadNextCode(ref ch);
+        Assert.Equal('b', ch);
         Assert.True(proc.Delete(ref start, ref end));
         proc.FreeMarker(start);
         proc.FreeMarker(end);
         Assert.Equal("aef/ghi", Saved(proc));
+
+        // A bookmark wholly inside a deleted range goes with it; one that only starts there keeps its start.
+        Paragraph marked = new Paragraph(new BookmarkStart { Id = "1", Name = "whole" }, new Run(new Text("de")), new BookmarkEnd { Id = "1" },
+            new BookmarkStart { Id = "2", Name = "half" }, new Run(new Text("fg")));
+        Paragraph ending = new Paragraph(new Run(new Text("hi")), new BookmarkEnd { Id = "2" }, new Run(new Text("jk")));
+        proc = new DocxFormProc();
+        Assert.True(proc.Open(Docs.Write(new OpenXmlElement[] { Docs.P("abc"), marked, ending })));
+        start = proc.AllocMarker();
+        end = proc.AllocMarker();
+        proc.ReadNextCode(ref ch);
+        proc.GetPos(start);
+        for (int i = 0; i < 9; i++)
+            proc.ReadNextCode(ref ch);
+        proc.GetPos(end);
+        Assert.True(proc.Delete(ref start, ref end));
+        string output = Docs.TempPath();
+        Assert.True(proc.SaveAs(output));
+        Assert.Equal(new[] { "aijk" }, Docs.Paras(output));
+        using (WordprocessingDocument doc = WordprocessingDocument.Open(output, false))
+            Assert.Equal(new[] { "half" }, doc.MainDocumentPart.Document.Descendants<BookmarkStart>().Select(b => b.Name.Value));
 
         proc = new DocxFormProc();
         Assert.True(proc.Open(Docs.Write("x «A» and «B» y", "z")));
