@@ -91,7 +91,8 @@ public class DotCodeTests
     public void EditsEntitiesOnADocumentOpenedByAFormProc()
     {
         DocxFormProc formProc = new DocxFormProc();
-        Assert.True(formProc.Open(Docs.Write("abcd «Keep» efgh")));
+        Paragraph para = new Paragraph(new Run(new Text("ab")), new Run(new Text("cd «Keep» efgh")));
+        Assert.True(formProc.Open(Docs.Write(new OpenXmlElement[] { para })));
         DocxDotCodeFormProc proc = new DocxDotCodeFormProc(formProc);
         bool isChar;
         char ch;
@@ -102,9 +103,13 @@ public class DotCodeTests
         Assert.True(proc.SetEntityChar('B'));
         proc.GetNextEntity(out isChar, out ch, false);
         Assert.Equal('B', ch);
+        Assert.True(proc.GetCurEntity(out isChar, out ch));
+        Assert.Equal('c', ch);
+        proc.GetNextEntity(out isChar, out ch, false);
+        Assert.Equal('c', ch);
         Assert.True(proc.DeleteCurChar());
         Assert.True(proc.GetPrevEntity(out isChar, out ch));
-        Assert.Equal('B', ch);
+        Assert.Equal('c', ch);
         Assert.True(proc.DeleteCurEntity());
         Assert.Equal("Keep", Next(proc, false));
         Assert.True(proc.GetNextEntity(out isChar, out ch, true));
@@ -112,6 +117,6 @@ public class DotCodeTests
 
         string output = Docs.TempPath();
         Assert.True(formProc.SaveAs(output));
-        Assert.Equal(new[] { "aB «Keep» efgh" }, Docs.Paras(output));
+        Assert.Equal(new[] { "aBc«Keep» efgh" }, Docs.Paras(output));
     }
 }

@@ -2573,7 +2573,8 @@ namespace MeldeRa
           return DocxCode.ParagraphMarkCode;
       }
 
-      return FindNextCode(ref pos, out ch);
+      DocxFormProcMkr next = new DocxFormProcMkr(pos);
+      return FindNextCode(ref next, out ch);
     }
 
     protected bool FindNextCodeNode(ref OpenXmlElement node)
