@@ -132,6 +132,9 @@ public class InsertFileTests
             AltChunk[] chunks = doc.MainDocumentPart.Document.Body.Descendants<AltChunk>().ToArray();
             Assert.Equal(2, chunks.Length);
             Assert.All(chunks, c => Assert.IsType<AlternativeFormatImportPart>(doc.MainDocumentPart.GetPartById(c.Id)));
+            // the paragraph is split at the field and the chunks stand between its halves
+            Assert.Equal(new[] { "A ", "[chunk]", "", "[chunk]", " B" },
+                doc.MainDocumentPart.Document.Body.Elements<OpenXmlElement>().Take(5).Select(e => e is AltChunk ? "[chunk]" : e.InnerText));
         }
 
         target = new DocxFormProc();

@@ -238,7 +238,7 @@ namespace MeldeRa {
 				SplitAt(mkr, element);
 
 				if (null != element) {
-					element.InsertBefore(ac, priorElement);
+					element.InsertAfter(ac, priorElement);
 				}
 #if _VALIDATE
 				Validate(); // Testing Only
