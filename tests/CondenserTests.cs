@@ -8,7 +8,7 @@ using Xunit;
 public class CondenserTests
 {
     // A document with rsids, core properties, a tracked insertion and deletion, a comment,
-    // a _GoBack bookmark, a proofing mark and a header that nothing uses.
+    // a _GoBack bookmark, a proofing mark, a header with a proofing mark and a header that nothing uses.
     static string WriteCondensableDoc()
     {
         Paragraph para = new Paragraph(
@@ -25,6 +25,9 @@ public class CondenserTests
             main.DocumentSettingsPart.Settings.Append(new Rsids(new RsidRoot { Val = "00AB12CD" }));
             main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments(new Comment(Docs.P("c")) { Id = "0", Author = "a" });
             main.AddNewPart<HeaderPart>().Header = new Header(Docs.P("unused header"));
+            HeaderPart used = main.AddNewPart<HeaderPart>();
+            used.Header = new Header(new Paragraph(new ProofError { Type = ProofingErrorValues.SpellStart }, new Run(new Text("used header"))));
+            main.Document.Body.GetFirstChild<SectionProperties>().Append(new HeaderReference { Type = HeaderFooterValues.Default, Id = main.GetIdOfPart(used) });
             using (var writer = new System.IO.StreamWriter(((WordprocessingDocument)main.OpenXmlPackage).AddCoreFilePropertiesPart().GetStream()))
                 writer.Write("<cp:coreProperties xmlns:cp=\"http://schemas.openxmlformats.org/package/2006/metadata/core-properties\" " +
                     "xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><dc:title>T</dc:title><dc:creator>A</dc:creator></cp:coreProperties>");
@@ -63,7 +66,8 @@ public class CondenserTests
             Assert.Equal("kept added noted", body.InnerText);
             Assert.Empty(body.Descendants().Where(e => e is BookmarkStart || e is ProofError || e is CommentReference || e is InsertedRun || e is DeletedRun));
             Assert.Empty(body.Descendants<Paragraph>().Where(p => p.RsidParagraphAddition != null));
-            Assert.Empty(doc.MainDocumentPart.HeaderParts);
+            // the used header stays, condensed like the body although Analyze read it first
+            Assert.Empty(doc.MainDocumentPart.HeaderParts.Single().Header.Descendants<ProofError>());
             Assert.Empty(doc.MainDocumentPart.WordprocessingCommentsPart.Comments.ChildElements);
         }
     }

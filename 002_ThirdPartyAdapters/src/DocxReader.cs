@@ -74,6 +74,10 @@ namespace MeldeRa
             }
 
             m_error = "";
+            m_visitedParts.Clear();
+            m_visitedCmts.Clear();
+            m_visitedFootnotes.Clear();
+            m_visitedEndnotes.Clear();
             m_part = m_doc.MainDocumentPart;
 
             OpenXmlElement next = null;
