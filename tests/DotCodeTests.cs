@@ -60,6 +60,8 @@ public class DotCodeTests
         Assert.True(proc.InsertFile(InsertFileTests.WriteRichDoc("image")), proc.GetError());
         Assert.False(proc.InsertFile("/notes.txt"));
         Assert.Equal("Unsupported image file type.", proc.GetError());
+        Assert.False(proc.InsertFile("/missing.docx"));
+        Assert.Contains("/missing.docx", proc.GetError());
         string output = Docs.TempPath();
         Assert.True(proc.SaveAs(output));
         proc.Close();

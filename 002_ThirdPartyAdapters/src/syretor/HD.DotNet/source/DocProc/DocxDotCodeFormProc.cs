@@ -63,13 +63,12 @@ namespace MeldeRa
                 // open doc off our memory stream
 
                 m_doc = WordprocessingDocument.Open(_stream, true);
+                Init();
             }
             catch (Exception ex)
             {
                 m_error = ex.Message;
             }
-
-            Init();
         }
 
         private void Init()
