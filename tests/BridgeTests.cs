@@ -114,7 +114,10 @@ public unsafe class BridgeTests
         CDocXFormProcMkr* formMkr = (CDocXFormProcMkr*)NativeHost.Alloc(16);
         CDocxDotCmdMkr* dotMkr = (CDocxDotCmdMkr*)NativeHost.Alloc(8);
         foreach (part::l* mkrSlot in new[] { (part::l*)((int)formMkr + 4), (part::l*)((int)dotMkr + 4) })
-            Bridge.ny(Bridge.nw(mkrSlot), mkr);
+            Bridge.nw(mkrSlot);
+        Assert.False(Bridge.pm(formMkr) || Bridge.ls(dotMkr));
+        foreach (part::l* mkrSlot in new[] { (part::l*)((int)formMkr + 4), (part::l*)((int)dotMkr + 4) })
+            Bridge.ny(mkrSlot, mkr);
         Assert.True(Bridge.pm(formMkr) && Bridge.ls(dotMkr));
         Assert.Same(mkr, Bridge.pn(formMkr));
         Assert.Same(mkr, Bridge.lt(dotMkr));

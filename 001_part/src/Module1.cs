@@ -363,7 +363,7 @@ internal partial class Module1
 	internal unsafe static bool ls(CDocxDotCmdMkr* c)
 	{
 		int result;
-		if (!oa((l*)((int)c + 4)).Equals(null))
+		if (oa((l*)((int)c + 4)) != null)
 		{
 			result = 1;
 		}
@@ -958,7 +958,7 @@ internal partial class Module1
 	internal unsafe static bool pm(CDocXFormProcMkr* c)
 	{
 		int result;
-		if (!oa((l*)((int)c + 4)).Equals(null))
+		if (oa((l*)((int)c + 4)) != null)
 		{
 			result = 1;
 		}

@@ -351,7 +351,8 @@ namespace MeldeRa
 			{
 				newPart = dstParentPart.AddPart<OpenXmlPart>(origPart, sNewId);
 			}
-			foreach (IdPartPair childpair in origPart.Parts)
+			// Across packages MergePartChildren copies the child parts
+			foreach (IdPartPair childpair in origPart.OpenXmlPackage == dstParentPart.OpenXmlPackage ? origPart.Parts : new IdPartPair[0])
 			{
 				this.CreateDuplicatePart(childpair.OpenXmlPart, newPart, childpair.RelationshipId);
 			}

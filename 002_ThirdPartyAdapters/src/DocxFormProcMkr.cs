@@ -222,6 +222,10 @@ namespace MeldeRa
 			{
 				return (-1);
 			}
+			if (right == null)
+			{
+				return (1);
+			}
 			return (Uri.Compare(left.Uri,right.Uri,UriComponents.Path,UriFormat.Unescaped,StringComparison.Ordinal));
 		}
 

@@ -304,7 +304,7 @@ namespace MeldeRa
         {
             SectionProperties sp = null;
             OpenXmlElement run = start;
-            while (run != null)
+            while (run != null && sp == null)
             {
                 if (run is Paragraph)
                 {

@@ -1098,7 +1098,7 @@ namespace MeldeRa
 
         if (!FindPrevCodeNode(ref node))
         {
-          mkr.SetPosToEnd();
+          mkr.Reset();
           return DocxCode.EndOfFileCode;
         }
       }
@@ -1774,11 +1774,12 @@ namespace MeldeRa
       OpenXmlElement node;
       if(FindFirstLeaf(para, out node))
       {
-        while(FindDepthFirstNextNode(ref node, para))
+        do
         {
           if (node is BookmarkStart || node is BookmarkEnd)
             lstAdjacentParaSibs.Add(node);
         }
+        while(FindDepthFirstNextNode(ref node, para));
       }
 
       foreach (OpenXmlElement bkmkNode in lstAdjacentParaSibs)
@@ -4171,7 +4172,10 @@ namespace MeldeRa
         textMkrModel.SetTxtOffset(nOffsetNextSib, 0, true);
 
         if (!m_inContiguousDelMode || m_delStartMkr.AtEnd)
+        {
+          prevSibPos = new DocxFormProcMkr(mkrModel);
           return true;
+        }
 
         while (nextSib != null)
         {
@@ -4520,7 +4524,7 @@ namespace MeldeRa
         OpenXmlElement boundNode;
         OpenXmlElement parent;
 
-        for (at = lvl.Node.NextSibling(); at != null && lvl.IsGhostNode(at); at = at.NextSibling())
+        for (at = lvl.Node.NextSibling(); at != null && !lvl.IsGhostNode(at); at = at.NextSibling())
         {
             leaf = FindFirstLevelLeaf(lvl, at);
             if (leaf != null)
@@ -4532,7 +4536,7 @@ namespace MeldeRa
             for (parent = lvl.Node.Parent, boundNode = lvl.GetBoundingNode();
                 parent != boundNode; parent = parent.Parent)
             {
-                for (at = parent.NextSibling(); at != null && lvl.IsGhostNode(at); at = at.NextSibling())
+                for (at = parent.NextSibling(); at != null && !lvl.IsGhostNode(at); at = at.NextSibling())
                 {
                     leaf = FindFirstLevelLeaf(lvl, at);
                     if (leaf != null)
@@ -4703,7 +4707,7 @@ namespace MeldeRa
       {
         iPrevLeaf = iLeaf;
         Text txtNode = docNode as Text;
-        iLeaf += txtNode.Text.Length;
+        iLeaf += txtNode != null ? txtNode.Text.Length : 0;
       }
       while (docNode != node && FindNextTextLeaf(ref docNode));
 
@@ -4756,13 +4760,13 @@ namespace MeldeRa
       if (FindPrevTextLeaf(ref node))
       {
         textMkr.Node = node;
-        textMkr.NodeTxtOffset += iLeaf;
+        textMkr.NodeTxtOffset -= ((Text)node).Text.Length;
         textMkr.TxtOffset = 0;
         textMkr.AtNodeStart = true;
         return true;
       }
 
-      mkr.SetPosToEnd();
+      mkr.Reset();
       return false;
     }
     
@@ -4895,6 +4899,7 @@ namespace MeldeRa
       if (mkr.TopLevel.AtNodeStart && node.FirstChild != null)
       {
         FindFirstLeaf(node, out leaf);
+        mkr.TopLevel.Node = leaf;
         return true;
       }
 

@@ -208,6 +208,11 @@ namespace MeldeRa
 					//  promote the entire subtree into the new root.
 					node = parent;
 					child = parentCopy;
+					if (node.Parent == null)
+					{
+						//  Past the root: the end lies before the start.
+						return false;
+					}
 
 					if (parent != null)
 					{

@@ -372,13 +372,20 @@ namespace MeldeRa
 
                 DocxFormProc childDoc = new DocxFormProc();
                 childDoc.Open(fileName);
-                MergeChildDoc(childDoc, options, this.m_curPos);
-                childDoc.Close();
+                try
+                {
+                    MergeChildDoc(childDoc, options, this.m_curPos);
+                }
+                finally
+                {
+                    childDoc.Close();
+                }
                 Validate();
             }
             catch (Exception ex)
             {
                 this.m_error = ex.Message;
+                return false;
             }
             return true;
         }
@@ -402,8 +409,14 @@ namespace MeldeRa
 
                     DocxFormProc childDoc = new DocxFormProc();
                     childDoc.Open(fileName);
-                    MergeChildDoc(childDoc, options, this.m_curPos);
-                    childDoc.Close();
+                    try
+                    {
+                        MergeChildDoc(childDoc, options, this.m_curPos);
+                    }
+                    finally
+                    {
+                        childDoc.Close();
+                    }
 
                     if (nIndex < nCount - 1)
                     {
@@ -514,7 +527,8 @@ namespace MeldeRa
                             {
                                 foreach (Paragraph paraElt in endnoteData.ParaList)
                                 {
-                                    note.AppendChild<Paragraph>(paraElt);
+                                    if (paraElt.Parent == null) // appended at an earlier flush
+                                        note.AppendChild<Paragraph>(paraElt);
                                 }
                             }
                         }
@@ -535,8 +549,6 @@ namespace MeldeRa
                 this.m_doc.MainDocumentPart.EndnotesPart.Endnotes.Save();
             }
 
-            // clear the dictionary to avoid doubling up notes if doc gets flushed more than once:
-            m_endnotes.Clear();
         }
 
         /// <summary>
@@ -587,7 +599,8 @@ namespace MeldeRa
                             {
                                 foreach (Paragraph paraElt in footnoteData.ParaList)
                                 {
-                                    note.AppendChild(paraElt);
+                                    if (paraElt.Parent == null) // appended at an earlier flush
+                                        note.AppendChild(paraElt);
                                 }
                             }
                         }
@@ -608,8 +621,6 @@ namespace MeldeRa
                 this.m_doc.MainDocumentPart.FootnotesPart.Footnotes.Save();
             }
 
-            // clear the dictionary to avoid doubling up notes if doc gets flushed more than once:
-            m_footnotes.Clear();
         }
 
         private void InitializeFootnotes()

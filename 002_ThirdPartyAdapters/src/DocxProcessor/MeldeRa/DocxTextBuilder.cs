@@ -420,17 +420,17 @@ namespace MeldeRa
 
             TextBuilderRunProps props = GetTopProps();
             var rprop = CreateDocxRunProps(props);
-            _curData._curProps = props;
+            _curData._curProps = props == null ? null : new TextBuilderRunProps(props);
 
             runD.AppendChild(rprop);
 
             // Add a footnote/endnote reference?
             FootnoteEndnoteReferenceType footRef = null;
-            if (props.HasFootnoteRef)
+            if (props != null && props.HasFootnoteRef)
             {
                 footRef = new FootnoteReference();
             }
-            else if (props.HasEndnoteRef)
+            else if (props != null && props.HasEndnoteRef)
             {
                 footRef = new EndnoteReference();
             }

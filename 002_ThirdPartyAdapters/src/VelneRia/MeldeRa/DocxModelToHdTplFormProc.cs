@@ -29,7 +29,7 @@ namespace MeldeRa
 
             DocumentVariables docVars = null;
 
-            foreach (OpenXmlElement n in m_doc.MainDocumentPart.DocumentSettingsPart.Settings)
+            foreach (OpenXmlElement n in m_doc.MainDocumentPart.DocumentSettingsPart?.Settings ?? new Settings())
             {
                 if (n is DocumentVariables)
                 {
@@ -400,7 +400,7 @@ namespace MeldeRa
                 }
 
                 // keep the topmost entity in the tree, which is presumably the start of the structure
-                for (int j = crossNodes.Count - 1; j > 0; j--)
+                for (int j = crossNodes.Count - 1; j >= 0; j--)
                 {
                     OpenXmlElement h = crossNodes[j];
                     if (h == null || !IsCrossStructureStartNode(h))
@@ -546,7 +546,7 @@ namespace MeldeRa
 
                 OpenXmlElement r = node.FirstChild;
 
-                do
+                while (r != null)
                 {
                     if (r is Text)
                     {
@@ -557,7 +557,6 @@ namespace MeldeRa
                         return true;
                     r = r.NextSibling();
                 }
-                while (r != null);
             }
 
             OpenXmlElement child = node.FirstChild;

@@ -549,7 +549,7 @@ namespace MeldeRa
 		private void UpdateProperties(Run run, DocxFormProc srcProc)
 		{
 			RunProperties defRunProps;
-			defRunProps = srcProc.GetDefRunProps();
+			defRunProps = srcProc.GetDefRunProps() ?? new RunProperties();
 			if (run.RunProperties == null)
 			{
 				run.RunProperties = defRunProps.CloneNode(true) as RunProperties;
@@ -586,7 +586,7 @@ namespace MeldeRa
 		private void UpdateProperties(Paragraph para, DocxFormProc srcProc)
 		{
 			ParagraphProperties defParaProps;
-			defParaProps = srcProc.GetDefParaProps();
+			defParaProps = srcProc.GetDefParaProps() ?? new ParagraphProperties();
 			if (para.ParagraphProperties == null)
 			{
 				para.ParagraphProperties = defParaProps.CloneNode(true) as ParagraphProperties;

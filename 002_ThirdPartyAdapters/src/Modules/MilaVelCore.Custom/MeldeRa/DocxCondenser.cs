@@ -57,7 +57,7 @@ namespace MeldeRa {
                 MarkSeparatorsAsUsed(m_doc.MainDocumentPart.FootnotesPart.Footnotes.Elements<Footnote>(), _usedFootnoteIds);
             if (m_doc.MainDocumentPart.EndnotesPart != null && m_doc.MainDocumentPart.EndnotesPart.Endnotes != null)
                 MarkSeparatorsAsUsed(m_doc.MainDocumentPart.EndnotesPart.Endnotes.Elements<Endnote>(), _usedEndnoteIds);
-            var docSettings = m_doc.MainDocumentPart.DocumentSettingsPart.Settings;
+            var docSettings = m_doc.MainDocumentPart.DocumentSettingsPart?.Settings ?? new Settings();
             foreach (var element in docSettings) {
                 if (element is FootnoteDocumentWideProperties) {
                     foreach (var prop in element) {
@@ -594,7 +594,7 @@ namespace MeldeRa {
                 return;
             if (node is Paragraph) {
                 if (_analyzeOnly && HasRsids(node)) {
-                    _analyzeResults.hasTrackedChanges = true;
+                    _analyzeResults.hasRsids = true;
                     return;
                 }
                 node.RemoveAttribute("rsidDel", _WML);
@@ -605,7 +605,7 @@ namespace MeldeRa {
             }
             else if (node is Run) {
                 if (_analyzeOnly && HasRsids(node)) {
-                    _analyzeResults.hasTrackedChanges = true;
+                    _analyzeResults.hasRsids = true;
                     return;
                 }
                 node.RemoveAttribute("rsidDel", _WML);
@@ -614,7 +614,7 @@ namespace MeldeRa {
             }
             else if (node is TableRow) {
                 if (_analyzeOnly && HasRsids(node)) {
-                    _analyzeResults.hasTrackedChanges = true;
+                    _analyzeResults.hasRsids = true;
                     return;
                 }
                 node.RemoveAttribute("rsidDel", _WML);
@@ -624,7 +624,7 @@ namespace MeldeRa {
             }
             else if (node is SectionProperties) {
                 if (_analyzeOnly && HasRsids(node)) {
-                    _analyzeResults.hasTrackedChanges = true;
+                    _analyzeResults.hasRsids = true;
                     return;
                 }
                 node.RemoveAttribute("rsidDel", _WML);
@@ -699,7 +699,7 @@ namespace MeldeRa {
                         || (_opts.removePageCount && string.Compare(ch.LocalName, "Pages", true) == 0)
                         ) {
                         if (_analyzeOnly) {
-                            _analyzeResults.hasTrackedChanges = true;
+                            _analyzeResults.hasDocProps = true;
                             return;
                         }
                         nd.RemoveChild(ch);
@@ -718,7 +718,7 @@ namespace MeldeRa {
             if (m_doc.MainDocumentPart.WebSettingsPart != null
                 && m_doc.MainDocumentPart.WebSettingsPart.WebSettings != null) {
                 if (_analyzeOnly) {
-                    _analyzeResults.hasTrackedChanges = true;
+                    _analyzeResults.hasHtmlCodes = true;
                     return;
                 }
                 WebSettings web = m_doc.MainDocumentPart.WebSettingsPart.WebSettings;
@@ -733,7 +733,7 @@ namespace MeldeRa {
             Comments comments = m_doc.MainDocumentPart.WordprocessingCommentsPart.Comments;
             if (comments != null && comments.HasChildren) {
                 if (_analyzeOnly) {
-                    _analyzeResults.hasTrackedChanges = true;
+                    _analyzeResults.hasComments = true;
                     return;
                 }
                 comments.RemoveAllChildren();

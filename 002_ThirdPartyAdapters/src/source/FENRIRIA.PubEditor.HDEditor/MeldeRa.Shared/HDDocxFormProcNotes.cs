@@ -321,7 +321,7 @@ namespace MeldeRa
         private string ReplicateComment(Comment comment, Dictionary<string, string> paraIDMap, Dictionary<string, CommentEx> newCmtExs)
         {
             Comment newCmt = (Comment)comment.CloneNode(true);
-            foreach (Paragraph para in newCmt)
+            foreach (Paragraph para in newCmt.Elements<Paragraph>())
             {
                 if (para.ParagraphId != null)
                 {
@@ -331,7 +331,9 @@ namespace MeldeRa
                     paraIDMap.Add(strOldParaId, paraID);
                     para.ParagraphId.Value = paraID;
 
-                    CommentEx oldCmtEx = m_commentExs[strOldParaId];
+                    CommentEx oldCmtEx;
+                    if (m_commentExs == null || !m_commentExs.TryGetValue(strOldParaId, out oldCmtEx))
+                        continue;
                     CommentEx newCmtEx = (CommentEx)oldCmtEx.CloneNode(true);
                     newCmtEx.ParaId.Value = paraID;
                     newCmtExs.Add(strOldParaId, newCmtEx);
@@ -479,7 +481,8 @@ namespace MeldeRa
                     string strOldRelId = pair.RelationshipId;
                     string strNewRelId = CreateNewNumberingPartRelId(mergerNumPart, strOldRelId);
                     ImagePart newPart = mergerNumPart.AddImagePart(srcPart.ContentType, strNewRelId);
-                    newPart.FeedData(srcPart.GetStream());
+                    using (System.IO.Stream stream = srcPart.GetStream())
+                        newPart.FeedData(stream);
                     relIdDict.Add(strOldRelId, strNewRelId);
                 }
             }

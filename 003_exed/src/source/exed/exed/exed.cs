@@ -1309,7 +1309,7 @@ internal partial class Module1 {
                             fallbackPointer = fallbackBlock;
                             end = (delegate*<void>*)((nint)fallbackPointer.ToPointer() - (nint)begin + (nint)end);
                             begin = (delegate*<void>*)fallbackPointer.ToPointer();
-                            *(int*)__pexit_list_size = *(int*)__pexit_list_size + 4;
+                            *(int*)__pexit_list_size = *(int*)__pexit_list_size + 2;
                         }
                     }
                     *end = func;

@@ -49,11 +49,12 @@ namespace MeldeRa
             {
                 // load file
 
-                FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                long fileSize = fs.Length;
-                fileBytes = new byte[fileSize];
-                fs.Read(fileBytes, 0, (int)fileSize);
-                fs.Close();
+                using (FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    long fileSize = fs.Length;
+                    fileBytes = new byte[fileSize];
+                    fs.Read(fileBytes, 0, (int)fileSize);
+                }
 
                 // create new owned writable coy of file
 
@@ -84,7 +85,7 @@ namespace MeldeRa
 
             _hyperlinkPos = m_mkrRepository.CreateMarker(m_doc.MainDocumentPart);
             _hyperlinkPos.SetPosToEnd();
-            m_mkrRepository.UpdateMarkerPos(m_curPos);
+            m_mkrRepository.UpdateMarkerPos(_hyperlinkPos);
             _hyperlinkAddress = null;
         }
 
@@ -143,9 +144,8 @@ namespace MeldeRa
                     SaveAllParts();
                     m_doc.Package.Flush();
                     
-                    FileStream fs = new FileStream(fileName, FileMode.Create);
-                    _stream.WriteTo(fs);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(fileName, FileMode.Create))
+                        _stream.WriteTo(fs);
                 }
 
                 return true;
@@ -159,6 +159,9 @@ namespace MeldeRa
 
         protected override bool ParseComment(DocxFormProcMkr mkr, CommentReference r)
         {
+            if (m_comments == null)
+                return base.ParseComment(mkr, r);
+
             Comment comment = null;
 
             if (m_comments.TryGetValue(r.Id.Value, out comment))
@@ -334,6 +337,7 @@ namespace MeldeRa
             catch (Exception ex)
             {
                 m_error = ex.Message;
+                return false;
             }
             return true;
         }
@@ -373,7 +377,7 @@ namespace MeldeRa
             catch (Exception ex)
             {
                 m_error = ex.Message;
-                return true;
+                return false;
             }
         }
 
@@ -466,7 +470,7 @@ namespace MeldeRa
             catch (Exception ex)
             {
                 m_error = ex.Message;
-                return true;
+                return false;
             }
         }
 
@@ -1733,7 +1737,7 @@ namespace MeldeRa
             Style defaultParaStyle = null;
 
             OpenXmlElement child = styles.FirstChild;
-            while ((child != null) && ((styleHl == null) && (defaultParaStyle == null)))
+            while ((child != null) && (styleHl == null))
             {
                 if (child is Style)
                 {
@@ -1743,7 +1747,7 @@ namespace MeldeRa
                     {
                         styleHl = style;
                     }
-                    else if ((style.Type == StyleValues.Character) && (bool)style.Default)
+                    else if ((style.Type == StyleValues.Character) && style.Default != null && (bool)style.Default)
                     {
                         defaultParaStyle = style;
                     }
