@@ -16,6 +16,11 @@ static class Program
         for (int i = 2; i < args.Length; i++)
         {
             int eq = args[i].IndexOf('=');
+            if (eq < 0)
+            {
+                Console.Error.WriteLine("not Name=Value: " + args[i]);
+                return 2;
+            }
             answers[args[i].Substring(0, eq)] = args[i].Substring(eq + 1);
         }
 

@@ -455,8 +455,7 @@ namespace MeldeRa
                             {
                                 run.RunProperties = clonePropsRun = new RunProperties();
                             }
-                            else
-                                OverlayProps(rprInsProps, clonePropsRun);
+                            OverlayProps(rprInsProps, clonePropsRun);
                         }
                         runInsTo.InsertAfterSelf(clone);
                         runInsTo = clone;
@@ -473,6 +472,8 @@ namespace MeldeRa
                 {
                     if (child is Run)
                     {
+                        if (((Run)child).RunProperties == null)
+                            ((Run)child).RunProperties = new RunProperties();
                         OverlayProps(rprInsProps, ((Run)child).RunProperties);
                     }
                 }

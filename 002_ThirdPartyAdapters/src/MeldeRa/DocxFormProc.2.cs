@@ -314,7 +314,7 @@ namespace MeldeRa {
 				m_inContiguousDelMode = bOn;
 
 				if (fWasInDeleteMode && !bOn) {
-					if (!m_delStartMkr.AtEnd || !m_delStartMkr.AtEnd) {
+					if (!m_delStartMkr.AtEnd || !m_delEndMkr.AtEnd) {
 						DocxFormProcMkr mkrStart = new DocxFormProcMkr(m_delStartMkr);
 						DocxFormProcMkr mkrEnd = new DocxFormProcMkr(m_delEndMkr);
 
@@ -584,7 +584,15 @@ namespace MeldeRa {
 				// Find paragraph element we are in.
 				wrapSibling = GetParaNode(m_curPos.TopLevel.Node);
 				if (null != wrapSibling) {
+					OpenXmlElement para = wrapSibling;
 					wrapSibling = wrapSibling.PreviousSibling();
+					if (null == wrapSibling) {
+						// The first block of its container: the first pasted node goes before it.
+						wrapSibling = node;
+						node = node.NextSibling();
+						wrapSibling.Remove();
+						para.InsertBeforeSelf(wrapSibling);
+					}
 					mergeFirstPara = true;
 				}
 			}

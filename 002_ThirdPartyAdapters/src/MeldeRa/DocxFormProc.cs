@@ -112,13 +112,13 @@ namespace MeldeRa
 												Style dstStyle = GetStyleFromDst(srcStyle.StyleName.Val.Value,
 													srcStyle.Type.Value);
 
-												if (dstStyle == null && !styleIdMap.ContainsKey(sId) && !stylesToMerge.ContainsKey(sId))
+												if (dstStyle == null)
 												{
 														String sNewId = GetUniqueDstStyleId(sId);
 
 														StyleMerge sm = new StyleMerge(sNewId, (Style)node.CloneNode(true));
 														stylesWithEffectsToMerge.Add(srcStyle.StyleId.Value, sm);
-														if (sId != sNewId)
+														if (sId != sNewId && !styleIdMap.ContainsKey(sId))
 														{
 																styleIdMap.Add(sId, sNewId);
 														}
@@ -129,11 +129,11 @@ namespace MeldeRa
 								//Fix up any linked styles that include or are included in another style that won't be copied
 								//If the style needs to linked but the style it is linked to doesn't exist in
 								//the target doc, then unlink it
-								foreach (KeyValuePair<String, StyleMerge> ssm in stylesToMerge)
+								foreach (KeyValuePair<String, StyleMerge> ssm in stylesWithEffectsToMerge)
 								{
 										Style style = ssm.Value.Style;
 										LinkedStyle linkStyle = style.LinkedStyle;
-										if (linkStyle != null && !stylesToMerge.ContainsKey(linkStyle.Val.Value))
+										if (linkStyle != null && !stylesWithEffectsToMerge.ContainsKey(linkStyle.Val.Value))
 										{
 												style.LinkedStyle = null;
 										}
@@ -171,7 +171,7 @@ namespace MeldeRa
 						UpdateStyleRefsInStyles(sNewId, sOldId, stylesToMerge);
 						UpdateStyleRefsInStyles(sNewId, sOldId, stylesWithEffectsToMerge);
 
-						UpdateStyleRefsInNumbering(sNewId, sOldId);
+						UpdateStyleRefsInNumbering(sNewId, sOldId, src);
 					}
 
 
@@ -389,9 +389,9 @@ namespace MeldeRa
 						}
 				}
 
-				void UpdateStyleRefsInNumbering(String sNewId, String sOldId)
+				void UpdateStyleRefsInNumbering(String sNewId, String sOldId, WordprocessingDocument src)
 				{
-						NumberingDefinitionsPart numPart = m_doc.MainDocumentPart.NumberingDefinitionsPart;
+						NumberingDefinitionsPart numPart = src.MainDocumentPart.NumberingDefinitionsPart;
 
 						if(numPart == null) return;
 
@@ -661,6 +661,7 @@ namespace MeldeRa
 					Dictionary<uint, OpenXmlElement> srcIds,
 					Dictionary<uint, OpenXmlElement> dstIds)
 				{
+						uint srcId = id;
 						bool bChanged = false;
 						if (dstIds.ContainsKey(id))
 						{
@@ -675,7 +676,7 @@ namespace MeldeRa
 						dstIds.Add(id, node);
 
 						if (srcIds != null)
-								srcIds.Add(id, node);
+								srcIds.Add(srcId, node);
 
 						return bChanged;
 				}

@@ -485,7 +485,7 @@ namespace MeldeRa
             while (currRow != null && currRow.LocalName != "tr")
                 currRow = currRow.Parent;
             OpenXmlElement leaf = tml.Node;
-            int strIdx = tml.NodeTxtOffset + tml.TxtOffset; // offset from goto pos at base level to last leaf
+            int strIdx = tml.NodeTxtOffset + (leaf is DocumentFormat.OpenXml.Wordprocessing.Text ? ((DocumentFormat.OpenXml.Wordprocessing.Text)leaf).Text.Length : tml.TxtOffset); // offset from goto pos at base level past the current leaf
             while (FindNextLeaf(ref leaf) && IsDecendent(currRow, leaf))
             {
                 if (leaf.LocalName == "t")

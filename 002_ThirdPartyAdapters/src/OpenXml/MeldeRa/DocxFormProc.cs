@@ -334,7 +334,8 @@ namespace MeldeRa
 					AbstractNum abstractNum = element as AbstractNum;
 
 					m_abstractNumIdDict.Add((int)abstractNum.AbstractNumberId, abstractNum);
-					m_abstractNumNsidDict.Add(abstractNum.Nsid.Val.Value, (int)abstractNum.AbstractNumberId);
+					if (abstractNum.Nsid != null && !m_abstractNumNsidDict.ContainsKey(abstractNum.Nsid.Val.Value))
+						m_abstractNumNsidDict.Add(abstractNum.Nsid.Val.Value, (int)abstractNum.AbstractNumberId);
 
 					if (abstractNum.AbstractNumDefinitionName != null)
 					{
@@ -612,8 +613,8 @@ namespace MeldeRa
 			//
 			// Save the updated dst
 			//
+			using (Stream stream = dst.GetStream())
 			{
-				Stream stream = dst.GetStream();
 				stream.SetLength(0);
 				siDstSources.Save(stream);
 			}

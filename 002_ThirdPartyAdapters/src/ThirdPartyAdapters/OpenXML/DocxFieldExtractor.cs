@@ -77,7 +77,7 @@ namespace MeldeRa
                 }
                 else if (m_nOpenChevCnt == 1)  // m_bInField= false
                 {
-                    m_bInField = true;                        // in field prefix
+                    m_bInField = ch != (char)CharCode.EndField; // in field prefix, unless the field is empty
                     m_nOpenChevCnt = 0;                        // reset open chevron cnt;
                     m_extractedFields.Append((char)CharCode.BeginField);
                     m_extractedFields.Append(ch);    

@@ -25,7 +25,7 @@ namespace MeldeRa
             get
             {
                 int nDotPos = _path.LastIndexOf('.');
-                if (nDotPos == -1)
+                if (nDotPos == -1 || nDotPos < LastDirDelimiterPos())
                     return "";
 
                 return _path.Remove(0, nDotPos);
@@ -50,8 +50,8 @@ namespace MeldeRa
         public string GetPathWithoutExtension()
         {
             int nDotPos = _path.LastIndexOf('.');
-            if (nDotPos == -1)
-                return "";
+            if (nDotPos == -1 || nDotPos < LastDirDelimiterPos())
+                return _path;
 
             return _path.Remove(nDotPos);
         }

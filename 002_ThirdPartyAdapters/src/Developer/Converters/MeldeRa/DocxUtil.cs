@@ -616,7 +616,7 @@ namespace MeldeRa
                         OpenXmlElement sibling = child;
                         child = child.NextSibling();
                         sibling.Remove();
-                        modified = true;
+                        modified = _modified = true;
                         if (child == null) break;
                     }
                 }

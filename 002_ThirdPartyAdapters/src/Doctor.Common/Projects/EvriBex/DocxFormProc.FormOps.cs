@@ -384,7 +384,7 @@ namespace MeldeRa
 			TextMkrLevel endLevel;
 			TextMkrLevel insLevel;
 			endPos = null;
-			nextNode = lastTopInsNode.NextSibling();
+			nextNode = lastTopInsNode?.NextSibling();
 			if (nextNode == null)
 			{
 				return false;
@@ -398,7 +398,7 @@ namespace MeldeRa
 			{
 				return false;
 			}
-			endPos = new DocxFormProcMkr(m_doc.MainDocumentPart);
+			endPos = new DocxFormProcMkr(insPos);
 			endLevel = endPos.TopLevel as TextMkrLevel;
 			endLevel.Node = leaf;
 			insLevel = insPos.TopLevel as TextMkrLevel;

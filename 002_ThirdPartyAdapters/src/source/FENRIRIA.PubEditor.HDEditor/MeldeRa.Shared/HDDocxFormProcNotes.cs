@@ -422,7 +422,7 @@ namespace MeldeRa
                 int iNewNum;
                 AbstractNum newAnum;
                 if (srcAnum.AbstractNumDefinitionName != null && m_abstractNumNameDict.TryGetValue(srcAnum.AbstractNumDefinitionName.Val.Value, out iNewNum) ||
-                    m_abstractNumNsidDict.TryGetValue(srcAnum.Nsid.Val.Value, out iNewNum))
+                    srcAnum.Nsid != null && m_abstractNumNsidDict.TryGetValue(srcAnum.Nsid.Val.Value, out iNewNum))
                 {
                     newAnum = null;
                 }
@@ -437,7 +437,8 @@ namespace MeldeRa
                         if (strName != "")
                             m_abstractNumNameDict.Add(strName, iNewNum);
                     }
-                    m_abstractNumNsidDict.Add(srcAnum.Nsid.Val.Value, iNewNum);
+                    if (srcAnum.Nsid != null)
+                        m_abstractNumNsidDict.Add(srcAnum.Nsid.Val.Value, iNewNum);
                     m_abstractNumIdDict.Add(iNewNum, newAnum);
                 }
                 AbstractNumMergeInfo absInfo = new AbstractNumMergeInfo(newAnum);

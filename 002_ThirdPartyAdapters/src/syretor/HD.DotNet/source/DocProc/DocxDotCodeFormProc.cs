@@ -636,7 +636,7 @@ namespace MeldeRa
             {
                 _hyperlinkAddress = target;
                 _hyperlinkPos.Duplicate(m_curPos);
-                m_mkrRepository.UpdateMarkerPos(m_curPos);
+                m_mkrRepository.UpdateMarkerPos(_hyperlinkPos);
                 return true;
             }
             catch (Exception ex)
@@ -823,7 +823,7 @@ namespace MeldeRa
                 PathInfo pathInfo = new PathInfo(fileName);
                 string ext = pathInfo.Extension;
 
-                if (String.Compare(ext, ".docx") == 0)
+                if (String.Compare(ext, ".docx", true) == 0)
                 {
                     return InsertImageFromFile(fileName);
                 }
@@ -925,7 +925,8 @@ namespace MeldeRa
             try
             {
                 OpenXmlPart curPart = m_curPos.TopLevel.Part;
-                ImagePart ip = curPart.AddNewPart<ImagePart>("image/jpeg", null);
+                string ext = new PathInfo(fileName).Extension.ToLowerInvariant().TrimStart('.');
+                ImagePart ip = curPart.AddNewPart<ImagePart>(ext == "jpg" ? "image/jpeg" : "image/" + ext, null);
                 using (FileStream fs = new FileStream(fileName, FileMode.Open))
                 {
                     ip.FeedData(fs);

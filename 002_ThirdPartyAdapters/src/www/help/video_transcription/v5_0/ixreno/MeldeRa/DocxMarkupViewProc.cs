@@ -42,6 +42,8 @@ namespace MeldeRa
                 m_curPos.Reset();
                 m_mkrRepository.UpdateMarkerPos(m_curPos);
                 m_bAtField = false;
+                _footnoteIds = null;
+                _endnoteIds = null;
             }
             catch (Exception ex)
             {
@@ -57,11 +59,12 @@ namespace MeldeRa
             byte[] bytesInFile = null;
             try
             {
-                FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                long length = fs.Length;
-                bytesInFile = new byte[length];
-                fs.Read(bytesInFile, 0, (int)length);
-                fs.Close();
+                using (FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    long length = fs.Length;
+                    bytesInFile = new byte[length];
+                    fs.Read(bytesInFile, 0, (int)length);
+                }
                 m_stream = new MemoryStream();
                 m_stream.Write(bytesInFile, 0, bytesInFile.Length);
                 m_doc = WordprocessingDocument.Open(m_stream, true);
@@ -73,6 +76,8 @@ namespace MeldeRa
                 m_delEndMkr.SetPosToEnd();
                 m_mkrRepository.Sort();
                 m_bAtField = false;
+                _footnoteIds = null;
+                _endnoteIds = null;
                 m_error = "";
             }
             catch (Exception ex)
@@ -138,9 +143,8 @@ namespace MeldeRa
             m_doc.Package.Flush();
             if (m_stream != null)
             {
-                FileStream fs = new FileStream(fileName, FileMode.Create);
-                m_stream.WriteTo(fs);
-                fs.Close();
+                using (FileStream fs = new FileStream(fileName, FileMode.Create))
+                    m_stream.WriteTo(fs);
             }
             return true;
         }
@@ -169,6 +173,7 @@ namespace MeldeRa
             catch (Exception ex)
             {
                 m_error = ex.Message;
+                return null;
             }
             return stream;
         }
