@@ -46,4 +46,35 @@ public class FormattedTextTests
             Assert.Equal("end text", main.EndnotesPart.Endnotes.Elements<Endnote>().Single(f => f.Id == endId).InnerText);
         }
     }
+
+    [Fact]
+    public void StartsANewRunWhenTheFormatChangesAndKeepsNotesOverFlushes()
+    {
+        DocxFormProc proc = new DocxFormProc();
+        Assert.True(proc.Open(Docs.Write("Before «F» after")));
+        Assert.True(proc.GetNextField() && proc.DeleteField());
+        Assert.True(proc.BeginRun() && proc.Insert("plain") && proc.BeginBold() && proc.Insert("bold") && proc.EndRun());
+        int fn;
+        foreach (string text in new[] { "one", "two" })
+        {
+            Assert.True(proc.BeginRun());
+            Assert.True(proc.BeginFootnoteRef(false, out fn) && proc.Insert("*") && proc.EndFootnoteRef());
+            Assert.True(proc.BeginFootnote(false, fn) && proc.Insert(text) && proc.EndFootnote() && proc.EndRun());
+            proc.Flush();
+        }
+        string output = Docs.TempPath();
+        Assert.True(proc.SaveAs(output), proc.GetError());
+        using (WordprocessingDocument doc = WordprocessingDocument.Open(output, false))
+        {
+            Run[] runs = doc.MainDocumentPart.Document.Body.Descendants<Run>().ToArray();
+            Assert.Null(runs.Single(r => r.InnerText == "plain").RunProperties.Bold);
+            Assert.NotNull(runs.Single(r => r.InnerText == "bold").RunProperties.Bold);
+            Assert.Equal(new[] { "one", "two" }, doc.MainDocumentPart.FootnotesPart.Footnotes.Elements<Footnote>().Select(f => f.InnerText));
+        }
+
+        // text inserted before any run is begun stands in a plain run
+        DocxTextBuilder builder = new DocxMarkupViewProc().CreateTextBuilder();
+        Assert.True(builder.Insert("bare"));
+        Assert.Equal("bare", builder.GetParagraphs().Single().InnerText);
+    }
 }

@@ -144,4 +144,46 @@ public class InsertFileTests
         Assert.Equal("Start", Docs.Paras(output)[0]);
         Assert.Equal(2, Docs.Paras(output).Count(p => p == "inserted"));
     }
+
+    [Fact]
+    public void MergesAHeaderWithItsImageOnceBesideAListWithoutAnNsid()
+    {
+        string source = Docs.Write(new OpenXmlElement[] { Docs.P("inserted"), new SectionProperties() }, main =>
+        {
+            HeaderPart header = main.AddNewPart<HeaderPart>();
+            header.Header = new Header(Docs.P("head"));
+            header.AddImagePart(ImagePartType.Png).FeedData(new MemoryStream(new byte[] { 0x89, 0x50, 0x4E, 0x47 }));
+            main.Document.Body.GetFirstChild<SectionProperties>().Append(new HeaderReference { Id = main.GetIdOfPart(header), Type = HeaderFooterValues.Default });
+            // a style in both style parts, and one in the effects part linked to a style that is not there
+            main.StyleDefinitionsPart.Styles.Append(new Style(new StyleName { Val = "Both" }) { StyleId = "Both", Type = StyleValues.Paragraph });
+            main.AddNewPart<StylesWithEffectsPart>().Styles = new Styles(
+                new Style(new StyleName { Val = "Both" }) { StyleId = "Both", Type = StyleValues.Paragraph },
+                new Style(new StyleName { Val = "Linked" }, new LinkedStyle { Val = "Missing" }) { StyleId = "Linked", Type = StyleValues.Paragraph });
+        });
+        string target = Docs.Write(new OpenXmlElement[] { Docs.P("A «F» B"), new SectionProperties() }, main =>
+        {
+            main.AddNewPart<StylesWithEffectsPart>().Styles = new Styles();
+            // a list without an nsid
+            main.AddNewPart<NumberingDefinitionsPart>().Numbering = new Numbering(
+                new AbstractNum(new Level { LevelIndex = 0 }) { AbstractNumberId = 0 },
+                new NumberingInstance(new AbstractNumId { Val = 0 }) { NumberID = 1 });
+        });
+        DocxFormProc proc = OpenAtField(target);
+        DocxFormProcMkr mkr = proc.AllocMarker();
+        proc.GetPos(mkr);
+        DocxFormProc inserted = new DocxFormProc();
+        Assert.True(inserted.Open(source));
+        Assert.True(proc.InsertFormProc(mkr, inserted, DocxFormProc.InsertOptions.KeepHeader), proc.GetError());
+        Assert.False(proc.AppendFile("/nonexistent.docx", DocxFormProc.InsertOptions.None));
+        string output = Docs.TempPath();
+        Assert.True(proc.SaveAs(output), proc.GetError());
+        using (WordprocessingDocument doc = WordprocessingDocument.Open(output, false))
+        {
+            Assert.Equal(1, doc.MainDocumentPart.HeaderParts.Single(h => h.Header.InnerText == "head").Parts.Count());
+            Assert.Single(doc.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements<AbstractNum>());
+            Style[] effects = doc.MainDocumentPart.StylesWithEffectsPart.Styles.Elements<Style>().ToArray();
+            Assert.Equal(new[] { "Both", "Linked" }, effects.Select(e => e.StyleId.Value));
+            Assert.Null(effects[1].LinkedStyle);
+        }
+    }
 }

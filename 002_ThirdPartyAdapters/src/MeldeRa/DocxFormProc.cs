@@ -171,7 +171,7 @@ namespace MeldeRa
 						UpdateStyleRefsInStyles(sNewId, sOldId, stylesToMerge);
 						UpdateStyleRefsInStyles(sNewId, sOldId, stylesWithEffectsToMerge);
 
-						UpdateStyleRefsInNumbering(sNewId, sOldId, src);
+						UpdateStyleRefsInNumbering(sNewId, sOldId);
 					}
 
 
@@ -389,9 +389,9 @@ namespace MeldeRa
 						}
 				}
 
-				void UpdateStyleRefsInNumbering(String sNewId, String sOldId, WordprocessingDocument src)
+				void UpdateStyleRefsInNumbering(String sNewId, String sOldId)
 				{
-						NumberingDefinitionsPart numPart = src.MainDocumentPart.NumberingDefinitionsPart;
+						NumberingDefinitionsPart numPart = m_doc.MainDocumentPart.NumberingDefinitionsPart;
 
 						if(numPart == null) return;
 
