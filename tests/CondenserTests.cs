@@ -71,4 +71,48 @@ public class CondenserTests
             Assert.Empty(doc.MainDocumentPart.WordprocessingCommentsPart.Comments.ChildElements);
         }
     }
+
+    [Fact]
+    public void ReportsEachFindUnderItsOwnNameAndCondensesEachSectionsHeader()
+    {
+        string path = Docs.Write(new OpenXmlElement[] { Docs.P("first"), Docs.P("second"), new SectionProperties() }, main =>
+        {
+            main.DeletePart(main.DocumentSettingsPart);
+            Body body = main.Document.Body;
+            foreach (string text in new[] { "first header", "second header" })
+            {
+                HeaderPart header = main.AddNewPart<HeaderPart>();
+                header.Header = new Header(new Paragraph(new ProofError { Type = ProofingErrorValues.SpellStart }, new Run(new Text(text))));
+                HeaderReference reference = new HeaderReference { Type = HeaderFooterValues.Default, Id = main.GetIdOfPart(header) };
+                if (text == "first header")
+                    body.GetFirstChild<Paragraph>().PrependChild(new ParagraphProperties(new SectionProperties(reference)));
+                else
+                    body.GetFirstChild<SectionProperties>().Append(reference);
+            }
+            body.Elements<Paragraph>().Last().RsidParagraphAddition = "00AB12CD";
+            body.Elements<Paragraph>().Last().Append(new Run(new CommentReference { Id = "0" }));
+            main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments(new Comment(Docs.P("c")) { Id = "0", Author = "a" });
+            main.AddNewPart<WebSettingsPart>().WebSettings = new WebSettings(new OptimizeForBrowser());
+            using (var writer = new System.IO.StreamWriter(((WordprocessingDocument)main.OpenXmlPackage).AddExtendedFilePropertiesPart().GetStream()))
+                writer.Write("<Properties xmlns=\"http://schemas.openxmlformats.org/officeDocument/2006/extended-properties\"><Company>C</Company></Properties>");
+        });
+        DocxCondenser condenser = new DocxCondenser();
+        Assert.True(condenser.Open(path, true), condenser.Error);
+        CondensableContent found;
+        condenser.AnalyzeDocument(new CondenserOptions { removeRsids = true, removeComments = true, removeHtmlInfo = true, removeCompany = true }, out found);
+        Assert.Equal(new CondensableContent { hasRsids = true, hasComments = true, hasHtmlCodes = true, hasDocProps = true }, found);
+
+        CondenserOptions headers = new CondenserOptions { removeUnusedHdrFtr = true, removeProofing = true };
+        condenser.AnalyzeDocument(headers, out found);
+        Assert.Equal(new CondensableContent { hasProofErrors = true }, found);
+        Assert.True(condenser.CondenseDocument(headers), condenser.Error);
+        string output = Docs.TempPath();
+        Assert.True(condenser.WriteTo(output), condenser.Error);
+        condenser.Close();
+        using (WordprocessingDocument doc = WordprocessingDocument.Open(output, false))
+        {
+            Assert.Equal(new[] { "first header", "second header" }, doc.MainDocumentPart.HeaderParts.Select(h => h.Header.InnerText).OrderBy(t => t));
+            Assert.All(doc.MainDocumentPart.HeaderParts, h => Assert.Empty(h.Header.Descendants<ProofError>()));
+        }
+    }
 }
