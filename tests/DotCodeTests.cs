@@ -26,7 +26,16 @@ public class DotCodeTests
     public void ProcessesDotCodesIntoFormattingTablesAndSymbols()
     {
         Paragraph sized = new Paragraph(new Run(new RunProperties(new FontSize { Val = "20" }), new Text("«Z»zoom«/Z» «L»link«/L»")));
-        string path = Docs.Write(new OpenXmlElement[] { Docs.P("x «B»bold«I»ital«U»under«C»caps«/C»«/U»«/I»«/B» y"), sized, Docs.P("«SYM»"), Docs.P("«TBL»"), Docs.P("end") });
+        Paragraph end = Docs.P("end");
+        end.Append(new Run(new CommentReference { Id = "0" }));
+        string path = Docs.Write(new OpenXmlElement[] { Docs.P("x «B»bold«I»ital«U»under«C»caps«/C»«/U»«/I»«/B» y"), sized, Docs.P("«SYM»"), Docs.P("«TBL»"), end }, main =>
+        {
+            main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments(new Comment(Docs.P("a comment")) { Id = "0", Author = "a" });
+            // a character style without the default attribute, then the default one, then the hyperlink style
+            main.StyleDefinitionsPart.Styles.Append(new Style(new StyleName { Val = "Emphasis" }) { StyleId = "Emphasis", Type = StyleValues.Character },
+                new Style(new StyleName { Val = "Default Paragraph Font" }) { StyleId = "DefaultParagraphFont", Type = StyleValues.Character, Default = true },
+                new Style(new StyleName { Val = "Hyperlink" }) { StyleId = "Hyperlink", Type = StyleValues.Character });
+        });
         DocxDotCodeFormProc proc = new DocxDotCodeFormProc(path);
         foreach (CharProp prop in new[] { CharProp.CP_BOLD, CharProp.CP_ITALICS, CharProp.CP_UNDERLINE, CharProp.CP_CAPS })
         {
@@ -54,6 +63,11 @@ public class DotCodeTests
         Assert.True(proc.BeginTable() && proc.BeginRow(new DocxDotCodeFormProc.DocxTblRowDef { ColCnt = 2 }));
         Assert.True(proc.BeginCell() && proc.Insert("c1") && proc.EndCell() && proc.BeginCell() && proc.Insert("c2") && proc.EndCell());
         Assert.True(proc.EndRow() && proc.EndTable());
+        string none;
+        BT boundary;
+        // the comment is read on the way
+        Assert.True(proc.GetNextField(out none, true, DD.AllDest, out boundary) && boundary == BT.DestStart);
+        Assert.True(proc.GetNextField(out none, true, DD.AllDest, out boundary) && boundary == BT.DestEnd);
         Assert.Null(Next(proc));
         Assert.True(proc.AppendDefaultBreak("after break"));
         Assert.True(proc.SetDocVar("V", "1"));
@@ -77,6 +91,7 @@ public class DotCodeTests
             Assert.Equal("60", RunOf(body, "zoom").RunProperties.FontSize.Val.Value);
             Hyperlink link = body.Descendants<Hyperlink>().Single();
             Assert.Equal("link", link.InnerText);
+            Assert.Single(doc.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>(), st => st.StyleName.Val == "Hyperlink");
             Assert.Equal("http://example.com/", doc.MainDocumentPart.HyperlinkRelationships.Single(r => r.Id == link.Id).Uri.ToString());
             Assert.Contains("‘“\u00A0¶’”§•–—…‘¶", string.Concat(body.Descendants<Text>().Select(t => t.Text)));
             Assert.Single(body.Descendants<NoBreakHyphen>());
