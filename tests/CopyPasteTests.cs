@@ -14,7 +14,9 @@ public class CopyPasteTests
             new CommentRangeStart { Id = "0" }, new Run(new Text("text")), new CommentRangeEnd { Id = "0" },
             new Run(new CommentReference { Id = "0" }), new Run(new Text("«End» here")));
         string path = Docs.Write(new OpenXmlElement[] { source, Docs.P("Paste «Here»."), Docs.Tbl(new[] { "«Row»", "x" }) },
-            main => main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments(new Comment(Docs.P("note")) { Id = "0", Author = "t" }));
+            // the comment's paragraph has an id, but the document no extended comments; a table follows it
+            main => main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments(
+                new Comment(new Paragraph(new Run(new Text("note"))) { ParagraphId = "1A2B3C4D" }, Docs.Tbl(new[] { "cell" })) { Id = "0", Author = "t" }));
         DocxFormProc proc = new DocxFormProc();
         Assert.True(proc.Open(path));
         DocxFormProcMkr start = proc.AllocMarker(), end = proc.AllocMarker();
@@ -36,7 +38,7 @@ public class CopyPasteTests
             string id = pasted.Descendants<CommentReference>().Single().Id;
             Assert.NotEqual("0", id);
             Assert.Equal(id, pasted.Descendants<CommentRangeStart>().Single().Id);
-            Assert.Equal("note", doc.MainDocumentPart.WordprocessingCommentsPart.Comments.Elements<Comment>().Single(c => c.Id == id).InnerText);
+            Assert.Equal("notecell", doc.MainDocumentPart.WordprocessingCommentsPart.Comments.Elements<Comment>().Single(c => c.Id == id).InnerText);
             Assert.Equal(2, doc.MainDocumentPart.Document.Body.Descendants<TableRow>().Count());
         }
     }
