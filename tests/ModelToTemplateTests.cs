@@ -21,6 +21,13 @@ public unsafe class ModelToTemplateTests
         Assert.True(proc.Open(path, false));
         Assert.True(proc.Read());
         Assert.Equal("{name=value}ab↵c¶d¶e[cell 0,0]f[cell 0,1][row 0]g[cell 1,0]h[cell 1,1][row 1]i¶", maker->GetText());
+
+        // a document without settings has no variables to read
+        maker = (IMarkupToHDTplMkr*)NativeHost.Alloc(8);
+        proc = new DocxModelToHdTplFormProc(new part::CMarkupToHdTplParserWrapper(maker));
+        Assert.True(proc.Open(Docs.Write(new OpenXmlElement[] { Docs.P("x") }, main => main.DeletePart(main.DocumentSettingsPart)), false));
+        Assert.True(proc.Read());
+        Assert.Equal("x¶", maker->GetText());
     }
 
     // Plays the host's maker calling back into the processor through its wrapper while the model is read.
@@ -55,7 +62,9 @@ public unsafe class ModelToTemplateTests
     [Fact]
     public void EditsTheModelWhileItIsRead()
     {
-        string path = Docs.Write("abc", "def", "ghi", "jkl");
+        // a bookmark starts inside the deleted range and ends outside it
+        string path = Docs.Write(new OpenXmlElement[] { Docs.P("abc"), new Paragraph(new Run(new Text("de")), new BookmarkStart { Id = "1", Name = "kept" }, new Run(new Text("f"))),
+            new Paragraph(new BookmarkEnd { Id = "1" }, new Run(new Text("ghi"))), Docs.P("jkl") });
         EditingMaker maker = new EditingMaker();
         maker.Proc = new DocxModelToHdTplFormProc(maker);
         maker.Wrapper = (CDocxModelToHdTplFormProc*)NativeHost.Alloc(8);
@@ -71,5 +80,7 @@ public unsafe class ModelToTemplateTests
         string output = Docs.TempPath();
         Assert.True(maker.Proc.WriteTo(output));
         Assert.Equal(new[] { "aXbc", "d", "g" }, Docs.Paras(output));
+        using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(output, false))
+            Assert.Equal("kept", System.Linq.Enumerable.Single(doc.MainDocumentPart.Document.Descendants<BookmarkStart>()).Name.Value);
     }
 }
