@@ -25,6 +25,8 @@ public class CopyPasteTests
         proc.GetPos(start);
         Assert.True(proc.GetNextField());
         proc.GetPos(end);
+        Assert.False(proc.Copy(end, start)); // the end before the start: nothing to copy, and no failure
+        Assert.Equal("", proc.GetError() ?? "");
         Assert.True(proc.Copy(start, end));
         Assert.True(proc.GetNextField() && proc.DeleteField() && proc.Paste());
         Assert.True(proc.GetNextField() && proc.CopyTableRow() && proc.PasteTableRow());
