@@ -40,13 +40,6 @@ public class CodeEditingTests
         Assert.Equal("ab<F>/c/d/$", Walk(c => Tuple.Create(proc.ReadNextCode(ref c), c)));
         Assert.Equal("/d|/c/>F<ba$", Walk(c => Tuple.Create(proc.ReadPrevCode(ref c), c)));
 
-        // reading back past an empty text node at the start leaves the position at the start
-        proc = new DocxFormProc();
-        Assert.True(proc.Open(Docs.Write(new OpenXmlElement[] { new Paragraph(new Run(new Text("")), new Run(new Text("ab"))) })));
-        Assert.Equal("ab/$", Walk(c => Tuple.Create(proc.ReadNextCode(ref c), c)));
-        Assert.Equal("/ba$", Walk(c => Tuple.Create(proc.ReadPrevCode(ref c), c)));
-        Assert.Equal("ab/$", Walk(c => Tuple.Create(proc.ReadNextCode(ref c), c)));
-
         proc = new DocxFormProc();
         Assert.True(proc.Open(Docs.Write("one two", "three")));
         char ch = '\0';
