@@ -352,9 +352,12 @@ namespace MeldeRa
 				newPart = dstParentPart.AddPart<OpenXmlPart>(origPart, sNewId);
 			}
 			// Across packages MergePartChildren copies the child parts
-			foreach (IdPartPair childpair in origPart.OpenXmlPackage == dstParentPart.OpenXmlPackage ? origPart.Parts : new IdPartPair[0])
+			if (origPart.OpenXmlPackage == dstParentPart.OpenXmlPackage)
 			{
-				this.CreateDuplicatePart(childpair.OpenXmlPart, newPart, childpair.RelationshipId);
+				foreach (IdPartPair childpair in origPart.Parts)
+				{
+					this.CreateDuplicatePart(childpair.OpenXmlPart, newPart, childpair.RelationshipId);
+				}
 			}
 			return newPart;
 
