@@ -1,702 +1,909 @@
 using System;
+using System.Linq;
+using System.Xml.Linq;
 using System.Collections.Generic;
-using System.Xml.Schema;
-using System.IO.Packaging;
-
+using System.Collections;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
-using Dra = DocumentFormat.OpenXml.Drawing;
-using Pic = DocumentFormat.OpenXml.Drawing.Pictures;
-using Wp = DocumentFormat.OpenXml.Drawing.Wordprocessing;
-using W = DocumentFormat.OpenXml.Wordprocessing;
-using CustProps = DocumentFormat.OpenXml.CustomProperties;
+using DocumentFormat.OpenXml.Wordprocessing;
+using DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using D = DocumentFormat.OpenXml.Drawing;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using C = DocumentFormat.OpenXml.Drawing.Charts;
+using A = DocumentFormat.OpenXml.Drawing;
+using DP = DocumentFormat.OpenXml.Office2010.Drawing;
 
 namespace MeldeRa
 {
-	public partial class DocxFormProc : DocxBaseFormProc, INotesBroker
-	{
-		#region Child Methods
-		private void MergeChildParts(DocxFormProc srcProc, OpenXmlPart dstPart)
-		{
-			// Change the rIDs of all the child parts of the source part and add them to the destination part
-			var srcDoc = srcProc.m_doc;
-			var mainPart = srcDoc.MainDocumentPart;
-
-			//-----------------------------------------------------------
-			// Check if there are any unused fonts in the first table
-			MergeFontTables(mainPart.FontTablePart);
-			var mergeMaps = new MergeMaps();
-			//-----------------------------------------------------------
-			// Check if there are any styles in the first table that are unused in the doc
-			Dictionary<string, StyleMerge> styles, stylesWithEffects;
-			GetStylesToMerge(srcDoc, out styles, out stylesWithEffects);
-
-			//------------------------------------------------------------
-			// Check if there are any numbering definitions in the first table
-			MergeNumbering(srcProc, styles, stylesWithEffects, mergeMaps);
-
-			//-------------------------------------------------------
-			// Check for any footnotes and update the ids
-			MergeNotes(srcProc, mergeMaps);
-
-			//-------------------------------------------------------
-			// Check for any comments and update the ids
-			MergeComments(srcProc, mergeMaps);
-
-			//-------------------------------------------------------
-			// Check for any custom XML and add to the dest file
-			MergeCustomXml(srcProc.m_doc.MainDocumentPart);
-
-			//-------------------------------------------------------
-			// Merge the character and paragraph styles
-			var dstStyles = m_doc.MainDocumentPart.StyleDefinitionsPart.Styles;
-			if (styles.Count > 0 && dstStyles != null)
-			{
-				foreach (var pair in styles)
-				{
-					dstStyles.AppendChild(pair.Value.Style);
-				}
-			}
-			m_file.AddPartToSave(m_doc.MainDocumentPart.StyleDefinitionsPart);
-
-			//-------------------------------------------------------
-			
-			if (stylesWithEffects.Count > 0)
-			{
-				var part = m_doc.MainDocumentPart.StylesWithEffectsPart;
-				if (part == null)
-					part = m_doc.MainDocumentPart.AddNewPart<StylesWithEffectsPart>();
-
-				if (part.Styles == null)
-					part.Styles = new W.Styles();
-
-				dstStyles = m_doc.MainDocumentPart.StylesWithEffectsPart.Styles;
-				if (dstStyles != null)
-				{
-					foreach (var pair in stylesWithEffects)
-					{
-						dstStyles.AppendChild(pair.Value.Style);
-					}
-				}
-				m_file.AddPartToSave(part);
-			}
-
-			//-------------------------------------------------------
-			var partMap = new Dictionary<string, string>();
-			MergePartChildren(mainPart, dstPart, mergeMaps, partMap);
-			if (dstPart is MainDocumentPart)
-			{
-				var part = (MainDocumentPart)dstPart;
-				if (mainPart.WordprocessingCommentsPart != null)
-					MergePartChildren(mainPart.WordprocessingCommentsPart, GetValidCommentsPart(part), mergeMaps, partMap);
-				if (mainPart.WordprocessingCommentsExPart != null)
-					MergePartChildren(mainPart.WordprocessingCommentsExPart, GetValidCommentsExPart(part), mergeMaps, partMap);
-			}
-
-			// Fix the rIds in the text
-			UpdateRefsInText(mainPart, mergeMaps, partMap);
-		}
-
-		private void MergeNotes(DocxFormProc srcProc, MergeMaps mergeMaps)
-		{
-			if (srcProc.m_endnotes != null)
-			{
-				if (m_doc.MainDocumentPart.EndnotesPart == null)
-				{
-					var part = m_doc.MainDocumentPart.AddNewPart<EndnotesPart>();
-					part.Endnotes = new W.Endnotes();
-				}
-
-				if (m_endnotes == null)
-					m_endnotes = new Dictionary<long, W.Endnote>();
-
-				var nodes = new List<W.Endnote>();
-				foreach (var pair in srcProc.m_endnotes)
-				{
-					var id = GetUniqueEndnoteId(m_endnotes, pair.Key);
-					var node = (W.Endnote)pair.Value.CloneNode(true);
-					if (id != pair.Key)
-					{
-						node.Id.Value = id;
-						mergeMaps.EndnoteMap.Add(pair.Key, id);
-					}
-
-					m_endnotes.Add(id, node);
-					nodes.Add(node);
-				}
-
-				// Fix the rIds in the notes
-				var partMap = new Dictionary<string, string>();
-				MergePartChildren(srcProc.Doc.MainDocumentPart.EndnotesPart, m_doc.MainDocumentPart.EndnotesPart, mergeMaps, partMap);
-
-				// Fix the note references
-				foreach (var node in nodes)
-				{
-					UpdateRefsInText(node, mergeMaps, partMap);
-				}
-			}
-
-			if (srcProc.m_footnotes != null)
-			{
-				if (m_doc.MainDocumentPart.FootnotesPart == null)
-				{
-					var part = m_doc.MainDocumentPart.AddNewPart<FootnotesPart>();
-					part.Footnotes = new W.Footnotes();
-				}
-
-				if (m_footnotes == null)
-					m_footnotes = new Dictionary<long, W.Footnote>();
-
-				var nodes = new List<W.Footnote>();
-				foreach (var pair in srcProc.m_footnotes)
-				{
-					var id = GetUniqueFootnoteId(m_footnotes, pair.Key);
-					var node = (W.Footnote)pair.Value.CloneNode(true);
-					if (id != pair.Key)
-					{
-						node.Id.Value = id;
-						mergeMaps.FootnoteMap.Add(pair.Key, id);
-					}
-
-					m_footnotes.Add(id, node);
-					nodes.Add(node);
-				}
-
-				// Fix the rIds in the notes
-				var partMap = new Dictionary<string, string>();
-				MergePartChildren(srcProc.Doc.MainDocumentPart.FootnotesPart, m_doc.MainDocumentPart.FootnotesPart, mergeMaps, partMap);
-
-				// Fix the note references
-				foreach (var node in nodes)
-				{
-					UpdateRefsInText(node, mergeMaps, partMap);
-				}
-			}
-		}
-
-		protected long GetUniqueEndnoteId(Dictionary<long, W.Endnote> notes, long suggestedId)
-		{
-			if (!notes.ContainsKey(suggestedId))
-				return suggestedId;
-
-			long id = suggestedId;
-			for (;;)
-			{
-				if (!notes.ContainsKey(id))
-					return id;
-
-				++id;
-			}
-
-		}
-
-		protected long GetUniqueFootnoteId(Dictionary<long, W.Footnote> notes, long suggestedId)
-		{
-			if (!notes.ContainsKey(suggestedId))
-				return suggestedId;
-
-			long id = suggestedId;
-			for (;;)
-			{
-				if (!notes.ContainsKey(id))
-					return id;
-
-				++id;
-			}
-		}
-
-		
-		private bool IsParsedPartType(OpenXmlPart part)
-		{
-			return false;
-		}
-
-		private void MergePartChildren(OpenXmlPart srcParentPart, OpenXmlPart dstParentPart, MergeMaps mergeMaps, 
-			Dictionary<string, string> partMap)
-		{
-			foreach (IdPartPair pair in srcParentPart.Parts)
-			{
-				if (!IsSpecialPart(pair.OpenXmlPart))
-				{
-					string newId = CreateNewChildPartRelId(dstParentPart, pair.RelationshipId);
-					var newChildPart = CreateDuplicatePart(pair.OpenXmlPart, dstParentPart, newId);
-					if (newChildPart != null)
-					{
-						string id = dstParentPart.GetIdOfPart(newChildPart);
-						partMap.Add(pair.RelationshipId, id);
-
-						// Keep going down the tree
-						var childPartMap = new Dictionary<string, string>();
-						MergePartChildren(pair.OpenXmlPart, newChildPart, mergeMaps, childPartMap);
-
-						// Fix the rIds in the part we are cloning
-						UpdateRefsInText(newChildPart, mergeMaps, childPartMap);
-					}
-				}
-			}
-
-			// Do something similar, if not identical, for hyperlinks
-			foreach (var pair in srcParentPart.HyperlinkRelationships)
-			{
-				string newId = CreateNewChildPartRelId(dstParentPart, pair.Id);
-				var rel = dstParentPart.AddHyperlinkRelationship(pair.Uri, pair.IsExternal, newId);
-				if (rel != null)
-				{
-					partMap.Add(pair.Id, rel.Id);
-				}
-			}
-			foreach (var pair in srcParentPart.ExternalRelationships)
-			{
-				string newId = CreateNewChildPartRelId(dstParentPart, pair.Id);
-				var rel = dstParentPart.AddExternalRelationship(pair.RelationshipType, pair.Uri, newId);
-				if (rel != null)
-				{
-					partMap.Add(pair.Id, rel.Id);
-				}
-			}
-		}
-		
-		private bool DuplicatePart(IdPartPair idPartPair, out IdPartPair newIdPartPair, 
-			OpenXmlPart dstParentPart)
-		{
-			newIdPartPair = null;
-			string newId = CreateNewChildPartRelId(dstParentPart, idPartPair.RelationshipId);
-			OpenXmlPart newChildPart = CreateDuplicatePart(idPartPair.OpenXmlPart, dstParentPart, newId);
-			if (newChildPart == null)
-				return false;
-			newIdPartPair = new IdPartPair(newId, newChildPart);
-			foreach (HyperlinkRelationship rel in idPartPair.OpenXmlPart.HyperlinkRelationships)
-			{
-				newIdPartPair.OpenXmlPart.AddHyperlinkRelationship(rel.Uri, rel.IsExternal, rel.Id);
-			}
-			foreach (ExternalRelationship ExternalRel in idPartPair.OpenXmlPart.ExternalRelationships)
-			{
-				newIdPartPair.OpenXmlPart.AddExternalRelationship(ExternalRel.RelationshipType, ExternalRel.Uri, ExternalRel.Id);
-			}
-			return true;
-
-		} // End DuplicatePart method
-
-		private OpenXmlPart CreateDuplicatePart(OpenXmlPart origPart, OpenXmlPart dstParentPart, string sNewId)
-		{
-			// Currently, this algorithm special-cases EndnotesPart, FooterPart, FootnotesPart, HeaderPart, WordprocessingCommentsPart
-
-			OpenXmlPart newPart = null;
-			bool bStandardPart = false;
-
-			if (origPart is EndnotesPart)
-			{
-				var part = dstParentPart.AddNewPart<EndnotesPart>(sNewId);
-				part.Endnotes = new W.Endnotes();
-
-				newPart = part;
-				bStandardPart = true;
-			}
-			else if (origPart is FooterPart)
-			{
-				var part = dstParentPart.AddNewPart<FooterPart>(sNewId);
-				part.Footer = new W.Footer();
-
-				newPart = part;
-				bStandardPart = true;
-			}
-			else if (origPart is FootnotesPart)
-			{
-				var part = dstParentPart.AddNewPart<FootnotesPart>(sNewId);
-				part.Footnotes = new W.Footnotes();
-
-				newPart = part;
-				bStandardPart = true;
-			}
-			else if (origPart is HeaderPart)
-			{
-				var part = dstParentPart.AddNewPart<HeaderPart>(sNewId);
-				part.Header = new W.Header();
-
-				newPart = part;
-				bStandardPart = true;
-			}
-			else if (origPart is WordprocessingCommentsPart)
-			{
-				var part = dstParentPart.AddNewPart<WordprocessingCommentsPart>(sNewId);
-				part.Comments = new W.Comments();
-
-				newPart = part;
-				bStandardPart = true;
-			}
-		
-			if (newPart != null)
-			{
-				// Special part - we can just copy the attributes and child elements
-				if (bStandardPart)
-				{
-					foreach (KeyValuePair<string, string> ns in origPart.RootElement.NamespaceDeclarations)
-					{
-						newPart.RootElement.AddNamespaceDeclaration(ns.Key, ns.Value);
-					}
-
-					foreach (OpenXmlElement child in origPart.RootElement.ChildElements)
-					{
-						var newChild = child.CloneNode(true);
-						newPart.RootElement.AppendChild(newChild);
-					}
-				}
-				else
-				{
-					// Default part - which may have child parts - just copy the data
-					newPart.FeedData(origPart.GetStream());
-				}
-			}
-			else
-			{
-				newPart = dstParentPart.AddPart<OpenXmlPart>(origPart, sNewId);
-			}
-			// Across packages MergePartChildren copies the child parts
-			if (origPart.OpenXmlPackage == dstParentPart.OpenXmlPackage)
-			{
-				foreach (IdPartPair childpair in origPart.Parts)
-				{
-					this.CreateDuplicatePart(childpair.OpenXmlPart, newPart, childpair.RelationshipId);
-				}
-			}
-			return newPart;
-
-		} // End CreateDuplicatePart method
-		
-		private bool PartHasChildPart(OpenXmlPart parent, string childId)
-		{
-			foreach (IdPartPair pair in parent.Parts)
-			{
-				if (pair.RelationshipId == childId)
-					return true;
-			}
-			// Do the same test for hyperlink relationships
-			foreach (var pair in parent.HyperlinkRelationships)
-			{
-				if (pair.Id == childId)
-					return true;
-			}
-			foreach (var pair in parent.ExternalRelationships)
-			{
-				if (pair.Id == childId)
-					return true;
-			}
-			return false;
-
-		} // End PartHasChildPart method
-
-		private string CreateNewChildPartRelId(OpenXmlPart parentPart, string sSuggestedChildId)
-		{
-			string sNewChildId = sSuggestedChildId;
-
-			if (this.PartHasChildPart(parentPart, sNewChildId))
-			{
-				// Keep adding a different number until we succeed
-				int iSuggestedChildId = 1;
-				sNewChildId = "rId" + iSuggestedChildId.ToString();
-				while (this.PartHasChildPart(parentPart, sNewChildId))
-				{
-					iSuggestedChildId++;
-					sNewChildId = "rId" + iSuggestedChildId.ToString();
-				}
-			}
-			return sNewChildId;
-		} // End CreateNewChildPartRelId method
-
-		private void UpdateRefsInText(OpenXmlPart part, MergeMaps mergeMaps, Dictionary<string, string> partMap)
-		{
-			var root = part.RootElement;
-			if (root != null)
-				UpdateRefsInText(root, mergeMaps, partMap);
-		}
-
-		private void UpdateRefsInText(OpenXmlElement root, MergeMaps mergeMaps, Dictionary<string, string> partMap)
-		{
-			UpdateRefsInNode(root, mergeMaps, partMap);
-
-			for (var child = root.FirstChild; child != null; child = child.NextSibling())
-			{
-				UpdateRefsInText(child, mergeMaps, partMap);
-			}
-		}
-
-		// Point one node of a merged tree at the merged parts, numbering, comments, notes and bookmarks.
-		private void UpdateRefsInNode(OpenXmlElement node, MergeMaps mergeMaps, Dictionary<string, string> partMap)
-		{
-			foreach (OpenXmlAttribute attr in node.GetAttributes())
-			{
-				string newId;
-				if (attr.NamespaceUri == "http://schemas.openxmlformats.org/officeDocument/2006/relationships"
-					&& partMap.TryGetValue(attr.Value, out newId))
-					node.SetAttribute(new OpenXmlAttribute(attr.Prefix, attr.LocalName, attr.NamespaceUri, newId));
-			}
-
-			string newRef;
-			long newNoteId;
-			if (node is W.Document)
-				UpdateNumIdRefs(mergeMaps.NumMap, (WordprocessingDocument)((W.Document)node).MainDocumentPart.OpenXmlPackage);
-			else if ((node is W.CommentReference || node is W.CommentRangeStart || node is W.CommentRangeEnd)
-				&& mergeMaps.CommentMap.TryGetValue(GetCmtID(node), out newRef))
-				SetCmtID(node, newRef);
-			else if (node is W.FootnoteReference && mergeMaps.FootnoteMap.TryGetValue(((W.FootnoteReference)node).Id.Value, out newNoteId))
-				((W.FootnoteReference)node).Id.Value = newNoteId;
-			else if (node is W.EndnoteReference && mergeMaps.EndnoteMap.TryGetValue(((W.EndnoteReference)node).Id.Value, out newNoteId))
-				((W.EndnoteReference)node).Id.Value = newNoteId;
-			else if (node is W.BookmarkStart && mergeMaps.BookmarkMap.TryGetValue(((W.BookmarkStart)node).Id.Value, out newRef))
-				((W.BookmarkStart)node).Id.Value = newRef;
-			else if (node is W.BookmarkEnd && mergeMaps.BookmarkMap.TryGetValue(((W.BookmarkEnd)node).Id.Value, out newRef))
-				((W.BookmarkEnd)node).Id.Value = newRef;
-		}
-
-		private string CalcNewBookmarkId()
-		{
-			string id;
-			int bkmkId = m_lastGenBkmkId;
-			for (;;)
-			{
-				id = bkmkId.ToString();
-				if (!m_bookmarkIds.ContainsKey(id))
-				{
-					m_lastGenBkmkId = bkmkId;
-					break;
-				}
-				++bkmkId;
-			}
-			return id;
-		}
-
-		#endregion
-
-		#region Insertion (Paste) Methods
-		private bool AtDocTextEnd(DocxFormProcMkr pos)
-		{
-			var txtMkr = pos.TopLevel as TextMkrLevel;
-
-			//-----------------------------------------------------
-			// See if we're at the end of a node that contains text
-			//
-			if (txtMkr.Node is W.Text)
-			{
-				var wT = (W.Text)txtMkr.Node;
-				int len = wT.Text.Length;
-				if (txtMkr.TxtOffset < len)
-					return false;
-			}
-
-			//-----------------------------------------------
-			// If we aren't directly in a text node or are at the end of the text,
-			// we need to check for text nodes after the cursor level
-
-			for (var node = pos.TopLevel.Node; node != null && !(node is W.Body); node = node.Parent)
-			{
-				if (NextSiblingsContainText(node))
-					return false;
-			}
-			return true;
-		}
-
-		private bool NextSiblingsContainText(OpenXmlElement root)
-		{
-			for (var node = root.NextSibling(); node != null; node = node.NextSibling())
-			{
-				if (TreeContainsText(node))
-					return true;
-			}
-			return false;
-		}
-		
-		private bool TreeContainsText(OpenXmlElement root)
-		{
-			if (root is W.Text)
-			{
-				var prgTxt = (W.Text)root;
-				return prgTxt.Text.Length > 0;
-			}
-
-			if (root is W.Paragraph)
-				return true;
-
-			for (var node = root.FirstChild; node != null; node = node.NextSibling())
-			{
-				if (TreeContainsText(node))
-					return true;
-			}
-			return false;
-
-		}
-		
-		private bool AtEndPara(DocxFormProcMkr pos)
-		{
-			// Unless we're at the end of the paragraph, there won't
-			// be an empty text node at the TextProcLevel and we'll
-			// just return false
-
-			var txtMkr = pos.TopLevel as TextMkrLevel;
-			var node = txtMkr.Node;
-			if (node == null)
-				return true;
-
-			if (node is W.Paragraph)
-			{
-				if (txtMkr.AtEnd)
-					return true;
-				return false;
-			}
-
-			if (!(node is W.Text))
-				return true;
-
-			if (txtMkr.TxtOffset < ((W.Text)node).Text.Length)
-				return false;
-
-			// At this point, we've verified that this is the last
-			// text node in this paragraph and it is empty.  Now we
-			// have to verify that no text comes after it - if there
-			// is more text in the paragraph, we return false
-
-			var paraNode = GetParaNode(node);
-			if (paraNode == null)
-				return true;
-
-			while (DocxBaseFormProc.FindDepthFirstNextNode(ref node, paraNode) && !(node is W.Paragraph))
-			{
-				// If this is a non-empty text node, return false
-				if (node is W.Text && ((W.Text)node).Text.Length > 0)
-					return false;
-			}
-			return true;
-		}
-
-		private void InsertParaContentBefore(W.Paragraph src, OpenXmlElement pos)
-		{
-			if (src == null)
-				return;
-			if (pos == null)
-				return;
-
-			// Find the paragraph node that contains the cursor position
-			var cursor = pos;
-			OpenXmlElement parent;
-			for (parent = cursor.Parent; parent != null && 
-				!parent.GetType().Equals(typeof(W.Paragraph)); parent = parent.Parent)
-			{
-				cursor = parent;
-			}
-			var child = src.FirstChild;
-			// Skip the paragraph properties
-			if (child != null && child.GetType().Equals(typeof(W.ParagraphProperties)))
-				child = child.NextSibling();
-
-			while (child != null)
-			{
-				var newChild = child.CloneNode(true);
-				cursor.InsertBeforeSelf(newChild);
-				child = child.NextSibling();
-			}
-		}
-		
-		private OpenXmlElement InsertParaContentAfter(W.Paragraph src, OpenXmlElement pos, DocxFormProc srcProc)
-		{
-			if (src == null)
-				return null;
-			if (pos == null)
-				return null;
-
-			OpenXmlElement cursor = null;
-
-			// Find the first paragraph
-			var parent = pos;
-			W.Paragraph firstPara = null;
-			for (; parent != null && !parent.GetType().Equals(typeof(W.Paragraph)); parent = parent.Parent)
-			{
-				cursor = parent;
-			}
-			if (parent != null)
-				firstPara = (W.Paragraph)parent;
-
-			// Keep track of the last element we insert
-			OpenXmlElement lastInsertedElement = null;
-
-			var child = src.FirstChild;
-			
-			// Skip the paragraph properties
-			if (child != null && child.GetType().Equals(typeof(W.ParagraphProperties)))
-				child = child.NextSibling();
-
-			while (child != null)
-			{
-				var newChild = child.CloneNode(true);
-				if (cursor != null)
-				{
-					cursor.InsertAfterSelf(newChild);
-				}
-				else
-					firstPara.AppendChild(newChild);
-
-				lastInsertedElement = newChild;
-				child = child.NextSibling();
-				cursor = newChild;
-			}
-
-			return lastInsertedElement;
-		}
-
-		private void SetParaProps(W.ParagraphProperties props, OpenXmlElement pos)
-		{
-			// Find the first paragraph
-			var parent = pos;
-			for (; parent != null && !(parent.GetType().Equals(typeof(W.Paragraph))); parent = parent.Parent)
-			{
-			}
-
-			if (parent == null)
-				return;
-
-			var para = parent as W.Paragraph;
-			if (props != null)
-				para.ParagraphProperties = ((DocumentFormat.OpenXml.OpenXmlElement)props).CloneNode(true) as W.ParagraphProperties;
-			else
-				para.ParagraphProperties = null;
-		}
-
-		private W.SectionProperties GetSectProps(OpenXmlElement pos)
-		{
-			if (pos == null)
-				return null;
-
-			for (var parent = pos; parent != null; parent = parent.Parent)
-			{
-				if (parent.Parent is W.Body)
-				{
-					for (var child = parent; child != null; child = child.NextSibling())
-					{
-						if (child is W.Paragraph)
-						{
-							var sectProps = GetParaSectProps((W.Paragraph)child);
-							if (sectProps != null)
-								return sectProps;
-						}
-						else if (child is W.SectionProperties)
-						{
-							return (W.SectionProperties)child;
-						}
-					}
-				}
-			}
-			return null;
-		}
-
-		private W.SectionProperties GetParaSectProps(W.Paragraph para)
-		{
-			if (para == null)
-				return null;
-
-			var props = para.ParagraphProperties;
-			if (props == null)
-				return null;
-
-			return props.SectionProperties;
-		}
-		#endregion
-	}
+    public partial class DocxFormProc : DocxBaseFormProc, INotesBroker
+    {
+        public DocxFormProc()
+        {
+            try
+            {
+                this.m_file = new DocxFile();
+
+                this.m_clipPad = new DocxClipPad();
+                m_chunkId = 0;
+                m_bHasEscapedFieldMkr = false;
+                this.m_nNextFontPartId = 0;
+                this.m_fontIdDict = null;
+
+                this.m_styleIdDict = null;
+
+                this.m_abstractNumIdDict = null;
+                this.m_abstractNumNsidDict = null;
+                this.m_abstractNumNameDict = null;
+
+                this.m_numIdDict = null;
+                this.m_bulletIdDict = null;
+                this.m_endnotes = null;
+                this.m_footnotes = null;
+                this.m_emptyHdrId = "";
+                this.m_emptyFtrId = "";
+
+                this.m_curBkmk = new BkmkInfo();
+
+                this.m_txtBldr = null;
+
+                m_lastFootnoteId = 0;
+
+                this.m_defRunProps = null;
+                this.m_lookedUpDefRunProps = false;
+
+                this.m_defParaProps = null;
+                this.m_lookedUpDefParaProps = false;
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        ~DocxFormProc()
+        {
+            try
+            {
+                if (this.m_doc != null)
+                    ((OpenXmlPackage)this.m_doc).Close();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        #region Open & Close
+
+        public bool Open(string sFileName)
+        {
+            try
+            {
+                if (sFileName.Length > 0)
+                {
+                    if (!this.m_file.Open(sFileName, true))
+                        throw new Exception(this.m_file.Error);
+                }
+                else
+                    this.m_file.New();
+
+                ProcessOpen();
+                Validate();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+                return false;
+            }
+            return true;
+        }
+
+        public bool OpenXml(string xml)
+        {
+            try
+            {
+                if (!this.m_file.OpenXml(xml, true))
+                    throw new Exception(this.m_file.Error);
+
+                ProcessOpen();
+                Validate();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+                return false;
+            }
+            return true;
+        }
+
+        private void ProcessOpen()
+        {
+            this.m_doc = this.m_file.Doc;
+
+            this.m_curPos = m_mkrRepository.CreateMarker(this.m_doc.MainDocumentPart);
+            this.m_curPos.Reset();
+
+            this.m_delStartMkr = m_mkrRepository.CreateMarker(this.m_doc.MainDocumentPart);
+            this.m_delEndMkr = m_mkrRepository.CreateMarker(this.m_doc.MainDocumentPart);
+            this.m_delStartMkr.SetPosToEnd();
+            this.m_delEndMkr.SetPosToEnd();
+            m_mkrRepository.Sort();
+
+            this.m_bAtField = false;
+            m_bHasEscapedFieldMkr = false;
+            this.m_error = "";
+
+            // drop any proofing state so that the document gets checked again
+            DocumentFormat.OpenXml.Wordprocessing.Settings settings = this.m_doc.MainDocumentPart.DocumentSettingsPart.Settings;
+            bool bRemoved = false;
+            OpenXmlElement elt = settings.FirstChild;
+            while (elt != null)
+            {
+                OpenXmlElement nextElt = elt.NextSibling();
+                if (elt is ProofState)
+                {
+                    elt.Remove();
+                    bRemoved = true;
+                }
+                elt = nextElt;
+            }
+            if (bRemoved)
+                this.m_file.AddPartToSave(this.m_doc.MainDocumentPart.DocumentSettingsPart);
+
+            ExtractNumberingLists();
+            ExtractIdsFromText();
+            ExtractNotes();
+            LoadComments(this);
+        }
+
+        public bool Unfold()
+        {
+            return true;
+        }
+
+        public void Close()
+        {
+            try
+            {
+                Reset();
+                if (this.m_doc != null)
+                {
+                    this.m_file.Close();
+                    this.m_doc = null;
+                    m_chunkId = 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        public void Flush()
+        {
+            try
+            {
+                if (this.m_doc != null)
+                {
+                    ReplaceMergedParts();
+                    ProcessLastDelPara();
+
+                    this.m_doc.MainDocumentPart.Document.Save();
+
+                    foreach (HeaderPart partHeader in this.m_doc.MainDocumentPart.HeaderParts)
+                    {
+                        SavePartDom(partHeader);
+                    }
+                    foreach (FooterPart partFooter in this.m_doc.MainDocumentPart.FooterParts)
+                    {
+                        SavePartDom(partFooter);
+                    }
+                    if (this.m_doc.MainDocumentPart.WordprocessingCommentsPart != null)
+                    {
+                        SavePartDom(this.m_doc.MainDocumentPart.WordprocessingCommentsPart);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        public void Reset()
+        {
+            try
+            {
+                this.m_bAtField = false;
+                if (this.m_curPos != null)
+                {
+                    this.m_curPos.Reset();
+                    m_mkrRepository.UpdateMarkerPos(this.m_curPos);
+                }
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        #endregion Open & Close
+
+        #region Navigation
+
+        public bool GetNextField()
+        {
+            try
+            {
+                Validate();
+                if (this.m_doc == null)
+                    return false;
+
+                if (m_inContiguousDelMode)
+                {
+                    if (!m_delEndMkr.AtEnd)
+                    {
+                        if (this.m_curPos.CompareTo(m_delEndMkr) < 0)
+                            this.m_curPos.Duplicate(m_delEndMkr);
+                    }
+                    else if (!m_delStartMkr.AtEnd && this.m_curPos.CompareTo(m_delStartMkr) < 0)
+                    {
+                        this.m_curPos.Duplicate(m_delStartMkr);
+                    }
+                }
+
+                this.m_bAtField = FindNextFieldEx(ref this.m_curPos, this.m_bAtField, null);
+                m_mkrRepository.UpdateMarkerPos(this.m_curPos);
+                Validate();
+                return this.m_bAtField;
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+                return false;
+            }
+        }
+
+        public void GetFileName(out string txt)
+        {
+            txt = "";
+            try
+            {
+                txt = this.m_file.FileName;
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        public void GetStartPos(DocxFormProcMkr mkr)
+        {
+            try
+            {
+                Validate();
+                mkr.Reset();
+                Validate();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        public void DuplicatePos(DocxFormProcMkr dst, DocxFormProcMkr src)
+        {
+            try
+            {
+                Validate();
+                dst.Duplicate(src);
+                m_mkrRepository.UpdateMarkerPos(dst);
+                Validate();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        public void GoToLastInsertPos(bool goPastEop)
+        {
+            try
+            {
+                Validate();
+                if (FindLastInsPos(this.m_curPos))
+                {
+                    m_mkrRepository.UpdateMarkerPos(this.m_curPos);
+                    if (goPastEop)
+                        InsertEop();
+                }
+                Validate();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        public bool GetNextFieldInCell()
+        {
+            try
+            {
+                Validate();
+                if (this.m_doc == null)
+                    return false;
+
+                // find the table cell that holds the current position
+                OpenXmlElement cell = this.m_curPos.TopLevel.Node;
+                while (cell != null && !(cell is TableCell))
+                {
+                    cell = cell.Parent;
+                }
+                if (cell == null)
+                    throw new Exception("An attempt was made to search a table cell that does not exist.");
+
+                this.m_bAtField = FindNextFieldEx(ref this.m_curPos, this.m_bAtField, cell);
+                m_mkrRepository.UpdateMarkerPos(this.m_curPos);
+                Validate();
+                return this.m_bAtField;
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+                return false;
+            }
+        }
+
+        #endregion Navigation
+
+        #region Appending Documents
+
+        public bool AppendFile(string fileName, InsertOptions options)
+        {
+            try
+            {
+                Validate();
+                if (FindLastInsPos(this.m_curPos))
+                {
+                    AppendParForAppendFile();
+                    ExcludeLastEop();
+                    m_mkrRepository.UpdateMarkerPos(this.m_curPos);
+                }
+
+                DocxFormProc childDoc = new DocxFormProc();
+                childDoc.Open(fileName);
+                try
+                {
+                    MergeChildDoc(childDoc, options, this.m_curPos);
+                }
+                finally
+                {
+                    childDoc.Close();
+                }
+                Validate();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+                return false;
+            }
+            return true;
+        }
+
+        public void AppendFiles(IEnumerable<string> fileNames, InsertOptions options)
+        {
+            try
+            {
+                Validate();
+                int nCount = fileNames.Count();
+                int nIndex = 0;
+
+                if (!FindLastInsPos(this.m_curPos))
+                    throw new Exception("Unable to locate the append location after \"" + this.m_file.FileName + "\".");
+
+                foreach (string fileName in fileNames)
+                {
+                    AppendParForAppendFile();
+                    ExcludeLastEop();
+                    m_mkrRepository.UpdateMarkerPos(this.m_curPos);
+
+                    DocxFormProc childDoc = new DocxFormProc();
+                    childDoc.Open(fileName);
+                    try
+                    {
+                        MergeChildDoc(childDoc, options, this.m_curPos);
+                    }
+                    finally
+                    {
+                        childDoc.Close();
+                    }
+
+                    if (nIndex < nCount - 1)
+                    {
+                        if (!FindLastInsPos(this.m_curPos))
+                            throw new Exception("Unable to locate the append location after inserting \"" + fileName + "\".");
+                        m_mkrRepository.UpdateMarkerPos(this.m_curPos);
+
+                        if (m_delLastEop)
+                        {
+                            m_delLastEop = false;
+                            if (InEmptyPara(this.m_curPos))
+                            {
+                                OpenXmlElement nextElt = this.m_curPos.TopLevel.Node.NextSibling();
+                                if (nextElt != null)
+                                    DeleteNode(this.m_curPos, nextElt);
+                            }
+                        }
+                    }
+                    nIndex++;
+                }
+                Validate();
+            }
+            catch (Exception ex)
+            {
+                this.m_error = ex.Message;
+            }
+        }
+
+        public void ExcludeLastEop()
+        {
+            m_delLastEop = true;
+        }
+
+        #endregion Appending Documents
+
+        #region Notes Support Related
+
+        protected void ExtractNotes()
+        {
+            EndnotesPart partENotes = this.m_doc.MainDocumentPart.EndnotesPart;
+            if (partENotes != null)
+            {
+                InitializeEndnotes();
+
+                foreach (Endnote elt in partENotes.Endnotes)
+                {
+                    m_endnotes.Add(elt.Id.Value, elt);
+                }
+            }
+
+            FootnotesPart partFNotes = this.m_doc.MainDocumentPart.FootnotesPart;
+            if (partFNotes != null)
+            {
+                InitializeFootnotes();
+
+                foreach (Footnote elt in partFNotes.Footnotes)
+                {
+                    m_footnotes.Add(elt.Id.Value, elt);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Normally called only as part of Flush() to write out the in-memory version of the
+        /// endnotes part to the ZIP file.
+        /// </summary>
+        protected void ReplaceEndnotes()
+        {
+            if (m_endnotes == null || m_endnotes.Count <= 0)
+            {
+                // no endnote to restore
+                return;
+            }
+
+            EndnotesPart partENotes = this.m_doc.MainDocumentPart.EndnotesPart;
+            if (partENotes == null)
+            {
+                // create notes part
+                string rId = CreateNewChildPartRelId(this.m_doc.MainDocumentPart, "rId1");
+                partENotes = this.m_doc.MainDocumentPart.AddNewPart<EndnotesPart>(rId);
+            }
+            Endnotes xnlENotes = partENotes.Endnotes;
+            if (xnlENotes == null)
+            {
+                xnlENotes = new Endnotes();
+                partENotes.Endnotes = xnlENotes;
+            }
+            else
+            {
+                // clear the endnote container so we can insert notes in whatever order
+                // we want regardless of what's in the text paragraphs.
+                xnlENotes.RemoveAllChildren();
+            }
+
+            #region Inline any newly created note content; i.e., place paragraphs in
+            // the note container element list.
+            if (m_txtBldr != null)
+            {
+                IEnumerable<DocxTextBuilder.NoteContent> lstEndnote = m_txtBldr.GetEndnoteList();
+                if (lstEndnote != null)
+                {
+                    foreach (DocxTextBuilder.NoteContent endnoteData in lstEndnote)
+                    {
+                        Endnote note; // container for endnote paragraphs
+                        if (m_endnotes.TryGetValue(endnoteData.Id, out note))
+                        {
+                            if (note != null)
+                            {
+                                foreach (Paragraph paraElt in endnoteData.ParaList)
+                                {
+                                    if (paraElt.Parent == null) // appended at an earlier flush
+                                        note.AppendChild<Paragraph>(paraElt);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            #endregion
+
+            #region Copy document endnotes into a new endnote container
+            foreach (var elt in m_endnotes)
+            {
+                xnlENotes.AppendChild<Endnote>(elt.Value);
+            }
+            #endregion Copy
+
+            if (this.m_doc.MainDocumentPart.EndnotesPart != null && this.m_doc.MainDocumentPart.EndnotesPart.Endnotes != null)
+            {
+                this.m_doc.MainDocumentPart.EndnotesPart.Endnotes.Save();
+            }
+
+        }
+
+        /// <summary>
+        /// Normally called only as part of Flush() to write out the in-memory version of the
+        /// footnotes part to the ZIP file.
+        /// </summary>
+        protected void ReplaceFootnotes()
+        {
+            if (m_footnotes == null || m_footnotes.Count <= 0)
+            {
+                // no footnote to restore
+                return;
+            }
+
+            FootnotesPart partFootnotes = this.m_doc.MainDocumentPart.FootnotesPart;
+            if (partFootnotes == null)
+            {
+                // create notes part
+                string rId = CreateNewChildPartRelId(this.m_doc.MainDocumentPart, "rId1");
+                partFootnotes = this.m_doc.MainDocumentPart.AddNewPart<FootnotesPart>(rId);
+            }
+            Footnotes xnlFootnotes = partFootnotes.Footnotes;
+            if (xnlFootnotes == null)
+            {
+                xnlFootnotes = new Footnotes();
+                partFootnotes.Footnotes = xnlFootnotes;
+            }
+            else
+            {
+                // clear the footnote container so we can insert notes in whatever order
+                // we want regardless of what's in the text paragraphs.
+                xnlFootnotes.RemoveAllChildren();
+            }
+
+            #region Inline any newly created note content; i.e., place paragraphs in
+            // the note container element list.
+            if (m_txtBldr != null)
+            {
+                IEnumerable<DocxTextBuilder.NoteContent> lstFootnote = m_txtBldr.GetFootnoteList();
+                if (lstFootnote != null)
+                {
+                    foreach (DocxTextBuilder.NoteContent footnoteData in lstFootnote)
+                    {
+                        Footnote note; // container for footnote paragraphs
+                        if (m_footnotes.TryGetValue(footnoteData.Id, out note))
+                        {
+                            if (note != null)
+                            {
+                                foreach (Paragraph paraElt in footnoteData.ParaList)
+                                {
+                                    if (paraElt.Parent == null) // appended at an earlier flush
+                                        note.AppendChild(paraElt);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            #endregion
+
+            #region Copy document footnotes into a new footnote container
+            foreach (var elt in m_footnotes)
+            {
+                xnlFootnotes.AppendChild<Footnote>(elt.Value);
+            }
+            #endregion Copy
+
+            if (this.m_doc.MainDocumentPart.FootnotesPart != null && this.m_doc.MainDocumentPart.FootnotesPart.Footnotes != null)
+            {
+                this.m_doc.MainDocumentPart.FootnotesPart.Footnotes.Save();
+            }
+
+        }
+
+        private void InitializeFootnotes()
+        {
+            if (m_footnotes == null)
+                m_footnotes = new Dictionary<long, Footnote>();
+        }
+
+        private void InitializeEndnotes()
+        {
+            if (m_endnotes == null)
+                m_endnotes = new Dictionary<long, Endnote>();
+        }
+
+        /// <summary>
+        /// Creates a new footnote and returns it to the caller right away.
+        /// </summary>
+        public bool CreateNewFootnote(out FootnoteEndnoteType newNote)
+        {
+            newNote = null; // the new footnote returned here
+
+            try
+            {
+                InitializeFootnotes();
+
+                int i = (int)GetUniqueFootnoteId(m_footnotes, m_lastFootnoteId);
+                m_lastFootnoteId = i;
+
+                Footnote newFootnote = new Footnote();
+                newFootnote.Id = i;
+
+                m_footnotes.Add(i, newFootnote);
+
+                newNote = newFootnote;
+            }
+            catch (System.Exception ex)
+            {
+                m_error = ex.Message;
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Creates a new endnote and returns it to the caller right away.
+        /// </summary>
+        public bool CreateNewEndnote(out FootnoteEndnoteType newNote)
+        {
+            newNote = null; // the new endnote returned here
+
+            try
+            {
+                InitializeEndnotes();
+
+                int i = (int)GetUniqueEndnoteId(m_endnotes, m_lastFootnoteId);
+                m_lastFootnoteId = i;
+
+                Endnote newEndnote = new Endnote();
+                newEndnote.Id = i;
+
+                m_endnotes.Add(i, newEndnote);
+
+                newNote = newEndnote;
+            }
+            catch (System.Exception ex)
+            {
+                m_error = ex.Message;
+                return false;
+            }
+
+            return true;
+        }
+
+        #endregion Notes Support Related
+
+        #region Private & Protected Methods
+
+        int m_nextCmtId = 1;
+
+        internal static DocumentFormat.OpenXml.Wordprocessing.Document CreateNewDocument()
+        {
+            DocumentFormat.OpenXml.Wordprocessing.Document document = new DocumentFormat.OpenXml.Wordprocessing.Document()
+            {
+                MCAttributes = new MarkupCompatibilityAttributes() { Ignorable = "w14 wp14" }
+            };
+            document.AddNamespaceDeclaration("wpc", "http://schemas.microsoft.com/office/word/2010/wordprocessingCanvas");
+            document.AddNamespaceDeclaration("mc", "http://schemas.openxmlformats.org/markup-compatibility/2006");
+            document.AddNamespaceDeclaration("o", "urn:schemas-microsoft-com:office:office");
+            document.AddNamespaceDeclaration("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
+            document.AddNamespaceDeclaration("m", "http://schemas.openxmlformats.org/officeDocument/2006/math");
+            document.AddNamespaceDeclaration("v", "urn:schemas-microsoft-com:vml");
+            document.AddNamespaceDeclaration("wp14", "http://schemas.microsoft.com/office/word/2010/wordprocessingDrawing");
+            document.AddNamespaceDeclaration("wp", "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing");
+            document.AddNamespaceDeclaration("w10", "urn:schemas-microsoft-com:office:word");
+            document.AddNamespaceDeclaration("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
+            document.AddNamespaceDeclaration("w14", "http://schemas.microsoft.com/office/word/2010/wordml");
+            document.AddNamespaceDeclaration("wpg", "http://schemas.microsoft.com/office/word/2010/wordprocessingGroup");
+            document.AddNamespaceDeclaration("wpi", "http://schemas.microsoft.com/office/word/2010/wordprocessingInk");
+            document.AddNamespaceDeclaration("wne", "http://schemas.microsoft.com/office/word/2006/wordml");
+            document.AddNamespaceDeclaration("wps", "http://schemas.microsoft.com/office/word/2010/wordprocessingShape");
+
+            Body body = new Body();
+            Paragraph para = new Paragraph();
+            Run run = new Run();
+            DocumentFormat.OpenXml.Wordprocessing.Text text = new DocumentFormat.OpenXml.Wordprocessing.Text();
+            SectionProperties sectProps = new SectionProperties();
+
+            document.Append(body);
+            body.Append(para);
+            body.Append(sectProps);
+            para.Append(run);
+            run.Append(text);
+
+            return document;
+        }
+
+        internal static DocumentFormat.OpenXml.Wordprocessing.Settings CreateDocSettings()
+        {
+            DocumentFormat.OpenXml.Wordprocessing.Settings settings = new DocumentFormat.OpenXml.Wordprocessing.Settings()
+            {
+                MCAttributes = new MarkupCompatibilityAttributes() { Ignorable = "w14" }
+            };
+            settings.AddNamespaceDeclaration("mc", "http://schemas.openxmlformats.org/markup-compatibility/2006");
+            settings.AddNamespaceDeclaration("o", "urn:schemas-microsoft-com:office:office");
+            settings.AddNamespaceDeclaration("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
+            settings.AddNamespaceDeclaration("m", "http://schemas.openxmlformats.org/officeDocument/2006/math");
+            settings.AddNamespaceDeclaration("v", "urn:schemas-microsoft-com:vml");
+            settings.AddNamespaceDeclaration("w10", "urn:schemas-microsoft-com:office:word");
+            settings.AddNamespaceDeclaration("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
+            settings.AddNamespaceDeclaration("w14", "http://schemas.microsoft.com/office/word/2010/wordml");
+            settings.AddNamespaceDeclaration("sl", "http://schemas.openxmlformats.org/schemaLibrary/2006/main");
+
+            Compatibility compat = new Compatibility();
+            CompatibilitySetting compatMode = new CompatibilitySetting()
+            {
+                Name = CompatSettingNameValues.CompatibilityMode,
+                Uri = "http://schemas.microsoft.com/office/word",
+                Val = "14"
+            };
+            CompatibilitySetting overrideTblStyle = new CompatibilitySetting()
+            {
+                Name = CompatSettingNameValues.OverrideTableStyleFontSizeAndJustification,
+                Uri = "http://schemas.microsoft.com/office/word",
+                Val = "1"
+            };
+            CompatibilitySetting openTypeFeatures = new CompatibilitySetting()
+            {
+                Name = CompatSettingNameValues.EnableOpenTypeFeatures,
+                Uri = "http://schemas.microsoft.com/office/word",
+                Val = "1"
+            };
+            CompatibilitySetting noFlipMirrorIndents = new CompatibilitySetting()
+            {
+                Name = CompatSettingNameValues.DoNotFlipMirrorIndents,
+                Uri = "http://schemas.microsoft.com/office/word",
+                Val = "1"
+            };
+
+            compat.Append(compatMode);
+            compat.Append(overrideTblStyle);
+            compat.Append(openTypeFeatures);
+            compat.Append(noFlipMirrorIndents);
+            settings.Append(compat);
+
+            return settings;
+        }
+
+        protected void ExtractIdsFromText()
+        {
+            m_bookmarkIds = new Dictionary<string, object>();
+            m_lastGenBkmkId = 0;
+
+            foreach (IdPartPair pair in this.m_doc.Parts)
+            {
+                ExtractIdsFromText(pair.OpenXmlPart);
+            }
+        }
+
+        protected void ExtractIdsFromText(OpenXmlPart part)
+        {
+            if (part.RootElement != null)
+                ExtractIdsFromText(part.RootElement);
+
+            foreach (IdPartPair pair in part.Parts)
+            {
+                ExtractIdsFromText(pair.OpenXmlPart);
+            }
+        }
+
+        protected void ExtractIdsFromText(OpenXmlElement root)
+        {
+            BookmarkStart bkmkStart = root as BookmarkStart;
+            if (bkmkStart != null)
+            {
+                if (bkmkStart.Id != null)
+                {
+                    string id = bkmkStart.Id.Value;
+                    if (!m_bookmarkIds.ContainsKey(id))
+                        m_bookmarkIds.Add(id, null);
+                }
+            }
+
+            for (OpenXmlElement child = root.FirstChild; child != null; child = child.NextSibling())
+            {
+                ExtractIdsFromText(child);
+            }
+        }
+
+        private void ReplaceMergedParts()
+        {
+            ReplaceNumberingLists();
+            ReplaceEndnotes();
+            ReplaceFootnotes();
+            ReplaceComments();
+        }
+
+        private void SavePartDom(OpenXmlPart part)
+        {
+            if (part != null && part.RootElement != null)
+                part.RootElement.Save();
+        }
+
+        private void AppendParForAppendFile()
+        {
+            Body body = GetBody();
+            if (body == null)
+                return;
+            if (!this.m_curPos.TopLevel.IsTextLevel())
+                return;
+
+            TextMkrLevel txtLevel = (TextMkrLevel)this.m_curPos.TopLevel;
+
+            OpenXmlElement lastElt = body.LastChild;
+            if (lastElt is SectionProperties)
+                lastElt = lastElt.PreviousSibling();
+
+            if (lastElt != null && lastElt.InnerText.Length == 0)
+            {
+                OpenXmlElement prevElt = lastElt.PreviousSibling();
+                while (IsCrossStructureNode(prevElt))
+                {
+                    prevElt = prevElt.PreviousSibling();
+                }
+                if (!(prevElt is Paragraph))
+                    return;
+            }
+
+            Paragraph newPara = new Paragraph();
+            if (lastElt != null)
+                lastElt.InsertAfterSelf(newPara);
+            else
+                body.InsertAt(newPara, 0);
+
+            txtLevel.Node = newPara;
+            txtLevel.SetTxtOffset(txtLevel.NodeTxtOffset + txtLevel.TxtOffset, 0, true);
+        }
+
+        private Body GetBody()
+        {
+            OpenXmlElement elt = this.m_curPos.TopLevel.Node;
+            OpenXmlElement parent = elt.Parent;
+            while (parent != null && !(elt is Body))
+            {
+                elt = parent;
+                parent = parent.Parent;
+            }
+            if (!(elt is Body) && elt.FirstChild is Body)
+                elt = elt.FirstChild;
+
+            return elt as Body;
+        }
+
+        private void LoadDrawingElementIds(OpenXmlElement srcRoot,
+                                            DocIDInfo dstInfo,
+                                            Dictionary<uint, OpenXmlElement> srcCNcPrIDs,
+                                            List<D.ConnectionType> drawingIdNodeRefs)
+        {
+            foreach (OpenXmlElement elt in srcRoot.Descendants())
+            {
+                AddUniqueNodeId(elt, dstInfo, srcCNcPrIDs, drawingIdNodeRefs);
+            }
+        }
+        #endregion
+    }
 }
