@@ -5,7 +5,7 @@ using System;
 
 internal enum __enative_startup_state { __uninitialized, __initializing, __initialized }
 
-namespace c
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {

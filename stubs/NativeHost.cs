@@ -38,16 +38,16 @@ internal struct CDocxModelToHdTplFormProc { }
 internal struct CDocxModelToHdTplFormProcMkr { }
 
 // gcroot<T> slots: each holds a GCHandle as an int.
-internal struct j { }
-internal struct k { }
-internal struct l { }
-internal struct m { }
-internal struct ba { }
-internal struct bg { }
-internal struct bs { }
-internal struct bt { }
-internal struct bu { }
-internal struct bz { }
+internal struct GcRootDocxFormProc { }
+internal struct GcRootDocxDotCodeFormProc { }
+internal struct GcRootDocxFormProcMkr { }
+internal struct GcRootDocxTblRowDef { }
+internal struct GcRootDocxFieldExtractor { }
+internal struct GcRootDocxTextBuilder { }
+internal struct GcRootDocxModelToHdTplFormProcMkr { }
+internal struct GcRootDocxModelToHdTplFormProc { }
+internal struct GcRootParserWrapper { }
+internal struct GcRootString { } // the module's LanguageSupport: its load error message
 
 internal enum FileType { Unknown }
 internal enum FORMPROC_SPECIFIC_TYPE { FPST_DOCX_DOC }
@@ -55,13 +55,13 @@ internal enum FORMPROC_SPECIFIC_TYPE { FPST_DOCX_DOC }
 namespace std
 {
     internal struct exception { }
-    internal struct i { }
+    internal struct wstring { }
     internal struct p { }
     internal struct q { }
-    internal struct bi { }
+    internal struct InsertLevelAllocator { }
     internal struct bj { }
-    internal struct bl { }
-    internal struct bm { }
+    internal struct InsertLevelPtrAllocator { }
+    internal struct ContainerProxyAllocator { }
     internal struct _Container_base12 { }
     internal struct _Container_proxy { }
     internal struct _Iterator_base12 { }

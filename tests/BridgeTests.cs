@@ -24,19 +24,19 @@ public unsafe class BridgeTests
         DocxMarkupViewProc view = new DocxMarkupViewProc();
         Assert.True(view.OpenFile(Docs.Write("«F»")));
         CDocxTextBuilder* c = (CDocxTextBuilder*)NativeHost.Alloc(8);
-        part::bg* slot = (part::bg*)((int)c + 4);
-        Bridge.ut(slot);
-        Bridge.uv(slot, view.CreateTextBuilder());
-        Bridge.tv(c);
+        part::GcRootDocxTextBuilder* slot = (part::GcRootDocxTextBuilder*)((int)c + 4);
+        Bridge.GcRootConstruct(slot);
+        Bridge.GcRootAssign(slot, view.CreateTextBuilder());
+        Bridge.Clear(c);
         int id;
         fixed (char* text = "styled", mark = "1", note = "note text")
         {
-            Assert.True(Bridge.ty(c) && Bridge.uc(c) && Bridge.ud(c) && Bridge.ue(c));
-            Assert.True(Bridge.uf(c, 255, 0, 0) && Bridge.ug(c, 0, 0, 255) && Bridge.tx(c, text));
-            Assert.True(Bridge.uk(c, false, &id) && Bridge.tx(c, mark) && Bridge.ul(c));
-            Assert.True(Bridge.uh(c, false, id) && Bridge.tx(c, note) && Bridge.ui(c) && Bridge.tz(c));
+            Assert.True(Bridge.BeginRun(c) && Bridge.BeginBold(c) && Bridge.BeginItalic(c) && Bridge.BeginSuper(c));
+            Assert.True(Bridge.BeginFgndColor(c, 255, 0, 0) && Bridge.BeginBgndColor(c, 0, 0, 255) && Bridge.Insert(c, text));
+            Assert.True(Bridge.BeginFootnoteRef(c, false, &id) && Bridge.Insert(c, mark) && Bridge.EndFootnoteRef(c));
+            Assert.True(Bridge.BeginFootnote(c, false, id) && Bridge.Insert(c, note) && Bridge.EndFootnote(c) && Bridge.EndRun(c));
         }
-        DocxTextBuilder builder = Bridge.tw(c);
+        DocxTextBuilder builder = Bridge.GetTextBuilder(c);
         Run run = builder.GetParagraphs().Single().Elements<Run>().First(r => r.InnerText == "styled");
         Assert.True(run.RunProperties.Bold != null && run.RunProperties.Italic != null && run.RunProperties.VerticalTextAlignment != null);
         Assert.Equal("FF0000", run.RunProperties.Color.Val.Value);
@@ -44,7 +44,7 @@ public unsafe class BridgeTests
         DocxTextBuilder.NoteContent content = builder.GetFootnoteList().Single();
         Assert.Equal(id, content.Id);
         Assert.Equal("note text", content.ParaList.Single().InnerText);
-        Bridge.uu(slot);
+        Bridge.GcRootDestruct(slot);
     }
 
     [Fact]
@@ -52,36 +52,36 @@ public unsafe class BridgeTests
     {
         string path = Docs.Write("ab «B»bold«/B»", "end");
         CDocxDotCmdFormProc* c = (CDocxDotCmdFormProc*)NativeHost.Alloc(48);
-        part::k* slot = (part::k*)((int)c + 40);
-        Bridge.nr(slot);
-        Bridge.nt(slot, new DocxDotCodeFormProc(path));
+        part::GcRootDocxDotCodeFormProc* slot = (part::GcRootDocxDotCodeFormProc*)((int)c + 40);
+        Bridge.GcRootConstruct(slot);
+        Bridge.GcRootAssign(slot, new DocxDotCodeFormProc(path));
         bool isChar;
         int ch;
-        Assert.True(Bridge.mg(c, &isChar, &ch, false) && isChar && ch == 'a');
-        Assert.True(Bridge.mh(c, &isChar, &ch) && ch == 'b');
+        Assert.True(Bridge.GetNextEntity(c, &isChar, &ch, false) && isChar && ch == 'a');
+        Assert.True(Bridge.GetCurEntity(c, &isChar, &ch) && ch == 'b');
         string output = Docs.TempPath();
         string field;
         DocxBaseFormProc.BoundaryType boundary;
         fixed (char* text = "x", name = "Var", value = "1", cell = "cell", file = output)
         {
-            Assert.True(Bridge.mx(c, text) && Bridge.mx(c, HDSymbol.EmDash) && Bridge.mx(c, HDSymbol.SgType));
-            Assert.False(Bridge.mx(c, HDSymbol.Unknown));
+            Assert.True(Bridge.Insert(c, text) && Bridge.Insert(c, HDSymbol.EmDash) && Bridge.Insert(c, HDSymbol.SgType));
+            Assert.False(Bridge.Insert(c, HDSymbol.Unknown));
             // the host's field reader lies outside this part: the test reads the dot codes itself
-            Assert.True(Bridge.nv(slot).GetNextField(out field, true, DocxBaseFormProc.DestDepthOption.AllDest, out boundary));
-            Assert.True(Bridge.ml(c, HDCharProp.CP_BOLD));
-            Assert.True(Bridge.nv(slot).GetNextField(out field, true, DocxBaseFormProc.DestDepthOption.AllDest, out boundary));
-            Assert.True(Bridge.mm(c, HDCharProp.CP_BOLD));
+            Assert.True(Bridge.GcRootDeref(slot).GetNextField(out field, true, DocxBaseFormProc.DestDepthOption.AllDest, out boundary));
+            Assert.True(Bridge.BeginCharProp(c, HDCharProp.CP_BOLD));
+            Assert.True(Bridge.GcRootDeref(slot).GetNextField(out field, true, DocxBaseFormProc.DestDepthOption.AllDest, out boundary));
+            Assert.True(Bridge.EndCharProp(c, HDCharProp.CP_BOLD));
             part::CDocxTblRowDef* rowDef = (part::CDocxTblRowDef*)NativeHost.Alloc(8);
-            part::m* rowSlot = (part::m*)((int)rowDef + 4);
-            Bridge.od(Bridge.ob(rowSlot), new DocxDotCodeFormProc.DocxTblRowDef());
-            Bridge.lw(rowDef, 1);
-            Assert.True(Bridge.ng(c));
-            Assert.True(Bridge.nv(slot).BeginRow(Bridge.oe(rowSlot))); // the host's BeginRow wrapper lies outside this part too
-            Assert.True(Bridge.ni(c) && Bridge.mx(c, cell) && Bridge.nj(c) && Bridge.nk(c) && Bridge.nl(c));
-            Assert.True(Bridge.no(c, name, value));
-            Assert.True(Bridge.mb(c, file));
+            part::GcRootDocxTblRowDef* rowSlot = (part::GcRootDocxTblRowDef*)((int)rowDef + 4);
+            Bridge.GcRootAssign(Bridge.GcRootConstruct(rowSlot), new DocxDotCodeFormProc.DocxTblRowDef());
+            Bridge.SetColCnt(rowDef, 1);
+            Assert.True(Bridge.BeginTable(c));
+            Assert.True(Bridge.GcRootDeref(slot).BeginRow(Bridge.GcRootGet(rowSlot))); // the host's BeginRow wrapper lies outside this part too
+            Assert.True(Bridge.BeginCell(c) && Bridge.Insert(c, cell) && Bridge.EndCell(c) && Bridge.EndRow(c) && Bridge.EndTable(c));
+            Assert.True(Bridge.SetDocVar(c, name, value));
+            Assert.True(Bridge.SaveAs(c, file));
         }
-        Bridge.ns(slot);
+        Bridge.GcRootDestruct(slot);
         using (WordprocessingDocument doc = WordprocessingDocument.Open(output, false))
         {
             Body body = doc.MainDocumentPart.Document.Body;
@@ -96,30 +96,30 @@ public unsafe class BridgeTests
     public void FormProcAndMarkerWrappersReachTheirTargets()
     {
         CDocXFormProc* c = (CDocXFormProc*)NativeHost.Alloc(192);
-        part::j* slot = (part::j*)((int)c + 184);
-        Bridge.up(slot);
+        part::GcRootDocxFormProc* slot = (part::GcRootDocxFormProc*)((int)c + 184);
+        Bridge.GcRootConstruct(slot);
         fixed (char* file = Docs.Write("A «First» b «Second»"))
-            Bridge.pw(c, file, true);
-        DocxFormProc proc = Bridge.nq(slot);
+            Bridge.Open(c, file, true);
+        DocxFormProc proc = Bridge.GcRootGet(slot);
         string field;
         Assert.True(proc.GetNextField());
         Assert.True(proc.GetFieldText(out field));
         Assert.Equal("First", field);
         CDocXFormProc* copy = (CDocXFormProc*)NativeHost.Alloc(192);
-        Bridge.up((part::j*)((int)copy + 184));
-        Assert.True(Bridge.pt(copy, c) == copy);
-        Assert.Same(proc, Bridge.nq((part::j*)((int)copy + 184)));
+        Bridge.GcRootConstruct((part::GcRootDocxFormProc*)((int)copy + 184));
+        Assert.True(Bridge.DocXFormProcConstruct(copy, c) == copy);
+        Assert.Same(proc, Bridge.GcRootGet((part::GcRootDocxFormProc*)((int)copy + 184)));
 
         DocxFormProcMkr mkr = proc.AllocMarker();
         CDocXFormProcMkr* formMkr = (CDocXFormProcMkr*)NativeHost.Alloc(16);
         CDocxDotCmdMkr* dotMkr = (CDocxDotCmdMkr*)NativeHost.Alloc(8);
-        foreach (part::l* mkrSlot in new[] { (part::l*)((int)formMkr + 4), (part::l*)((int)dotMkr + 4) })
-            Bridge.nw(mkrSlot);
-        Assert.False(Bridge.pm(formMkr) || Bridge.ls(dotMkr));
-        foreach (part::l* mkrSlot in new[] { (part::l*)((int)formMkr + 4), (part::l*)((int)dotMkr + 4) })
-            Bridge.ny(mkrSlot, mkr);
-        Assert.True(Bridge.pm(formMkr) && Bridge.ls(dotMkr));
-        Assert.Same(mkr, Bridge.pn(formMkr));
-        Assert.Same(mkr, Bridge.lt(dotMkr));
+        foreach (part::GcRootDocxFormProcMkr* mkrSlot in new[] { (part::GcRootDocxFormProcMkr*)((int)formMkr + 4), (part::GcRootDocxFormProcMkr*)((int)dotMkr + 4) })
+            Bridge.GcRootConstruct(mkrSlot);
+        Assert.False(Bridge.IsValid(formMkr) || Bridge.IsValid(dotMkr));
+        foreach (part::GcRootDocxFormProcMkr* mkrSlot in new[] { (part::GcRootDocxFormProcMkr*)((int)formMkr + 4), (part::GcRootDocxFormProcMkr*)((int)dotMkr + 4) })
+            Bridge.GcRootAssign(mkrSlot, mkr);
+        Assert.True(Bridge.IsValid(formMkr) && Bridge.IsValid(dotMkr));
+        Assert.Same(mkr, Bridge.GetMkr(formMkr));
+        Assert.Same(mkr, Bridge.GetMkr(dotMkr));
     }
 }

@@ -41,7 +41,7 @@ public unsafe class ModelToTemplateTests
         {
             if (ch == 'a')
                 fixed (char* text = "X")
-                    return Bridge.wi(Wrapper, text);
+                    return Bridge.Insert(Wrapper, text);
             if (ch == 'e' || ch == 'h')
                 Proc.GetCharPos(_from);
             if (ch == 'f')
@@ -68,12 +68,12 @@ public unsafe class ModelToTemplateTests
         EditingMaker maker = new EditingMaker();
         maker.Proc = new DocxModelToHdTplFormProc(maker);
         maker.Wrapper = (CDocxModelToHdTplFormProc*)NativeHost.Alloc(8);
-        part::bt* slot = (part::bt*)((int)maker.Wrapper + 4);
-        Bridge.wu(Bridge.ws(slot), maker.Proc);
+        part::GcRootDocxModelToHdTplFormProc* slot = (part::GcRootDocxModelToHdTplFormProc*)((int)maker.Wrapper + 4);
+        Bridge.GcRootAssign(Bridge.GcRootConstruct(slot), maker.Proc);
         Assert.True(maker.Proc.Open(path, true));
         Assert.True(maker.Proc.Read());
         fixed (char* error = "stopped")
-            Bridge.wf(maker.Wrapper, error);
+            Bridge.SetError(maker.Wrapper, error);
         string text;
         maker.Proc.GetError(out text);
         Assert.Equal("stopped", text);

@@ -5,36 +5,36 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
-using c;
+using CrtImplementationDetails;
 
 internal partial class Module1
 {
 	[FixedAddressValueType]
-	internal static int jv;
+	internal static int unloadHandled;
 
 	[FixedAddressValueType]
-	internal static c.Progress.State jy;
+	internal static Progress.State vtableInitState;
 
 	[FixedAddressValueType]
-	internal static bool ka;
+	internal static bool isNativeInitialized;
 
 	[FixedAddressValueType]
-	internal static c.Progress.State kd;
+	internal static Progress.State nativeInitState;
 
 	[FixedAddressValueType]
-	internal static int kf;
+	internal static int moduleInitialized;
 
 	[FixedAddressValueType]
-	internal static c.Progress.State ki;
+	internal static Progress.State processInitState;
 
 	[FixedAddressValueType]
-	internal static c.Progress.State kl;
+	internal static Progress.State appDomainInitState;
 
 	[FixedAddressValueType]
-	internal static unsafe void* la;
+	internal static unsafe void* lockHandle;
 
 	[FixedAddressValueType]
-	internal static int lb;
+	internal static int lockRefCount;
 
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
@@ -81,11 +81,11 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern CSpeedStr* zc(CSpeedStr* p0);
+	internal unsafe static extern CSpeedStr* SpeedStrConstruct(CSpeedStr* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void zd(CSpeedStr* p0);
+	internal unsafe static extern void SpeedStrDestruct(CSpeedStr* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -117,11 +117,11 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern CBaseDotCmdFormProc* zh(CBaseDotCmdFormProc* p0);
+	internal unsafe static extern CBaseDotCmdFormProc* BaseDotCmdFormProcConstruct(CBaseDotCmdFormProc* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern void zi(CBaseDotCmdFormProc* p0);
+	internal unsafe static extern void BaseDotCmdFormProcDestruct(CBaseDotCmdFormProc* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -154,31 +154,31 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern std.exception* zn(std.exception* p0, std.exception* p1);
+	internal unsafe static extern std.exception* ExceptionCopy(std.exception* p0, std.exception* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern std.exception* zn(std.exception* p0, sbyte** p1);
+	internal unsafe static extern std.exception* ExceptionConstruct(std.exception* p0, sbyte** p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void zo(std.exception* p0);
+	internal unsafe static extern void ExceptionDestruct(std.exception* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern char* zp(RWWString* p0);
+	internal unsafe static extern char* StringData(RWWString* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern std.i* UTF8ToWide(std.i* p0, sbyte* p1);
+	internal unsafe static extern std.wstring* UTF8ToWide(std.wstring* p0, sbyte* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern HDFileName* zq(HDFileName* p0);
+	internal unsafe static extern HDFileName* FileNameConstruct(HDFileName* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void zr(HDFileName* p0);
+	internal unsafe static extern void FileNameDestruct(HDFileName* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -202,11 +202,11 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void zu(RWWString* p0);
+	internal unsafe static extern void StringDestruct(RWWString* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern std._Container_base12* zv(std._Container_base12* p0);
+	internal unsafe static extern std._Container_base12* ContainerBaseConstruct(std._Container_base12* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -218,15 +218,15 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern CRtfFormProc* zy(CRtfFormProc* p0, std.i* p1, HDFormProc.FormProcMode p2, [MarshalAs(UnmanagedType.U1)] bool p3);
+	internal unsafe static extern CRtfFormProc* RtfFormProcConstruct(CRtfFormProc* p0, std.wstring* p1, HDFormProc.FormProcMode p2, [MarshalAs(UnmanagedType.U1)] bool p3);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern CWordDoc* zz(CWordDoc* p0, IDispatch* p1);
+	internal unsafe static extern CWordDoc* WordDocConstruct(CWordDoc* p0, IDispatch* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern void aaa(CWordDoc* p0);
+	internal unsafe static extern void WordDocDestruct(CWordDoc* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -261,27 +261,27 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern CTxtFormProc* aaf(CTxtFormProc* p0, std.i* p1, HDFormProc.FormProcMode p2);
+	internal unsafe static extern CTxtFormProc* TxtFormProcConstruct(CTxtFormProc* p0, std.wstring* p1, HDFormProc.FormProcMode p2);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern HDFileName* zq(HDFileName* p0, char* p1);
+	internal unsafe static extern HDFileName* FileNameConstruct(HDFileName* p0, char* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern CTextFormProc* aag(CTextFormProc* p0);
+	internal unsafe static extern CTextFormProc* TextFormProcConstruct(CTextFormProc* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern CTextFormProc* aag(CTextFormProc* p0, CTextFormProc* p1);
+	internal unsafe static extern CTextFormProc* TextFormProcConstruct(CTextFormProc* p0, CTextFormProc* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern CTextFormProc* aag(CTextFormProc* p0, HDFormProc.FormProcMode p1);
+	internal unsafe static extern CTextFormProc* TextFormProcConstruct(CTextFormProc* p0, HDFormProc.FormProcMode p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern void aah(CTextFormProc* p0);
+	internal unsafe static extern void TextFormProcDestruct(CTextFormProc* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -289,7 +289,7 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern HDFormProc.ISpanList* aaj(CTextFormProc* p0);
+	internal unsafe static extern HDFormProc.ISpanList* TextFormProcGetSpanList(CTextFormProc* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -297,7 +297,7 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern RWCollectable* aal(RWOrdered* p0, uint p1);
+	internal unsafe static extern RWCollectable* OrderedAt(RWOrdered* p0, uint p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -333,37 +333,37 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal unsafe static extern void vx(SDocxInsertLevel* p0);
+	internal unsafe static extern void InsertLevelDestruct(SDocxInsertLevel* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern std.i* og(std.i* p0, std.i* p1, uint p2, uint p3);
+	internal unsafe static extern std.wstring* WStringAssign(std.wstring* p0, std.wstring* p1, uint p2, uint p3);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void oh(std.i* p0, [MarshalAs(UnmanagedType.U1)] bool p1, uint p2);
+	internal unsafe static extern void WStringTidy(std.wstring* p0, [MarshalAs(UnmanagedType.U1)] bool p1, uint p2);
 
-	internal const uint fy = uint.MaxValue;
+	internal const uint npos = uint.MaxValue;
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static extern bool aam(IFieldParser* p0, char* p1, [MarshalAs(UnmanagedType.U1)] bool p2, CDocxTextBuilder* p3);
+	internal unsafe static extern bool ParseField(IFieldParser* p0, char* p1, [MarshalAs(UnmanagedType.U1)] bool p2, CDocxTextBuilder* p3);
 
 	internal unsafe static void delete(void* c, void* r)
 	{
 	}
 
-	internal unsafe static void lo(HDFormProc.SDotCmdCharProps* c)
+	internal unsafe static void DotCmdCharPropsDestruct(HDFormProc.SDotCmdCharProps* c)
 	{
-		zd((CSpeedStr*)((int)c + 48));
+		SpeedStrDestruct((CSpeedStr*)((int)c + 48));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ls(CDocxDotCmdMkr* c)
+	internal unsafe static bool IsValid(CDocxDotCmdMkr* c)
 	{
 		int result;
-		if (oa((l*)((int)c + 4)) != null)
+		if (GcRootDeref((GcRootDocxFormProcMkr*)((int)c + 4)) != null)
 		{
 			result = 1;
 		}
@@ -375,44 +375,44 @@ internal partial class Module1
 		return result2;
 	}
 
-	internal unsafe static MeldeRa.DocxFormProcMkr lt(CDocxDotCmdMkr* c)
+	internal unsafe static MeldeRa.DocxFormProcMkr GetMkr(CDocxDotCmdMkr* c)
 	{
-		MeldeRa.DocxFormProcMkr result = nz((l*)((int)c + 4));
+		MeldeRa.DocxFormProcMkr result = GcRootGet((GcRootDocxFormProcMkr*)((int)c + 4));
 		return result;
 	}
 
-	internal unsafe static void lw(CDocxTblRowDef* c, int nColCnt)
+	internal unsafe static void SetColCnt(CDocxTblRowDef* c, int nColCnt)
 	{
-		of((m*)((int)c + 4)).ColCnt = nColCnt;
+		GcRootDeref((GcRootDocxTblRowDef*)((int)c + 4)).ColCnt = nColCnt;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mb(CDocxDotCmdFormProc* c, char* szFileName)
+	internal unsafe static bool SaveAs(CDocxDotCmdFormProc* c, char* szFileName)
 	{
-		bool result = nv((k*)((int)c + 40)).SaveAs(new string(szFileName));
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).SaveAs(new string(szFileName));
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool md(CDocxDotCmdFormProc* c, CSpeedStr* pFldText, HDFormProc.IDotCmdFormProc.DestDepthOption destDepthOption)
+	internal unsafe static bool GetNextField(CDocxDotCmdFormProc* c, CSpeedStr* pFldText, HDFormProc.IDotCmdFormProc.DestDepthOption destDepthOption)
 	{
 		bool result = false;
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool me(CDocxDotCmdFormProc* c)
+	internal unsafe static bool DeleteCurChar(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).DeleteCurChar();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).DeleteCurChar();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mf(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pnChar)
+	internal unsafe static bool GetPrevEntity(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pnChar)
 	{
 		char entity = default(char);
 		bool isChar = default(bool);
-		bool result = nv((k*)((int)c + 40)).GetPrevEntity(out isChar, out entity);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetPrevEntity(out isChar, out entity);
 		bool result2;
 		if (result)
 		{
@@ -424,11 +424,11 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mg(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pChar, [MarshalAs(UnmanagedType.U1)] bool bSkipSpace)
+	internal unsafe static bool GetNextEntity(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pChar, [MarshalAs(UnmanagedType.U1)] bool bSkipSpace)
 	{
 		char entity = default(char);
 		bool isChar = default(bool);
-		bool result = nv((k*)((int)c + 40)).GetNextEntity(out isChar, out entity, bSkipSpace);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetNextEntity(out isChar, out entity, bSkipSpace);
 		bool result2;
 		if (result)
 		{
@@ -440,11 +440,11 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mh(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pnChar)
+	internal unsafe static bool GetCurEntity(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pnChar)
 	{
 		char entity = default(char);
 		bool isChar = default(bool);
-		bool result = nv((k*)((int)c + 40)).GetCurEntity(out isChar, out entity);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetCurEntity(out isChar, out entity);
 		bool result2;
 		if (result)
 		{
@@ -456,20 +456,20 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mi(CDocxDotCmdFormProc* c)
+	internal unsafe static bool DeleteCurEntity(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).DeleteCurEntity();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).DeleteCurEntity();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mj(CDocxDotCmdFormProc* r, int c)
+	internal unsafe static bool SetEntityChar(CDocxDotCmdFormProc* r, int c)
 	{
-		bool result = nv((k*)((int)r + 40)).SetEntityChar((char)c);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)r + 40)).SetEntityChar((char)c);
 		return result;
 	}
 
-	internal static MeldeRa.CharProp mk(HDFormProc.CharProp prop)
+	internal static MeldeRa.CharProp ToDocxCharProp(HDFormProc.CharProp prop)
 	{
 		switch (prop)
 		{
@@ -495,93 +495,93 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ml(CDocxDotCmdFormProc* c, HDFormProc.CharProp prop)
+	internal unsafe static bool BeginCharProp(CDocxDotCmdFormProc* c, HDFormProc.CharProp prop)
 	{
-		bool result = nv((k*)((int)c + 40)).BeginCharProp(mk(prop));
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginCharProp(ToDocxCharProp(prop));
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mm(CDocxDotCmdFormProc* c, HDFormProc.CharProp prop)
+	internal unsafe static bool EndCharProp(CDocxDotCmdFormProc* c, HDFormProc.CharProp prop)
 	{
-		bool result = nv((k*)((int)c + 40)).EndCharProp(mk(prop));
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndCharProp(ToDocxCharProp(prop));
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mn(CDocxDotCmdFormProc* c, char* szFontName)
+	internal unsafe static bool BeginFontName(CDocxDotCmdFormProc* c, char* szFontName)
 	{
 		string szFontName2 = null;
 		szFontName2 = new string(szFontName);
-		bool result = nv((k*)((int)c + 40)).BeginFontName(szFontName2);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginFontName(szFontName2);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mo(CDocxDotCmdFormProc* c)
+	internal unsafe static bool EndFontName(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).EndFontName();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndFontName();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mp(CDocxDotCmdFormProc* c, int percent)
+	internal unsafe static bool BeginFontZoom(CDocxDotCmdFormProc* c, int percent)
 	{
-		bool result = nv((k*)((int)c + 40)).BeginFontZoom(percent);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginFontZoom(percent);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mq(CDocxDotCmdFormProc* c)
+	internal unsafe static bool EndFontZoom(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).EndFontZoom();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndFontZoom();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mr(CDocxDotCmdFormProc* c, char* szTarget)
+	internal unsafe static bool BeginLink(CDocxDotCmdFormProc* c, char* szTarget)
 	{
 		string szTarget2 = null;
 		szTarget2 = new string(szTarget);
-		bool result = nv((k*)((int)c + 40)).BeginLink(szTarget2);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginLink(szTarget2);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ms(CDocxDotCmdFormProc* c)
+	internal unsafe static bool EndLink(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).EndLink();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndLink();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mu(CDocxDotCmdFormProc* c, char* szError)
+	internal unsafe static bool SetError(CDocxDotCmdFormProc* c, char* szError)
 	{
 		string szError2 = null;
 		szError2 = new string(szError);
-		((MeldeRa.DocxBaseFormProc)nv((k*)((int)c + 40))).SetError(szError2);
+		((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).SetError(szError2);
 		bool result = true;
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mw(CDocxDotCmdFormProc* c)
+	internal unsafe static bool HasError(CDocxDotCmdFormProc* c)
 	{
-		bool result = ((MeldeRa.DocxBaseFormProc)nv((k*)((int)c + 40))).HasError();
+		bool result = ((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).HasError();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mx(CDocxDotCmdFormProc* c, char* szText)
+	internal unsafe static bool Insert(CDocxDotCmdFormProc* c, char* szText)
 	{
 		string szText2 = null;
 		szText2 = new string(szText);
-		bool result = nv((k*)((int)c + 40)).Insert(szText2);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).Insert(szText2);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mx(CDocxDotCmdFormProc* c, HDFormProc.SymbolCode sc)
+	internal unsafe static bool Insert(CDocxDotCmdFormProc* c, HDFormProc.SymbolCode sc)
 	{
 		MeldeRa.DocxDotCodeFormProc.SymbolCode sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.Unknown;
 		switch (sc)
@@ -626,16 +626,16 @@ internal partial class Module1
 			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.NbHyphen;
 			break;
 		}
-		bool result2 = nv((k*)((int)c + 40)).Insert(sc2);
+		bool result2 = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).Insert(sc2);
 		return result2;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool my(CDocxDotCmdFormProc* c, char* szFileName)
+	internal unsafe static bool InsertFile(CDocxDotCmdFormProc* c, char* szFileName)
 	{
 		string szFileName2 = null;
 		szFileName2 = new string(szFileName);
-		bool result = nv((k*)((int)c + 40)).InsertFile(szFileName2);
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).InsertFile(szFileName2);
 		return result;
 	}
 
@@ -647,63 +647,63 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ng(CDocxDotCmdFormProc* c)
+	internal unsafe static bool BeginTable(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).BeginTable();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginTable();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ni(CDocxDotCmdFormProc* c)
+	internal unsafe static bool BeginCell(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).BeginCell();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginCell();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool nj(CDocxDotCmdFormProc* c)
+	internal unsafe static bool EndCell(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).EndCell();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndCell();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool nk(CDocxDotCmdFormProc* c)
+	internal unsafe static bool EndRow(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).EndRow();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndRow();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool nl(CDocxDotCmdFormProc* c)
+	internal unsafe static bool EndTable(CDocxDotCmdFormProc* c)
 	{
-		bool result = nv((k*)((int)c + 40)).EndTable();
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndTable();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool nm(CDocxDotCmdFormProc* c)
+	internal unsafe static bool InTable(CDocxDotCmdFormProc* c)
 	{
-		bool result = ((MeldeRa.DocxBaseFormProc)nv((k*)((int)c + 40))).InTable();
+		bool result = ((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).InTable();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool nn(CDocxDotCmdFormProc* c, char* szText)
+	internal unsafe static bool AppendDefaultBreak(CDocxDotCmdFormProc* c, char* szText)
 	{
-		bool result = nv((k*)((int)c + 40)).AppendDefaultBreak(new string(szText));
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).AppendDefaultBreak(new string(szText));
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool no(CDocxDotCmdFormProc* c, char* szName, char* szValue)
+	internal unsafe static bool SetDocVar(CDocxDotCmdFormProc* c, char* szName, char* szValue)
 	{
-		bool result = ((MeldeRa.DocxBaseFormProc)nv((k*)((int)c + 40))).SetDocVar(new string(szName), new string(szValue));
+		bool result = ((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).SetDocVar(new string(szName), new string(szValue));
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxFormProc nq(j* c)
+	internal unsafe static MeldeRa.DocxFormProc GcRootGet(GcRootDocxFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -713,7 +713,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static k* nr(k* c)
+	internal unsafe static GcRootDocxDotCodeFormProc* GcRootConstruct(GcRootDocxDotCodeFormProc* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -722,7 +722,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void ns(k* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxDotCodeFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -732,17 +732,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static k* nt(k* c, MeldeRa.DocxDotCodeFormProc t)
+	internal unsafe static GcRootDocxDotCodeFormProc* GcRootAssign(GcRootDocxDotCodeFormProc* c, MeldeRa.DocxDotCodeFormProc t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		k* result = c;
+		GcRootDocxDotCodeFormProc* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxDotCodeFormProc nu(k* c)
+	internal unsafe static MeldeRa.DocxDotCodeFormProc GcRootGet(GcRootDocxDotCodeFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -751,7 +751,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxDotCodeFormProc nv(k* c)
+	internal unsafe static MeldeRa.DocxDotCodeFormProc GcRootDeref(GcRootDocxDotCodeFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -761,7 +761,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static l* nw(l* c)
+	internal unsafe static GcRootDocxFormProcMkr* GcRootConstruct(GcRootDocxFormProcMkr* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -770,7 +770,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void nx(l* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxFormProcMkr* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -780,17 +780,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static l* ny(l* c, MeldeRa.DocxFormProcMkr t)
+	internal unsafe static GcRootDocxFormProcMkr* GcRootAssign(GcRootDocxFormProcMkr* c, MeldeRa.DocxFormProcMkr t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		l* result = c;
+		GcRootDocxFormProcMkr* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxFormProcMkr nz(l* c)
+	internal unsafe static MeldeRa.DocxFormProcMkr GcRootGet(GcRootDocxFormProcMkr* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -799,7 +799,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxFormProcMkr oa(l* c)
+	internal unsafe static MeldeRa.DocxFormProcMkr GcRootDeref(GcRootDocxFormProcMkr* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -809,7 +809,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static m* ob(m* c)
+	internal unsafe static GcRootDocxTblRowDef* GcRootConstruct(GcRootDocxTblRowDef* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -818,7 +818,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void oc(m* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxTblRowDef* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -828,17 +828,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static m* od(m* c, MeldeRa.DocxDotCodeFormProc.DocxTblRowDef t)
+	internal unsafe static GcRootDocxTblRowDef* GcRootAssign(GcRootDocxTblRowDef* c, MeldeRa.DocxDotCodeFormProc.DocxTblRowDef t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		m* result = c;
+		GcRootDocxTblRowDef* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxDotCodeFormProc.DocxTblRowDef oe(m* c)
+	internal unsafe static MeldeRa.DocxDotCodeFormProc.DocxTblRowDef GcRootGet(GcRootDocxTblRowDef* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -847,7 +847,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxDotCodeFormProc.DocxTblRowDef of(m* c)
+	internal unsafe static MeldeRa.DocxDotCodeFormProc.DocxTblRowDef GcRootDeref(GcRootDocxTblRowDef* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -855,10 +855,10 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.i* og(std.i* c, std.i* _Right)
+	internal unsafe static std.wstring* WStringAssign(std.wstring* c, std.wstring* _Right)
 	{
 		int _0 = 1;
-		std.i* result;
+		std.wstring* result;
 		if (c == (void*)_Right)
 		{
 			result = c;
@@ -876,12 +876,12 @@ internal partial class Module1
 			}
 			if ((byte)num != 0 && 8u <= (uint)(*(int*)((int)_Right + 20)))
 			{
-				og(c, _Right, 0u, fy);
+				WStringAssign(c, _Right, 0u, npos);
 				result = c;
 			}
 			else
 			{
-				oh(c, true, 0u);
+				WStringTidy(c, true, 0u);
 				if ((uint)(*(int*)((int)_Right + 20)) < 8u)
 				{
 					uint num2 = (uint)(*(int*)((int)_Right + 16) + 1);
@@ -894,7 +894,7 @@ internal partial class Module1
 				}
 				*(int*)((int)c + 16) = *(int*)((int)_Right + 16);
 				*(int*)((int)c + 20) = *(int*)((int)_Right + 20);
-				oh(_Right, false, 0u);
+				WStringTidy(_Right, false, 0u);
 				result = c;
 			}
 		}
@@ -907,7 +907,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static ba* ov(ba* c)
+	internal unsafe static GcRootDocxFieldExtractor* GcRootConstruct(GcRootDocxFieldExtractor* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -916,7 +916,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void ow(ba* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxFieldExtractor* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -926,17 +926,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static ba* ox(ba* c, MeldeRa.DocxFieldExtractor t)
+	internal unsafe static GcRootDocxFieldExtractor* GcRootAssign(GcRootDocxFieldExtractor* c, MeldeRa.DocxFieldExtractor t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		ba* result = c;
+		GcRootDocxFieldExtractor* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxFieldExtractor oy(ba* c)
+	internal unsafe static MeldeRa.DocxFieldExtractor GcRootGet(GcRootDocxFieldExtractor* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -944,7 +944,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void oz(std._Iterator_base12* c)
+	internal unsafe static void IteratorBaseDestruct(std._Iterator_base12* c)
 	{
 	}
 
@@ -955,10 +955,10 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool pm(CDocXFormProcMkr* c)
+	internal unsafe static bool IsValid(CDocXFormProcMkr* c)
 	{
 		int result;
-		if (oa((l*)((int)c + 4)) != null)
+		if (GcRootDeref((GcRootDocxFormProcMkr*)((int)c + 4)) != null)
 		{
 			result = 1;
 		}
@@ -970,34 +970,34 @@ internal partial class Module1
 		return result2;
 	}
 
-	internal unsafe static MeldeRa.DocxFormProcMkr pn(CDocXFormProcMkr* c)
+	internal unsafe static MeldeRa.DocxFormProcMkr GetMkr(CDocXFormProcMkr* c)
 	{
-		MeldeRa.DocxFormProcMkr result = nz((l*)((int)c + 4));
+		MeldeRa.DocxFormProcMkr result = GcRootGet((GcRootDocxFormProcMkr*)((int)c + 4));
 		return result;
 	}
 
-	internal unsafe static void po(CDocXFormProcMkr* c, [MarshalAs(UnmanagedType.U1)] bool bAtTrailer)
+	internal unsafe static void SetAtTrailer(CDocXFormProcMkr* c, [MarshalAs(UnmanagedType.U1)] bool bAtTrailer)
 	{
 		*(byte*)((int)c + 12) = (bAtTrailer ? ((byte)1) : ((byte)0));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool pp(CDocXFormProcMkr* c)
+	internal unsafe static bool IsAtTrailer(CDocXFormProcMkr* c)
 	{
 		bool result = *(byte*)((int)c + 12) != 0;
 		return result;
 	}
 
-	internal unsafe static CDocXFormProc* pt(CDocXFormProc* c, CDocXFormProc* formProc)
+	internal unsafe static CDocXFormProc* DocXFormProcConstruct(CDocXFormProc* c, CDocXFormProc* formProc)
 	{
-		pu(c, formProc);
+		DocXFormProcCopy(c, formProc);
 		CDocXFormProc* result = c;
 		return result;
 	}
 
-	internal unsafe static void pu(CDocXFormProc* c, CDocXFormProc* formProc)
+	internal unsafe static void DocXFormProcCopy(CDocXFormProc* c, CDocXFormProc* formProc)
 	{
-		ur((j*)((int)c + 184), nq((j*)((int)formProc + 184)));
+		GcRootAssign((GcRootDocxFormProc*)((int)c + 184), GcRootGet((GcRootDocxFormProc*)((int)formProc + 184)));
 		*(int*)((int)c + 140) = *(int*)((int)formProc + 140);
 		*(int*)((int)c + 144) = *(int*)((int)formProc + 144);
 		*(int*)((int)c + 148) = *(int*)((int)formProc + 148);
@@ -1005,7 +1005,7 @@ internal partial class Module1
 		*(sbyte*)((int)c + 188) = *(sbyte*)((int)formProc + 188);
 	}
 
-	internal unsafe static void tp(CDocXFormProc* c, MeldeRa.DocxFormProc formProc, char* szFilename, [MarshalAs(UnmanagedType.U1)] bool bUnfold)
+	internal unsafe static void OpenFormProc(CDocXFormProc* c, MeldeRa.DocxFormProc formProc, char* szFilename, [MarshalAs(UnmanagedType.U1)] bool bUnfold)
 	{
 		if (formProc.Open(new string(szFilename)) && bUnfold)
 		{
@@ -1013,21 +1013,21 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void pw(CDocXFormProc* c, char* szFilename, [MarshalAs(UnmanagedType.U1)] bool bUnfold)
+	internal unsafe static void Open(CDocXFormProc* c, char* szFilename, [MarshalAs(UnmanagedType.U1)] bool bUnfold)
 	{
-		ur((j*)((int)c + 184), tq(c));
+		GcRootAssign((GcRootDocxFormProc*)((int)c + 184), CreateFormProc(c));
 		*(int*)((int)c + 140) = 0;
 		*(int*)((int)c + 148) = 0;
 		*(sbyte*)((int)c + 180) = 0;
 		*(int*)((int)c + 144) = 0;
 		*(sbyte*)((int)c + 188) = 0;
-		tp(c, nq((j*)((int)c + 184)), szFilename, bUnfold);
+		OpenFormProc(c, GcRootGet((GcRootDocxFormProc*)((int)c + 184)), szFilename, bUnfold);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool rf(CDocXFormProc* c)
+	internal unsafe static bool BeginHidden(CDocXFormProc* c)
 	{
-		bool result = us((j*)((int)c + 184)).BeginHidden();
+		bool result = GcRootDeref((GcRootDocxFormProc*)((int)c + 184)).BeginHidden();
 		return result;
 	}
 
@@ -1039,16 +1039,16 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool rv(CDocXFormProc* c)
+	internal unsafe static bool Paste(CDocXFormProc* c)
 	{
 		bool result;
-		if (nq((j*)((int)c + 184)) == null)
+		if (GcRootGet((GcRootDocxFormProc*)((int)c + 184)) == null)
 		{
 			result = false;
 		}
 		else
 		{
-			result = us((j*)((int)c + 184)).Paste();
+			result = GcRootDeref((GcRootDocxFormProc*)((int)c + 184)).Paste();
 		}
 		return result;
 	}
@@ -1073,7 +1073,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static FORMPROC_SPECIFIC_TYPE sk(CDocXFormProc* c)
+	internal unsafe static FORMPROC_SPECIFIC_TYPE GetSpecificType(CDocXFormProc* c)
 	{
 		FORMPROC_SPECIFIC_TYPE result = FORMPROC_SPECIFIC_TYPE.FPST_DOCX_DOC;
 		return result;
@@ -1083,9 +1083,9 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static HDFormProc.ISpanList* sv(CDocXFormProc* c)
+	internal unsafe static HDFormProc.ISpanList* GetSpanList(CDocXFormProc* c)
 	{
-		HDFormProc.ISpanList* result = aaj((CTextFormProc*)c);
+		HDFormProc.ISpanList* result = TextFormProcGetSpanList((CTextFormProc*)c);
 		return result;
 	}
 
@@ -1096,7 +1096,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static MeldeRa.DocxFormProc tq(CDocXFormProc* c)
+	internal unsafe static MeldeRa.DocxFormProc CreateFormProc(CDocXFormProc* c)
 	{
 		MeldeRa.DocxFormProc result = new MeldeRa.DocxFormProc();
 		return result;
@@ -1109,113 +1109,113 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void tv(CDocxTextBuilder* c)
+	internal unsafe static void Clear(CDocxTextBuilder* c)
 	{
-		ux((bg*)((int)c + 4)).Clear();
+		GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).Clear();
 	}
 
-	internal unsafe static MeldeRa.DocxTextBuilder tw(CDocxTextBuilder* c)
+	internal unsafe static MeldeRa.DocxTextBuilder GetTextBuilder(CDocxTextBuilder* c)
 	{
-		MeldeRa.DocxTextBuilder result = uw((bg*)((int)c + 4));
+		MeldeRa.DocxTextBuilder result = GcRootGet((GcRootDocxTextBuilder*)((int)c + 4));
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool tx(CDocxTextBuilder* c, char* szText)
+	internal unsafe static bool Insert(CDocxTextBuilder* c, char* szText)
 	{
-		bool result = ux((bg*)((int)c + 4)).Insert(new string(szText));
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).Insert(new string(szText));
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ty(CDocxTextBuilder* c)
+	internal unsafe static bool BeginRun(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginRun();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginRun();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool tz(CDocxTextBuilder* c)
+	internal unsafe static bool EndRun(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).EndRun();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndRun();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ua(CDocxTextBuilder* c)
+	internal unsafe static bool BeginEndOfRowText(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginEndOfRowText();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginEndOfRowText();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ub(CDocxTextBuilder* c)
+	internal unsafe static bool EndEndOfRowText(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).EndEndOfRowText();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndEndOfRowText();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool uc(CDocxTextBuilder* c)
+	internal unsafe static bool BeginBold(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginBold();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginBold();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ud(CDocxTextBuilder* c)
+	internal unsafe static bool BeginItalic(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginItalic();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginItalic();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ue(CDocxTextBuilder* c)
+	internal unsafe static bool BeginSuper(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginSuper();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginSuper();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool uf(CDocxTextBuilder* c, byte byRed, byte byGreen, byte byBlue)
+	internal unsafe static bool BeginFgndColor(CDocxTextBuilder* c, byte byRed, byte byGreen, byte byBlue)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginFgndColor(byRed, byGreen, byBlue);
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFgndColor(byRed, byGreen, byBlue);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ug(CDocxTextBuilder* c, byte byRed, byte byGreen, byte byBlue)
+	internal unsafe static bool BeginBgndColor(CDocxTextBuilder* c, byte byRed, byte byGreen, byte byBlue)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginBgndColor(byRed, byGreen, byBlue);
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginBgndColor(byRed, byGreen, byBlue);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool uh(CDocxTextBuilder* c, [MarshalAs(UnmanagedType.U1)] bool bIsEndNote, int id)
+	internal unsafe static bool BeginFootnote(CDocxTextBuilder* c, [MarshalAs(UnmanagedType.U1)] bool bIsEndNote, int id)
 	{
-		bool result = ux((bg*)((int)c + 4)).BeginFootnote(bIsEndNote, id);
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFootnote(bIsEndNote, id);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ui(CDocxTextBuilder* c)
+	internal unsafe static bool EndFootnote(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).EndFootnote();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndFootnote();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool uj(CDocxTextBuilder* c)
+	internal unsafe static bool InsertAutoFootnoteChar(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).InsertAutoFootnoteChar();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).InsertAutoFootnoteChar();
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool uk(CDocxTextBuilder* c, [MarshalAs(UnmanagedType.U1)] bool bIsEndnote, int* pnId)
+	internal unsafe static bool BeginFootnoteRef(CDocxTextBuilder* c, [MarshalAs(UnmanagedType.U1)] bool bIsEndnote, int* pnId)
 	{
 		int id = default(int);
-		bool result = ux((bg*)((int)c + 4)).BeginFootnoteRef(bIsEndnote, out id);
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFootnoteRef(bIsEndnote, out id);
 		bool result2;
 		*pnId = id;
 		result2 = result;
@@ -1223,9 +1223,9 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ul(CDocxTextBuilder* c)
+	internal unsafe static bool EndFootnoteRef(CDocxTextBuilder* c)
 	{
-		bool result = ux((bg*)((int)c + 4)).EndFootnoteRef();
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndFootnoteRef();
 		return result;
 	}
 
@@ -1252,8 +1252,8 @@ internal partial class Module1
 	internal unsafe static void FoldTemplate(MeldeRa.DocxMarkupViewProc docxMarkupViewProc, IFieldParser* pParser)
 	{
 		CDocxTextBuilder cDocxTextBuilder;
-		ut((bg*)((int)(&cDocxTextBuilder) + 4));
-		uv((bg*)((int)(&cDocxTextBuilder) + 4), docxMarkupViewProc.CreateTextBuilder());
+		GcRootConstruct((GcRootDocxTextBuilder*)((int)(&cDocxTextBuilder) + 4));
+		GcRootAssign((GcRootDocxTextBuilder*)((int)(&cDocxTextBuilder) + 4), docxMarkupViewProc.CreateTextBuilder());
 		while (docxMarkupViewProc.GetNextField())
 		{
 			string fldTxt = null;
@@ -1261,18 +1261,18 @@ internal partial class Module1
 			docxMarkupViewProc.GetFieldInfo(out fldTxt, out inTbl);
 			fixed (char* szFldTxt = fldTxt)
 			{
-				aam(pParser, szFldTxt, inTbl, &cDocxTextBuilder);
+				ParseField(pParser, szFldTxt, inTbl, &cDocxTextBuilder);
 			}
-			docxMarkupViewProc.FoldField(tw(&cDocxTextBuilder));
-			tv(&cDocxTextBuilder);
+			docxMarkupViewProc.FoldField(GetTextBuilder(&cDocxTextBuilder));
+			Clear(&cDocxTextBuilder);
 		}
-		docxMarkupViewProc.CompleteTextBuilderMerges(tw(&cDocxTextBuilder));
-		uu((bg*)((int)(&cDocxTextBuilder) + 4));
+		docxMarkupViewProc.CompleteTextBuilderMerges(GetTextBuilder(&cDocxTextBuilder));
+		GcRootDestruct((GcRootDocxTextBuilder*)((int)(&cDocxTextBuilder) + 4));
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static j* up(j* c)
+	internal unsafe static GcRootDocxFormProc* GcRootConstruct(GcRootDocxFormProc* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -1280,7 +1280,7 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal unsafe static j* up(j* c, j* r)
+	internal unsafe static GcRootDocxFormProc* GcRootConstruct(GcRootDocxFormProc* c, GcRootDocxFormProc* r)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)r);
 		IntPtr intPtr2 = (IntPtr)GCHandle.Alloc(((GCHandle)intPtr).Target);
@@ -1290,7 +1290,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void uq(j* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1300,17 +1300,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static j* ur(j* c, MeldeRa.DocxFormProc t)
+	internal unsafe static GcRootDocxFormProc* GcRootAssign(GcRootDocxFormProc* c, MeldeRa.DocxFormProc t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		j* result = c;
+		GcRootDocxFormProc* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxFormProc us(j* c)
+	internal unsafe static MeldeRa.DocxFormProc GcRootDeref(GcRootDocxFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1320,7 +1320,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static bg* ut(bg* c)
+	internal unsafe static GcRootDocxTextBuilder* GcRootConstruct(GcRootDocxTextBuilder* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -1329,7 +1329,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void uu(bg* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxTextBuilder* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1339,17 +1339,17 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static bg* uv(bg* c, MeldeRa.DocxTextBuilder t)
+	internal unsafe static GcRootDocxTextBuilder* GcRootAssign(GcRootDocxTextBuilder* c, MeldeRa.DocxTextBuilder t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		bg* result = c;
+		GcRootDocxTextBuilder* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxTextBuilder uw(bg* c)
+	internal unsafe static MeldeRa.DocxTextBuilder GcRootGet(GcRootDocxTextBuilder* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1358,7 +1358,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxTextBuilder ux(bg* c)
+	internal unsafe static MeldeRa.DocxTextBuilder GcRootDeref(GcRootDocxTextBuilder* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1374,16 +1374,16 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static void vp(std.bi* _Alval, SDocxInsertLevel* _Pdest)
+	internal unsafe static void Destroy(std.InsertLevelAllocator* _Alval, SDocxInsertLevel* _Pdest)
 	{
-		vx(_Pdest);
+		InsertLevelDestruct(_Pdest);
 	}
 
-	internal unsafe static void vq(std.bl* _Alval, SDocxInsertLevel** _Pdest)
+	internal unsafe static void Destroy(std.InsertLevelPtrAllocator* _Alval, SDocxInsertLevel** _Pdest)
 	{
 	}
 
-	internal unsafe static void vr(std.bm* _Alval, std._Container_proxy* _Pdest)
+	internal unsafe static void Destroy(std.ContainerProxyAllocator* _Alval, std._Container_proxy* _Pdest)
 	{
 	}
 
@@ -1393,31 +1393,31 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void wf(CDocxModelToHdTplFormProc* c, char* szError)
+	internal unsafe static void SetError(CDocxModelToHdTplFormProc* c, char* szError)
 	{
-		wv((bt*)((int)c + 4)).SetError(new string(szError));
+		GcRootDeref((GcRootDocxModelToHdTplFormProc*)((int)c + 4)).SetError(new string(szError));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool wi(CDocxModelToHdTplFormProc* c, char* szText)
+	internal unsafe static bool Insert(CDocxModelToHdTplFormProc* c, char* szText)
 	{
-		bool result = wv((bt*)((int)c + 4)).Insert(new string(szText));
+		bool result = GcRootDeref((GcRootDocxModelToHdTplFormProc*)((int)c + 4)).Insert(new string(szText));
 		return result;
 	}
 
-	internal unsafe static void wm(CDocxModelToHdTplFormProc* c, IMarkupToHDTplMkr* pMkr)
+	internal unsafe static void DeleteMkr(CDocxModelToHdTplFormProc* c, IMarkupToHDTplMkr* pMkr)
 	{
 		delete(pMkr);
 	}
 
-	internal unsafe static void wn(CDocxModelToHdTplFormProcMkr* c)
+	internal unsafe static void ModelToHdTplFormProcMkrDestruct(CDocxModelToHdTplFormProcMkr* c)
 	{
-		wp((bs*)((int)c + 4));
+		GcRootDestruct((GcRootDocxModelToHdTplFormProcMkr*)((int)c + 4));
 	}
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static bs* wo(bs* c)
+	internal unsafe static GcRootDocxModelToHdTplFormProcMkr* GcRootConstruct(GcRootDocxModelToHdTplFormProcMkr* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -1426,7 +1426,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void wp(bs* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxModelToHdTplFormProcMkr* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1436,17 +1436,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static bs* wq(bs* c, MeldeRa.DocxModelToHdTplFormProcMkr t)
+	internal unsafe static GcRootDocxModelToHdTplFormProcMkr* GcRootAssign(GcRootDocxModelToHdTplFormProcMkr* c, MeldeRa.DocxModelToHdTplFormProcMkr t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		bs* result = c;
+		GcRootDocxModelToHdTplFormProcMkr* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxModelToHdTplFormProcMkr wr(bs* c)
+	internal unsafe static MeldeRa.DocxModelToHdTplFormProcMkr GcRootGet(GcRootDocxModelToHdTplFormProcMkr* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1456,7 +1456,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static bt* ws(bt* c)
+	internal unsafe static GcRootDocxModelToHdTplFormProc* GcRootConstruct(GcRootDocxModelToHdTplFormProc* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -1465,7 +1465,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void wt(bt* c)
+	internal unsafe static void GcRootDestruct(GcRootDocxModelToHdTplFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1475,17 +1475,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static bt* wu(bt* c, MeldeRa.DocxModelToHdTplFormProc t)
+	internal unsafe static GcRootDocxModelToHdTplFormProc* GcRootAssign(GcRootDocxModelToHdTplFormProc* c, MeldeRa.DocxModelToHdTplFormProc t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		bt* result = c;
+		GcRootDocxModelToHdTplFormProc* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static MeldeRa.DocxModelToHdTplFormProc wv(bt* c)
+	internal unsafe static MeldeRa.DocxModelToHdTplFormProc GcRootDeref(GcRootDocxModelToHdTplFormProc* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1495,7 +1495,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static bu* ww(bu* c)
+	internal unsafe static GcRootParserWrapper* GcRootConstruct(GcRootParserWrapper* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -1504,7 +1504,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void wx(bu* c)
+	internal unsafe static void GcRootDestruct(GcRootParserWrapper* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1514,17 +1514,17 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static bu* wy(bu* c, CMarkupToHdTplParserWrapper t)
+	internal unsafe static GcRootParserWrapper* GcRootAssign(GcRootParserWrapper* c, CMarkupToHdTplParserWrapper t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Target = t;
-		bu* result = c;
+		GcRootParserWrapper* result = c;
 		return result;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static CMarkupToHdTplParserWrapper wz(bu* c)
+	internal unsafe static CMarkupToHdTplParserWrapper GcRootGet(GcRootParserWrapper* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1533,7 +1533,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static CMarkupToHdTplParserWrapper xa(bu* c)
+	internal unsafe static CMarkupToHdTplParserWrapper GcRootDeref(GcRootParserWrapper* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1542,7 +1542,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool xb()
+	internal static bool IsNativeLoadAllowed()
 	{
 		int num;
 		if (__native_dllmain_reason != uint.MaxValue)
@@ -1582,28 +1582,28 @@ internal partial class Module1
 		return (byte)num3 != 0;
 	}
 
-	internal static void xc(Exception innerException, Exception nestedException)
+	internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
 	{
 		throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 
-	internal static void xd(string errorMessage)
+	internal static void ThrowModuleLoadException(string errorMessage)
 	{
 		throw new ModuleLoadException(errorMessage);
 	}
 
-	internal static void xd(string errorMessage, Exception innerException)
+	internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
 	{
 		throw new ModuleLoadException(errorMessage, innerException);
 	}
 
-	internal static void xe(EventHandler handler)
+	internal static void RegisterModuleUninitializer(EventHandler handler)
 	{
 		ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Guid xf(_GUID* guid)
+	internal unsafe static Guid ToManagedGuid(_GUID* guid)
 	{
 		Guid result = default(Guid);
 		result = new Guid((uint)(*(int*)guid), *(ushort*)((int)guid + 4), *(ushort*)((int)guid + 6), *(byte*)((int)guid + 8), *(byte*)((int)guid + 9), *(byte*)((int)guid + 10), *(byte*)((int)guid + 11), *(byte*)((int)guid + 12), *(byte*)((int)guid + 13), *(byte*)((int)guid + 14), *(byte*)((int)guid + 15));
@@ -1611,7 +1611,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static int xi(void* cookie)
+	internal unsafe static int KeepAliveCallback(void* cookie)
 	{
 		GC.KeepAlive(int.MaxValue);
 		return 0;
@@ -1619,10 +1619,10 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool xl()
+	internal static bool IsInitializationPending()
 	{
 		int num;
-		if ((xj() && !kn) || (xk() && !kp && __native_startup_state == __enative_startup_state.__uninitialized))
+		if ((HasPerProcess() && !perProcessInitialized) || (HasNative() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
 		{
 			num = 1;
 		}
@@ -1634,98 +1634,98 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool xm()
+	internal static bool GetProcessStartupFlag()
 	{
-		return ko;
+		return processStartupFlag;
 	}
 
-	internal static void xo()
+	internal static void ResetInitializedFlag()
 	{
-		kf = 0;
+		moduleInitialized = 0;
 	}
 
-	internal static void xp()
+	internal static void ResetUnloadFlag()
 	{
-		jv = 0;
+		unloadHandled = 0;
 	}
 
-	internal static void xq()
+	internal static void ResetNativeFlag()
 	{
-		ka = false;
+		isNativeInitialized = false;
 	}
 
-	internal static void xr()
+	internal static void ResetProcessInitState()
 	{
-		ki = Progress.State.NotStarted;
+		processInitState = Progress.State.NotStarted;
 	}
 
-	internal static void xs()
+	internal static void ResetNativeInitState()
 	{
-		kd = Progress.State.NotStarted;
+		nativeInitState = Progress.State.NotStarted;
 	}
 
-	internal static void xt()
+	internal static void ResetAppDomainInitState()
 	{
-		kl = Progress.State.NotStarted;
+		appDomainInitState = Progress.State.NotStarted;
 	}
 
-	internal static void xu()
+	internal static void ResetVtableInitState()
 	{
-		jy = Progress.State.NotStarted;
+		vtableInitState = Progress.State.NotStarted;
 	}
 
 	[SecurityCritical]
-	internal unsafe static void xw(LanguageSupport* c)
+	internal unsafe static void InitializeDefaultDomain(LanguageSupport* c)
 	{
-		ym((bz*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		xn();
+		GcRootAssign((GcRootString*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		DefaultDomainInitialize();
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void ya(LanguageSupport* c)
+	internal unsafe static void InitializeUninitializer(LanguageSupport* c)
 	{
-		ym((bz*)c, "The C++ module failed to load during registration for the unload events.\n");
-		xe(yf);
+		GcRootAssign((GcRootString*)c, "The C++ module failed to load during registration for the unload events.\n");
+		RegisterModuleUninitializer(OnDomainUnload);
 	}
 
 	[SecurityCritical]
-	internal static void yc()
+	internal static void RunAppExitCallbacks()
 	{
 		_app_exit_callback();
 	}
 
 	[SecurityCritical]
-	internal unsafe static int yd(void* cookie)
+	internal unsafe static int DomainExitCallback(void* cookie)
 	{
 		_exit_callback();
-		kn = false;
-		if (kt)
+		perProcessInitialized = false;
+		if (nativeStartedByModule)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			kt = false;
+			nativeStartedByModule = false;
 		}
-		kp = false;
+		nativeInitialized = false;
 		return 0;
 	}
 
 	[SecurityCritical]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[PrePrepareMethod]
-	internal static void yf(object source, EventArgs arguments)
+	internal static void OnDomainUnload(object source, EventArgs arguments)
 	{
-		if (kf == 0)
+		if (moduleInitialized == 0)
 		{
 			return;
 		}
-		if (Interlocked.Exchange(ref jv, 1) == 0)
+		if (Interlocked.Exchange(ref unloadHandled, 1) == 0)
 		{
-			bool num = Interlocked.Decrement(ref kq) == 0;
-			yc();
+			bool num = Interlocked.Decrement(ref domainCount) == 0;
+			RunAppExitCallbacks();
 			if (num)
 			{
-				ye();
+				DefaultDomainUninitialize();
 			}
 		}
 	}
@@ -1733,82 +1733,82 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void yg(LanguageSupport* c, Exception innerException)
+	internal unsafe static void CleanupAfterFailure(LanguageSupport* c, Exception innerException)
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref kq) == 0;
-			yc();
+			bool flag = Interlocked.Decrement(ref domainCount) == 0;
+			RunAppExitCallbacks();
 			if (flag)
 			{
-				ye();
+				DefaultDomainUninitialize();
 			}
 		}
 		catch (Exception ex)
 		{
-			xc(innerException, ex);
+			ThrowNestedModuleLoadException(innerException, ex);
 		}
 		catch
 		{
-			xc(innerException, null);
+			ThrowNestedModuleLoadException(innerException, null);
 		}
 	}
 
 	[SecurityCritical]
-	internal unsafe static LanguageSupport* yh(LanguageSupport* c)
+	internal unsafe static LanguageSupport* LanguageSupportConstruct(LanguageSupport* c)
 	{
-		yk((bz*)c);
+		GcRootConstruct((GcRootString*)c);
 		return c;
 	}
 
 	[SecurityCritical]
-	internal unsafe static void yi(LanguageSupport* c)
+	internal unsafe static void LanguageSupportDestruct(LanguageSupport* c)
 	{
-		yl((bz*)c);
+		GcRootDestruct((GcRootString*)c);
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void yj(LanguageSupport* c)
+	internal unsafe static void LanguageSupportInitialize(LanguageSupport* c)
 	{
 		bool flag = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			ym((bz*)c, "The C++ module failed to load.\n");
+			GcRootAssign((GcRootString*)c, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref kq);
+				Interlocked.Increment(ref domainCount);
 				flag = true;
 			}
-			yb(c);
+			InitializeModule(c);
 		}
 		catch (Exception innerException)
 		{
 			if (flag)
 			{
-				yg(c, innerException);
+				CleanupAfterFailure(c, innerException);
 			}
-			xd(yn((bz*)c), innerException);
+			ThrowModuleLoadException(GcRootGetString((GcRootString*)c), innerException);
 		}
 		catch
 		{
 			if (flag)
 			{
-				yg(c, null);
+				CleanupAfterFailure(c, null);
 			}
-			xd(yn((bz*)c), null);
+			ThrowModuleLoadException(GcRootGetString((GcRootString*)c), null);
 		}
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static bz* yk(bz* c)
+	internal unsafe static GcRootString* GcRootConstruct(GcRootString* c)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)c = (int)intPtr.ToPointer();
@@ -1817,7 +1817,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void yl(bz* c)
+	internal unsafe static void GcRootDestruct(GcRootString* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1827,7 +1827,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static bz* ym(bz* c, string t)
+	internal unsafe static GcRootString* GcRootAssign(GcRootString* c, string t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1836,7 +1836,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string yn(bz* c)
+	internal unsafe static string GcRootGetString(GcRootString* c)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)c);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1845,11 +1845,11 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static ValueType yp()
+	internal unsafe static ValueType GetLockHandle()
 	{
-		if (la != null)
+		if (lockHandle != null)
 		{
-			IntPtr intPtr = new IntPtr(la);
+			IntPtr intPtr = new IntPtr(lockHandle);
 			return (ValueType)GCHandle.FromIntPtr(intPtr);
 		}
 		return null;
@@ -1857,19 +1857,19 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void yq(object value)
+	internal unsafe static void SetLockObject(object value)
 	{
-		la = null;
-		yr(value);
+		lockHandle = null;
+		StoreLockObject(value);
 	}
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool yu()
+	internal static bool IsLockCreated()
 	{
 		int num;
-		if (ys() == null)
+		if (GetLockObject() == null)
 		{
 			num = 0;
 		}
@@ -1882,41 +1882,41 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void yv()
+	internal static void AddLockRef()
 	{
-		if (!yu())
+		if (!IsLockCreated())
 		{
-			yq(new object());
-			lb = 0;
+			SetLockObject(new object());
+			lockRefCount = 0;
 		}
-		lb++;
+		lockRefCount++;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static void yw()
+	internal static void ReleaseLockRef()
 	{
-		lb--;
-		if (lb == 0)
+		lockRefCount--;
+		if (lockRefCount == 0)
 		{
-			yt();
+			ClearLockObject();
 		}
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool yx()
+	internal static bool AcquireLockRef()
 	{
-		yv();
-		return yu();
+		AddLockRef();
+		return IsLockCreated();
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static void yy()
+	internal static void ReleaseLock()
 	{
-		yw();
+		ReleaseLockRef();
 	}
 
 	[SecurityCritical]
@@ -1925,12 +1925,12 @@ internal partial class Module1
 	{
 		bool flag = true;
 		int result = 0;
-		if (yx() == flag)
+		if (AcquireLockRef() == flag)
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			ky = (delegate*<void>*)EncodePointer((void*)intPtr);
-			kz = ky;
-			kx = 32u;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer((void*)intPtr);
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;
@@ -1941,7 +1941,7 @@ internal partial class Module1
 	internal unsafe static int _initatexit_app_domain()
 	{
 		bool flag = true;
-		if (yx() == flag)
+		if (AcquireLockRef() == flag)
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer((void*)intPtr);
@@ -1952,16 +1952,16 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal static ModuleHandle yz()
+	internal static ModuleHandle GetThisModuleHandle()
 	{
 		return typeof(ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static delegate*<void*> za(delegate*<void*> methodToken)
+	internal unsafe static delegate*<void*> ResolveMethodPointer(delegate*<void*> methodToken)
 	{
-		ModuleHandle moduleHandle = yz();
+		ModuleHandle moduleHandle = GetThisModuleHandle();
 		RuntimeMethodHandle runtimeMethodHandle = moduleHandle.ResolveMethodHandle((int)methodToken);
 		IntPtr functionPointer = runtimeMethodHandle.GetFunctionPointer();
 		return (delegate*<void*>)functionPointer.ToPointer();

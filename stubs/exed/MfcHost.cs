@@ -50,9 +50,6 @@ internal enum CompType { }
 internal enum FormProc { }
 internal struct VarHint { }
 
-// gcroot<System::String^> slot of the module's LanguageSupport.
-internal struct dm { }
-
 namespace VariableEditing
 {
     internal enum EditMode { }
@@ -60,7 +57,7 @@ namespace VariableEditing
 
 namespace ATL
 {
-    internal struct ae { } // CStringT
-    internal struct aq { } // CSimpleStringT
+    internal struct CString { } // CStringT
+    internal struct CSimpleString { } // CSimpleStringT
     internal struct IAtlStringMgr { }
 }

@@ -2,17 +2,17 @@ internal partial class Module1 {
     [System.Runtime.CompilerServices.FixedAddressValueType]
     internal static int unloadHandled;
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static c.Progress.State vtableInitState;
+    internal static CrtImplementationDetails.Progress.State vtableInitState;
     [System.Runtime.CompilerServices.FixedAddressValueType]
     internal static bool isNativeInitialized;
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static c.Progress.State nativeInitState;
+    internal static CrtImplementationDetails.Progress.State nativeInitState;
     [System.Runtime.CompilerServices.FixedAddressValueType]
     internal static int moduleInitialized;
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static c.Progress.State processInitState;
+    internal static CrtImplementationDetails.Progress.State processInitState;
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static c.Progress.State appDomainInitState;
+    internal static CrtImplementationDetails.Progress.State appDomainInitState;
     [System.Runtime.CompilerServices.FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     [System.Runtime.CompilerServices.FixedAddressValueType]
@@ -91,59 +91,59 @@ internal partial class Module1 {
     internal static extern unsafe void WarningDlgDestruct(CCmpFileWarningDlg* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe char* SimpleStringGetBuffer(ATL.aq* p0);
+    internal static extern unsafe char* SimpleStringGetBuffer(ATL.CSimpleString* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int SimpleStringGetLength(ATL.aq* p0);
+    internal static extern unsafe int SimpleStringGetLength(ATL.CSimpleString* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static extern unsafe bool SimpleStringIsEmpty(ATL.aq* p0);
+    internal static extern unsafe bool SimpleStringIsEmpty(ATL.CSimpleString* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringConstruct(ATL.ae* p0);
+    internal static extern unsafe ATL.CString* CStringConstruct(ATL.CString* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringConstruct(ATL.ae* p0, ATL.ae* p1);
+    internal static extern unsafe ATL.CString* CStringConstruct(ATL.CString* p0, ATL.CString* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringConstruct(ATL.ae* p0, char* p1);
+    internal static extern unsafe ATL.CString* CStringConstruct(ATL.CString* p0, char* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void CStringDestruct(ATL.ae* p0);
+    internal static extern unsafe void CStringDestruct(ATL.CString* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringAssign(ATL.ae* p0, ATL.ae* p1);
+    internal static extern unsafe ATL.CString* CStringAssign(ATL.CString* p0, ATL.CString* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringAssign(ATL.ae* p0, char* p1);
+    internal static extern unsafe ATL.CString* CStringAssign(ATL.CString* p0, char* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringAppend(ATL.ae* p0, ATL.aq* p1);
+    internal static extern unsafe ATL.CString* CStringAppend(ATL.CString* p0, ATL.CSimpleString* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringAppend(ATL.ae* p0, char* p1);
+    internal static extern unsafe ATL.CString* CStringAppend(ATL.CString* p0, char* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int CStringCompare(ATL.ae* p0, char* p1);
+    internal static extern unsafe int CStringCompare(ATL.CString* p0, char* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringTrim(ATL.ae* p0);
+    internal static extern unsafe ATL.CString* CStringTrim(ATL.CString* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int StringLen(char* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void SimpleStringConcatenate(ATL.aq* p0, char* p1, int p2, char* p3, int p4);
+    internal static extern unsafe void SimpleStringConcatenate(ATL.CSimpleString* p0, char* p1, int p2, char* p3, int p4);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* CStringConstruct(ATL.ae* p0, ATL.IAtlStringMgr* p1);
+    internal static extern unsafe ATL.CString* CStringConstruct(ATL.CString* p0, ATL.IAtlStringMgr* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.IAtlStringMgr* CStringGetManager(ATL.ae* p0);
+    internal static extern unsafe ATL.IAtlStringMgr* CStringGetManager(ATL.CString* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int CStringFind(ATL.ae* p0, char* p1);
+    internal static extern unsafe int CStringFind(ATL.CString* p0, char* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* LocalFree(void* p0);
@@ -215,7 +215,7 @@ internal partial class Module1 {
     internal static extern unsafe int AutoFontSheetOnInitDialog(CAutoFontPropertySheet* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void DDX_Text(CDataExchange* p0, int p1, ATL.ae* p2);
+    internal static extern unsafe void DDX_Text(CDataExchange* p0, int p1, ATL.CString* p2);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void DDX_Text(CDataExchange* p0, int p1, int* p2);
@@ -423,7 +423,7 @@ internal partial class Module1 {
     internal static extern unsafe int FileNameExists(HDFileName* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void ComboGetLBText(CComboBox* p0, int p1, ATL.ae* p2);
+    internal static extern unsafe void ComboGetLBText(CComboBox* p0, int p1, ATL.CString* p2);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void ComboResetContent(CComboBox* p0);
@@ -488,7 +488,7 @@ internal partial class Module1 {
     internal static extern unsafe tagOFNW* FileDialogGetOFN(CFileDialog* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe ATL.ae* FileDialogGetPathName(CFileDialog* p0, ATL.ae* p1);
+    internal static extern unsafe ATL.CString* FileDialogGetPathName(CFileDialog* p0, ATL.CString* p1);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe CDontWarnAgainMsgBox* DontWarnAgainMsgBoxConstruct(CDontWarnAgainMsgBox* p0, CWnd* p1, uint p2);
@@ -530,7 +530,7 @@ internal partial class Module1 {
     internal static extern unsafe CCmpComboBox* CmpComboBoxConstruct(CCmpComboBox* p0);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int CmpComboBoxFill(CCmpComboBox* p0, ComponentLibrary* p1, CompType p2, ATL.ae* p3);
+    internal static extern unsafe int CmpComboBoxFill(CCmpComboBox* p0, ComponentLibrary* p1, CompType p2, ATL.CString* p3);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* _getFiberPtrId();
@@ -555,7 +555,7 @@ internal partial class Module1 {
     internal static unsafe void ObjectNoop(CObject* obj) {
     }
     internal static unsafe void RegisterExitHandler() {
-        _atexit_m((delegate*<void>)(&sn));
+        _atexit_m((delegate*<void>)(&ExitHandler));
     }
     internal static unsafe void CmpComboBoxDestruct(CCmpComboBox* comboBox) {
         ComboBoxCSDestruct((CComboBoxCS*)comboBox);
@@ -583,23 +583,23 @@ internal partial class Module1 {
         *thirdPageFlags &= -33;
         int* fourthPageFlags = (int*)((nint)PageGetPsp((CPropertyPage*)((nint)sheet + 6700)) + 4);
         *fourthPageFlags &= -33;
-        tn(sheet);
+        PropertiesAttachPages(sheet);
         PropertiesRefreshPages(sheet);
     }
     internal static unsafe void PropertiesRefreshPages(CComponentFileProperties* sheet) {
-        uk((CComponentFilePropertiesPage*)((nint)sheet + 796));
+        FilePageLoad((CComponentFilePropertiesPage*)((nint)sheet + 796));
         if (*(int*)((nint)sheet + 796 + 32) != 0) {
             WndUpdateData((CWnd*)((nint)sheet + 796), 0);
         }
-        uk((CComponentFilePropertiesPage*)((nint)sheet + 2764));
+        FilePageLoad((CComponentFilePropertiesPage*)((nint)sheet + 2764));
         if (*(int*)((nint)sheet + 2764 + 32) != 0) {
             WndUpdateData((CWnd*)((nint)sheet + 2764), 0);
         }
-        uk((CComponentFilePropertiesPage*)((nint)sheet + 4732));
+        FilePageLoad((CComponentFilePropertiesPage*)((nint)sheet + 4732));
         if (*(int*)((nint)sheet + 4732 + 32) != 0) {
             WndUpdateData((CWnd*)((nint)sheet + 4732), 0);
         }
-        uk((CComponentFilePropertiesPage*)((nint)sheet + 6700));
+        FilePageLoad((CComponentFilePropertiesPage*)((nint)sheet + 6700));
         if (*(int*)((nint)sheet + 6700 + 32) != 0) {
             WndUpdateData((CWnd*)((nint)sheet + 6700), 0);
         }
@@ -627,10 +627,10 @@ internal partial class Module1 {
         }
     }
     internal static unsafe void PropertiesOnFileChanged(CComponentFileProperties* sheet, char* compFile) {
-        vr((CComponentFilePropertiesPage*)((nint)sheet - 212 + 796));
-        vr((CComponentFilePropertiesPage*)((nint)sheet - 212 + 2764));
-        vr((CComponentFilePropertiesPage*)((nint)sheet - 212 + 4732));
-        vr((CComponentFilePropertiesPage*)((nint)sheet - 212 + 6700));
+        FilePageOnFileChanged((CComponentFilePropertiesPage*)((nint)sheet - 212 + 796));
+        FilePageOnFileChanged((CComponentFilePropertiesPage*)((nint)sheet - 212 + 2764));
+        FilePageOnFileChanged((CComponentFilePropertiesPage*)((nint)sheet - 212 + 4732));
+        FilePageOnFileChanged((CComponentFilePropertiesPage*)((nint)sheet - 212 + 6700));
     }
     internal static unsafe void PropertiesEndDialog(CComponentFileProperties* sheet, int nRet) {
         WndEnableWindow((CWnd*)(*(int*)((nint)sheet + 192)), 1);
@@ -647,7 +647,7 @@ internal partial class Module1 {
         return handled;
     }
     internal static unsafe AFX_MSGMAP* PropertiesGetMessageMap(CComponentFileProperties* sheet) {
-        AFX_MSGMAP* messageMap = tu();
+        AFX_MSGMAP* messageMap = GetPropertiesMessageMap();
         return messageMap;
     }
     internal static unsafe void PropertiesOnSysCommand(CComponentFileProperties* sheet, uint nID, int lParam) {
@@ -658,17 +658,17 @@ internal partial class Module1 {
         }
     }
     internal static unsafe void PropertiesOnCommandButton(CComponentFileProperties* sheet) {
-        ud(sheet);
+        PropertiesApplyAndClose(sheet);
     }
     internal static unsafe int PropertiesOnCommand(CComponentFileProperties* sheet, uint wParam, int lParam) {
         int result = SheetOnCommand((CPropertySheet*)sheet, wParam, lParam);
         return result;
     }
     internal static unsafe void PropertiesCheckAll(CComponentFileProperties* sheet) {
-        vn((CComponentFilePropertiesPage*)((nint)sheet + 6700), true);
+        FilePageCheckAllOptions((CComponentFilePropertiesPage*)((nint)sheet + 6700), true);
     }
     internal static unsafe void PropertiesUncheckAll(CComponentFileProperties* sheet) {
-        vn((CComponentFilePropertiesPage*)((nint)sheet + 6700), false);
+        FilePageCheckAllOptions((CComponentFilePropertiesPage*)((nint)sheet + 6700), false);
     }
     internal static unsafe void PropertiesShowHelp(CComponentFileProperties* sheet) {
         int helpId = PropertiesGetHelpId(sheet, SheetGetActivePage((CPropertySheet*)sheet));
@@ -729,18 +729,18 @@ internal partial class Module1 {
     internal static unsafe void FilePageDoDataExchange(CComponentFilePropertiesPage* page, CDataExchange* pDX) {
         switch (*(int*)((nint)page + 1944)) {
         case 107: {
-            DDX_Text(pDX, 10745, (ATL.ae*)(*(int*)((nint)page + 1940) + 4));
-            DDX_Text(pDX, 10848, (ATL.ae*)(*(int*)((nint)page + 1940) + 8));
+            DDX_Text(pDX, 10745, (ATL.CString*)(*(int*)((nint)page + 1940) + 4));
+            DDX_Text(pDX, 10848, (ATL.CString*)(*(int*)((nint)page + 1940) + 8));
             DDX_Control(pDX, 11138, (CWnd*)(*(int*)((nint)page + 1940) + 12));
-            DDX_Text(pDX, 11138, (ATL.ae*)(*(int*)((nint)page + 1940) + 128));
+            DDX_Text(pDX, 11138, (ATL.CString*)(*(int*)((nint)page + 1940) + 128));
             DDX_Control(pDX, 10847, (CWnd*)(*(int*)((nint)page + 1940) + 132));
-            DDX_Text(pDX, 10847, (ATL.ae*)(*(int*)((nint)page + 1940) + 248));
-            DDX_Text(pDX, 11118, (ATL.ae*)(*(int*)((nint)page + 1940) + 252));
+            DDX_Text(pDX, 10847, (ATL.CString*)(*(int*)((nint)page + 1940) + 248));
+            DDX_Text(pDX, 11118, (ATL.CString*)(*(int*)((nint)page + 1940) + 252));
             break;
         }
         case 10967: {
             DDX_Check(pDX, 11095, (int*)(*(int*)((nint)page + 1940) + 264));
-            DDX_Text(pDX, 11140, (ATL.ae*)(*(int*)((nint)page + 1940) + 268));
+            DDX_Text(pDX, 11140, (ATL.CString*)(*(int*)((nint)page + 1940) + 268));
             DDX_Control(pDX, 11140, (CWnd*)((nint)page + 1684));
             DDX_Control(pDX, 11097, (CWnd*)((nint)page + 172));
             DDX_Check(pDX, 11019, (int*)(*(int*)((nint)page + 1940) + 260));
@@ -750,12 +750,12 @@ internal partial class Module1 {
             DDX_Check(pDX, 10973, (int*)(*(int*)((nint)page + 1940) + 284));
             DDX_Check(pDX, 10723, (int*)(*(int*)((nint)page + 1940) + 288));
             DDX_Check(pDX, 11276, (int*)(*(int*)((nint)page + 1940) + 292));
-            DDX_Text(pDX, 10841, (ATL.ae*)(*(int*)((nint)page + 1940) + 296));
+            DDX_Text(pDX, 10841, (ATL.CString*)(*(int*)((nint)page + 1940) + 296));
             DDX_Check(pDX, 11042, (int*)(*(int*)((nint)page + 1940) + 300));
             break;
         }
         case 10961: {
-            DDX_Text(pDX, 10794, (ATL.ae*)(*(int*)((nint)page + 1940) + 304));
+            DDX_Text(pDX, 10794, (ATL.CString*)(*(int*)((nint)page + 1940) + 304));
             DDX_Check(pDX, 10802, (int*)(*(int*)((nint)page + 1940) + 308));
             DDX_Check(pDX, 10798, (int*)(*(int*)((nint)page + 1940) + 312));
             DDX_Check(pDX, 10806, (int*)(*(int*)((nint)page + 1940) + 316));
@@ -764,12 +764,12 @@ internal partial class Module1 {
             DDX_Check(pDX, 10997, (int*)(*(int*)((nint)page + 1940) + 332));
             DDX_Check(pDX, 10982, (int*)(*(int*)((nint)page + 1940) + 336));
             DDX_Control(pDX, 10823, (CWnd*)(*(int*)((nint)page + 1940) + 340));
-            DDX_Text(pDX, 10823, (ATL.ae*)(*(int*)((nint)page + 1940) + 456));
-            DDX_Text(pDX, 11115, (ATL.ae*)(*(int*)((nint)page + 1940) + 460));
+            DDX_Text(pDX, 10823, (ATL.CString*)(*(int*)((nint)page + 1940) + 456));
+            DDX_Text(pDX, 11115, (ATL.CString*)(*(int*)((nint)page + 1940) + 460));
             DDX_Control(pDX, 11098, (CWnd*)((nint)page + 928));
-            DDX_Text(pDX, 11002, (ATL.ae*)(*(int*)((nint)page + 1940) + 464));
-            DDX_Text(pDX, 11120, (ATL.ae*)(*(int*)((nint)page + 1940) + 468));
-            DDX_Text(pDX, 11126, (ATL.ae*)(*(int*)((nint)page + 1940) + 472));
+            DDX_Text(pDX, 11002, (ATL.CString*)(*(int*)((nint)page + 1940) + 464));
+            DDX_Text(pDX, 11120, (ATL.CString*)(*(int*)((nint)page + 1940) + 468));
+            DDX_Text(pDX, 11126, (ATL.CString*)(*(int*)((nint)page + 1940) + 472));
             DDX_Check(pDX, 11042, (int*)(*(int*)((nint)page + 1940) + 476));
             break;
         }
@@ -806,15 +806,15 @@ internal partial class Module1 {
         }
     }
     internal static unsafe AFX_MSGMAP* FilePageGetMessageMap(CComponentFilePropertiesPage* page) {
-        AFX_MSGMAP* messageMap = ur();
+        AFX_MSGMAP* messageMap = GetPageMessageMap();
         return messageMap;
     }
     internal static unsafe int FilePageOnInitDialog(CComponentFilePropertiesPage* page) {
         PageOnInitDialog((CPropertyPage*)page);
         WndUpdateData((CWnd*)page, 0);
-        vd(page);
+        FilePageEnableControls(page);
         if (*(int*)((nint)page + 1944) == 10967) {
-            vq(page);
+            FilePageFillVariableCombo(page);
         }
         byte showOptions;
         if (*(int*)((nint)page + 1944) == 10968) {
@@ -827,7 +827,7 @@ internal partial class Module1 {
         return result;
     }
     internal static unsafe void FilePageReload(CComponentFilePropertiesPage* page) {
-        uk(page);
+        FilePageLoad(page);
         WndUpdateData((CWnd*)page, 0);
     }
     internal static unsafe int FilePageOnKillActive(CComponentFilePropertiesPage* page) {
@@ -839,37 +839,37 @@ internal partial class Module1 {
     internal static unsafe void FilePageRefresh(CComponentFilePropertiesPage* page) {
         WndUpdateData((CWnd*)page, 1);
         FilePageReload(page);
-        vd(page);
+        FilePageEnableControls(page);
         if (*(int*)((nint)page + 1944) == 10967 && *(int*)((nint)page + 1684 + 32) != 0 && IsWindow((HWND__*)(*(int*)((nint)page + 1684 + 32))) != 0) {
-            vq(page);
+            FilePageFillVariableCombo(page);
         }
     }
     internal static unsafe void FilePageApply(CComponentFilePropertiesPage* page) {
         WndUpdateData((CWnd*)page, 1);
-        um(page);
+        FilePageSave(page);
     }
     internal static unsafe void FilePageOnEditChange(CComponentFilePropertiesPage* page) {
-        vd(page);
+        FilePageEnableControls(page);
     }
     internal static unsafe void FilePageOnCheckChange(CComponentFilePropertiesPage* page) {
-        vd(page);
+        FilePageEnableControls(page);
     }
     internal static unsafe void FilePageOnSelectionChange(CComponentFilePropertiesPage* page) {
-        vd(page);
+        FilePageEnableControls(page);
     }
     internal static unsafe void FilePageOnOptionChange(CComponentFilePropertiesPage* page) {
-        vd(page);
+        FilePageEnableControls(page);
     }
     internal static unsafe void FilePageOnTextChange(CComponentFilePropertiesPage* page) {
-        vd(page);
+        FilePageEnableControls(page);
     }
-    internal static unsafe void FilePageSetVariableName(CComponentFilePropertiesPage* page, ATL.ae* varName) {
+    internal static unsafe void FilePageSetVariableName(CComponentFilePropertiesPage* page, ATL.CString* varName) {
         if (*(int*)((nint)page + 1944) == 10967) {
             WndUpdateData((CWnd*)page, 1);
-            CStringAssign((ATL.ae*)(*(int*)((nint)page + 1940) + 268), varName);
+            CStringAssign((ATL.CString*)(*(int*)((nint)page + 1940) + 268), varName);
             if (*(int*)((nint)page + 1684 + 32) != 0 && IsWindow((HWND__*)(*(int*)((nint)page + 1684 + 32))) != 0 && IsWindowEnabled((HWND__*)(*(int*)((nint)page + 1684 + 32))) != 0) {
                 WndUpdateData((CWnd*)page, 0);
-                vq(page);
+                FilePageFillVariableCombo(page);
             }
         }
     }
@@ -877,15 +877,15 @@ internal partial class Module1 {
         BXFileDialogDestruct((BXFileDialog*)dialog);
     }
     internal static unsafe void FolioPropDlgDoDataExchange(CCompManFolioPropDlg* dialog, CDataExchange* pDX) {
-        DDX_Text(pDX, 11005, (ATL.ae*)((nint)dialog + 148));
-        DDX_Text(pDX, 11122, (ATL.ae*)((nint)dialog + 152));
+        DDX_Text(pDX, 11005, (ATL.CString*)((nint)dialog + 148));
+        DDX_Text(pDX, 11122, (ATL.CString*)((nint)dialog + 152));
     }
     internal static unsafe AFX_MSGMAP* FolioPropDlgGetMessageMap(CCompManFolioPropDlg* dialog) {
-        AFX_MSGMAP* messageMap = wg();
+        AFX_MSGMAP* messageMap = GetFolioMessageMap();
         return messageMap;
     }
     // The pages share the sheet's component file data at +216: the file's accessor, then the fields that DDX binds.
-    internal static unsafe void tn(CComponentFileProperties* sheet) {
+    internal static unsafe void PropertiesAttachPages(CComponentFileProperties* sheet) {
         *(int*)((nint)sheet + 796 + 1940) = (int)sheet + 216;
         *(int*)((nint)sheet + 2764 + 1940) = (int)sheet + 216;
         *(int*)((nint)sheet + 4732 + 1940) = (int)sheet + 216;
@@ -895,29 +895,29 @@ internal partial class Module1 {
     internal static unsafe ComponentLibrary* PageLibrary(CComponentFilePropertiesPage* page) {
         return AccessorGetLibrary((CDesktopReadWriteCompLibAccessor*)(*(int*)(*(int*)((nint)page + 1940))));
     }
-    internal static unsafe void uk(CComponentFilePropertiesPage* page) {
+    internal static unsafe void FilePageLoad(CComponentFilePropertiesPage* page) {
         if (*(int*)((nint)page + 1944) == 107) {
             RWWString title;
             fixed (char* name = "Title", none = "") {
                 LibraryGetProperty(PageLibrary(page), &title, name, none);
             }
-            CStringAssign((ATL.ae*)(*(int*)((nint)page + 1940) + 4), StringData(&title));
+            CStringAssign((ATL.CString*)(*(int*)((nint)page + 1940) + 4), StringData(&title));
             StringDestruct(&title);
         }
     }
-    internal static unsafe void um(CComponentFilePropertiesPage* page) {
+    internal static unsafe void FilePageSave(CComponentFilePropertiesPage* page) {
         if (*(int*)((nint)page + 1944) == 107) {
-            LibrarySetTitle(PageLibrary(page), SimpleStringGetBuffer((ATL.aq*)(*(int*)((nint)page + 1940) + 4)));
+            LibrarySetTitle(PageLibrary(page), SimpleStringGetBuffer((ATL.CSimpleString*)(*(int*)((nint)page + 1940) + 4)));
         }
     }
-    internal static unsafe void ud(CComponentFileProperties* sheet) {
+    internal static unsafe void PropertiesApplyAndClose(CComponentFileProperties* sheet) {
         FilePageApply((CComponentFilePropertiesPage*)((nint)sheet + 796));
         FilePageApply((CComponentFilePropertiesPage*)((nint)sheet + 2764));
         FilePageApply((CComponentFilePropertiesPage*)((nint)sheet + 4732));
         FilePageApply((CComponentFilePropertiesPage*)((nint)sheet + 6700));
         PropertiesEndDialog(sheet, 1);
     }
-    internal static unsafe void vn(CComponentFilePropertiesPage* page, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bCheck) {
+    internal static unsafe void FilePageCheckAllOptions(CComponentFilePropertiesPage* page, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bCheck) {
         int* options = (int*)(*(int*)((nint)page + 1940) + 480);
         for (int option = 0; option < 24; option++) {
             if (option != 2) {
@@ -928,22 +928,22 @@ internal partial class Module1 {
             WndUpdateData((CWnd*)page, 0);
         }
     }
-    internal static unsafe void vr(CComponentFilePropertiesPage* page) {
-        uk(page);
+    internal static unsafe void FilePageOnFileChanged(CComponentFilePropertiesPage* page) {
+        FilePageLoad(page);
         if (*(int*)((nint)page + 32) != 0) {
             WndUpdateData((CWnd*)page, 0);
-            vd(page);
+            FilePageEnableControls(page);
         }
     }
-    internal static unsafe void vd(CComponentFilePropertiesPage* page) {
+    internal static unsafe void FilePageEnableControls(CComponentFilePropertiesPage* page) {
         if (*(int*)((nint)page + 1944) == 10967 && *(int*)((nint)page + 1684 + 32) != 0) {
             WndEnableWindow((CWnd*)((nint)page + 1684), *(int*)(*(int*)((nint)page + 1940) + 264));
         }
     }
-    internal static unsafe void vq(CComponentFilePropertiesPage* page) {
+    internal static unsafe void FilePageFillVariableCombo(CComponentFilePropertiesPage* page) {
         int data = *(int*)((nint)page + 1940);
         ComboResetContent((CComboBox*)((nint)page + 1684));
-        CmpComboBoxFill((CCmpComboBox*)((nint)page + 1684), PageLibrary(page), (CompType)(*(int*)(data + 280)), (ATL.ae*)(data + 268));
+        CmpComboBoxFill((CCmpComboBox*)((nint)page + 1684), PageLibrary(page), (CompType)(*(int*)(data + 280)), (ATL.CString*)(data + 268));
     }
     internal static unsafe AFX_MSGMAP* propertiesMessageMap;
     internal static unsafe AFX_MSGMAP* pageMessageMap;
@@ -954,13 +954,13 @@ internal partial class Module1 {
         *(long*)map.ToPointer() = 0;
         return (AFX_MSGMAP*)map.ToPointer();
     }
-    internal static unsafe AFX_MSGMAP* tu() {
+    internal static unsafe AFX_MSGMAP* GetPropertiesMessageMap() {
         return propertiesMessageMap != null ? propertiesMessageMap : (propertiesMessageMap = NewMessageMap());
     }
-    internal static unsafe AFX_MSGMAP* ur() {
+    internal static unsafe AFX_MSGMAP* GetPageMessageMap() {
         return pageMessageMap != null ? pageMessageMap : (pageMessageMap = NewMessageMap());
     }
-    internal static unsafe AFX_MSGMAP* wg() {
+    internal static unsafe AFX_MSGMAP* GetFolioMessageMap() {
         return folioMessageMap != null ? folioMessageMap : (folioMessageMap = NewMessageMap());
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -992,16 +992,16 @@ internal partial class Module1 {
         return allowed != 0;
     }
     internal static void ThrowNestedModuleLoadException(System.Exception innerException, System.Exception nestedException) {
-        throw new c.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
     internal static void ThrowModuleLoadException(string errorMessage) {
-        throw new c.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
     internal static void ThrowModuleLoadException(string errorMessage, System.Exception innerException) {
-        throw new c.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
     internal static void RegisterModuleUninitializer(System.EventHandler handler) {
-        c.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
     [System.Security.SecuritySafeCritical]
     internal static unsafe System.Guid ToManagedGuid(_GUID* guid) {
@@ -1017,7 +1017,7 @@ internal partial class Module1 {
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static bool IsInitializationPending() {
         int pending;
-        if (wq() && !pp || wr() && !pr && __native_startup_state == __enative_startup_state.__uninitialized) {
+        if (HasPerProcess() && !perProcessInitialized || HasNative() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized) {
             pending = 1;
         } else {
             pending = 0;
@@ -1026,7 +1026,7 @@ internal partial class Module1 {
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static bool GetProcessStartupFlag() {
-        return pq;
+        return processStartupFlag;
     }
     internal static void ResetInitializedFlag() {
         moduleInitialized = 0;
@@ -1038,26 +1038,26 @@ internal partial class Module1 {
         isNativeInitialized = false;
     }
     internal static void ResetProcessInitState() {
-        processInitState = c.Progress.State.Uninitialized;
+        processInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
     internal static void ResetNativeInitState() {
-        nativeInitState = c.Progress.State.Uninitialized;
+        nativeInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
     internal static void ResetAppDomainInitState() {
-        appDomainInitState = c.Progress.State.Uninitialized;
+        appDomainInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
     internal static void ResetVtableInitState() {
-        vtableInitState = c.Progress.State.Uninitialized;
+        vtableInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
     [System.Security.SecurityCritical]
-    internal static unsafe void InitializeDefaultDomain(c.LanguageSupport* support) {
-        GcRootAssign((dm*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        wu();
+    internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* support) {
+        GcRootAssign((GcRootString*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        DefaultDomainInitialize();
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void InitializeUninitializer(c.LanguageSupport* support) {
-        GcRootAssign((dm*)support, "The C++ module failed to load during registration for the unload events.\n");
+    internal static unsafe void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* support) {
+        GcRootAssign((GcRootString*)support, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new System.EventHandler(OnDomainUnload));
     }
     [System.Security.SecurityCritical]
@@ -1067,13 +1067,13 @@ internal partial class Module1 {
     [System.Security.SecurityCritical]
     internal static unsafe int DomainExitCallback(void* cookie) {
         _exit_callback();
-        pp = false;
-        if (pv) {
+        perProcessInitialized = false;
+        if (nativeStartedByModule) {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            pv = false;
+            nativeStartedByModule = false;
         }
-        pr = false;
+        nativeInitialized = false;
         return 0;
     }
     [System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
@@ -1081,22 +1081,22 @@ internal partial class Module1 {
     [System.Security.SecurityCritical]
     internal static void OnDomainUnload(object source, System.EventArgs arguments) {
         if (moduleInitialized != 0 && System.Threading.Interlocked.Exchange(ref unloadHandled, 1) == 0) {
-            bool lastDomain = System.Threading.Interlocked.Decrement(ref ps) == 0;
+            bool lastDomain = System.Threading.Interlocked.Decrement(ref domainCount) == 0;
             RunAppExitCallbacks();
             if (lastDomain) {
-                xl();
+                DefaultDomainUninitialize();
             }
         }
     }
     [System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
     [System.Security.SecurityCritical]
     [System.Diagnostics.DebuggerStepThrough]
-    internal static unsafe void CleanupAfterFailure(c.LanguageSupport* support, System.Exception innerException) {
+    internal static unsafe void CleanupAfterFailure(CrtImplementationDetails.LanguageSupport* support, System.Exception innerException) {
         try {
-            bool lastDomain = System.Threading.Interlocked.Decrement(ref ps) == 0;
+            bool lastDomain = System.Threading.Interlocked.Decrement(ref domainCount) == 0;
             RunAppExitCallbacks();
             if (lastDomain) {
-                xl();
+                DefaultDomainUninitialize();
             }
         } catch (System.Exception nestedException) {
             ThrowNestedModuleLoadException(innerException, nestedException);
@@ -1105,51 +1105,51 @@ internal partial class Module1 {
         }
     }
     [System.Security.SecurityCritical]
-    internal static unsafe c.LanguageSupport* LanguageSupportConstruct(c.LanguageSupport* support) {
-        GcRootConstruct((dm*)support);
+    internal static unsafe CrtImplementationDetails.LanguageSupport* LanguageSupportConstruct(CrtImplementationDetails.LanguageSupport* support) {
+        GcRootConstruct((GcRootString*)support);
         return support;
     }
     [System.Security.SecurityCritical]
-    internal static unsafe void LanguageSupportDestruct(c.LanguageSupport* support) {
-        GcRootDestruct((dm*)support);
+    internal static unsafe void LanguageSupportDestruct(CrtImplementationDetails.LanguageSupport* support) {
+        GcRootDestruct((GcRootString*)support);
     }
     [System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
     [System.Security.SecurityCritical]
     [System.Diagnostics.DebuggerStepThrough]
-    internal static unsafe void LanguageSupportInitialize(c.LanguageSupport* support) {
+    internal static unsafe void LanguageSupportInitialize(CrtImplementationDetails.LanguageSupport* support) {
         bool initStarted = false;
         System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
         try {
-            GcRootAssign((dm*)support, "The C++ module failed to load.\n");
+            GcRootAssign((GcRootString*)support, "The C++ module failed to load.\n");
             System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
             try {
             } finally {
-                System.Threading.Interlocked.Increment(ref ps);
+                System.Threading.Interlocked.Increment(ref domainCount);
                 initStarted = true;
             }
-            xi(support);
+            InitializeModule(support);
         } catch (System.Exception exception) {
             if (initStarted) {
                 CleanupAfterFailure(support, exception);
             }
-            ThrowModuleLoadException(GcRootGetString((dm*)support), exception);
+            ThrowModuleLoadException(GcRootGetString((GcRootString*)support), exception);
         } catch {
             if (initStarted) {
                 CleanupAfterFailure(support, null);
             }
-            ThrowModuleLoadException(GcRootGetString((dm*)support), (System.Exception)null);
+            ThrowModuleLoadException(GcRootGetString((GcRootString*)support), (System.Exception)null);
         }
     }
     [System.Security.SecuritySafeCritical]
     [System.Diagnostics.DebuggerStepThrough]
-    internal static unsafe dm* GcRootConstruct(dm* root) {
+    internal static unsafe GcRootString* GcRootConstruct(GcRootString* root) {
         System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
         *(int*)root = (int)handle.ToPointer();
         return root;
     }
     [System.Security.SecurityCritical]
     [System.Diagnostics.DebuggerStepThrough]
-    internal static unsafe void GcRootDestruct(dm* root) {
+    internal static unsafe void GcRootDestruct(GcRootString* root) {
         nint handlePointer = new System.IntPtr(*(int*)root);
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
         handle.Free();
@@ -1157,14 +1157,14 @@ internal partial class Module1 {
     }
     [System.Security.SecurityCritical]
     [System.Diagnostics.DebuggerStepThrough]
-    internal static unsafe dm* GcRootAssign(dm* root, string message) {
+    internal static unsafe GcRootString* GcRootAssign(GcRootString* root, string message) {
         nint handlePointer = new System.IntPtr(*(int*)root);
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
         handle.Target = (object)message;
         return root;
     }
     [System.Security.SecuritySafeCritical]
-    internal static unsafe string GcRootGetString(dm* root) {
+    internal static unsafe string GcRootGetString(GcRootString* root) {
         nint handlePointer = new System.IntPtr(*(int*)root);
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
         return (string)handle.Target;
@@ -1182,14 +1182,14 @@ internal partial class Module1 {
     [System.Diagnostics.DebuggerStepThrough]
     internal static unsafe void SetLockObject(object value) {
         lockHandle = null;
-        xy(value);
+        StoreLockObject(value);
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static bool IsLockCreated() {
         int created;
-        if (xz() == null) {
+        if (GetLockObject() == null) {
             created = 0;
         } else {
             created = 1;
@@ -1210,18 +1210,18 @@ internal partial class Module1 {
     internal static void ReleaseLockRef() {
         lockRefCount = lockRefCount - 1;
         if (lockRefCount == 0) {
-            ya();
+            ClearLockObject();
         }
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
     internal static void EnterLock() {
-        System.Threading.Monitor.Enter(xz());
+        System.Threading.Monitor.Enter(GetLockObject());
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
     internal static void ExitLock() {
-        System.Threading.Monitor.Exit(xz());
+        System.Threading.Monitor.Exit(GetLockObject());
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
@@ -1336,9 +1336,9 @@ internal partial class Module1 {
         int initialized = 0;
         if (AcquireLockRef() == expected) {
             System.IntPtr block = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
-            qa = (delegate*<void>*)EncodePointer(block.ToPointer());
-            qb = qa;
-            pz = 32;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32;
             initialized = 1;
         }
         return initialized;
@@ -1357,7 +1357,7 @@ internal partial class Module1 {
     }
     [System.Diagnostics.DebuggerStepThrough]
     internal static System.ModuleHandle GetThisModuleHandle() {
-        return typeof(c.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
