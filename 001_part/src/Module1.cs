@@ -362,23 +362,12 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsValid(CDocxDotCmdMkr* c)
 	{
-		int result;
-		if (GcRootDeref((GcRootDocxFormProcMkr*)((int)c + 4)) != null)
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		bool result2 = (byte)result != 0;
-		return result2;
+		return GcRootDeref((GcRootDocxFormProcMkr*)((int)c + 4)) != null;
 	}
 
 	internal unsafe static MeldeRa.DocxFormProcMkr GetMkr(CDocxDotCmdMkr* c)
 	{
-		MeldeRa.DocxFormProcMkr result = GcRootGet((GcRootDocxFormProcMkr*)((int)c + 4));
-		return result;
+		return GcRootGet((GcRootDocxFormProcMkr*)((int)c + 4));
 	}
 
 	internal unsafe static void SetColCnt(CDocxTblRowDef* c, int nColCnt)
@@ -389,84 +378,67 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SaveAs(CDocxDotCmdFormProc* c, char* szFileName)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).SaveAs(new string(szFileName));
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).SaveAs(new string(szFileName));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetNextField(CDocxDotCmdFormProc* c, CSpeedStr* pFldText, HDFormProc.IDotCmdFormProc.DestDepthOption destDepthOption)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool DeleteCurChar(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).DeleteCurChar();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).DeleteCurChar();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetPrevEntity(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pnChar)
 	{
-		char entity = default(char);
-		bool isChar = default(bool);
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetPrevEntity(out isChar, out entity);
-		bool result2;
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetPrevEntity(out bool isChar, out char entity);
 		if (result)
 		{
 			*pbIsChar = isChar;
 			*pnChar = entity;
 		}
-		result2 = result;
-		return result2;
+		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetNextEntity(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pChar, [MarshalAs(UnmanagedType.U1)] bool bSkipSpace)
 	{
-		char entity = default(char);
-		bool isChar = default(bool);
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetNextEntity(out isChar, out entity, bSkipSpace);
-		bool result2;
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetNextEntity(out bool isChar, out char entity, bSkipSpace);
 		if (result)
 		{
 			*pbIsChar = isChar;
 			*pChar = entity;
 		}
-		result2 = result;
-		return result2;
+		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetCurEntity(CDocxDotCmdFormProc* c, bool* pbIsChar, int* pnChar)
 	{
-		char entity = default(char);
-		bool isChar = default(bool);
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetCurEntity(out isChar, out entity);
-		bool result2;
+		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).GetCurEntity(out bool isChar, out char entity);
 		if (result)
 		{
 			*pbIsChar = isChar;
 			*pnChar = entity;
 		}
-		result2 = result;
-		return result2;
+		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool DeleteCurEntity(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).DeleteCurEntity();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).DeleteCurEntity();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SetEntityChar(CDocxDotCmdFormProc* r, int c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)r + 40)).SetEntityChar((char)c);
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)r + 40)).SetEntityChar((char)c);
 	}
 
 	internal static MeldeRa.CharProp ToDocxCharProp(HDFormProc.CharProp prop)
@@ -497,226 +469,191 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginCharProp(CDocxDotCmdFormProc* c, HDFormProc.CharProp prop)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginCharProp(ToDocxCharProp(prop));
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginCharProp(ToDocxCharProp(prop));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndCharProp(CDocxDotCmdFormProc* c, HDFormProc.CharProp prop)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndCharProp(ToDocxCharProp(prop));
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndCharProp(ToDocxCharProp(prop));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginFontName(CDocxDotCmdFormProc* c, char* szFontName)
 	{
-		string szFontName2 = null;
-		szFontName2 = new string(szFontName);
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginFontName(szFontName2);
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginFontName(new string(szFontName));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndFontName(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndFontName();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndFontName();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginFontZoom(CDocxDotCmdFormProc* c, int percent)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginFontZoom(percent);
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginFontZoom(percent);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndFontZoom(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndFontZoom();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndFontZoom();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginLink(CDocxDotCmdFormProc* c, char* szTarget)
 	{
-		string szTarget2 = null;
-		szTarget2 = new string(szTarget);
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginLink(szTarget2);
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginLink(new string(szTarget));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndLink(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndLink();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndLink();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SetError(CDocxDotCmdFormProc* c, char* szError)
 	{
-		string szError2 = null;
-		szError2 = new string(szError);
-		((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).SetError(szError2);
-		bool result = true;
-		return result;
+		GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).SetError(new string(szError));
+		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasError(CDocxDotCmdFormProc* c)
 	{
-		bool result = ((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).HasError();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).HasError();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool Insert(CDocxDotCmdFormProc* c, char* szText)
 	{
-		string szText2 = null;
-		szText2 = new string(szText);
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).Insert(szText2);
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).Insert(new string(szText));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool Insert(CDocxDotCmdFormProc* c, HDFormProc.SymbolCode sc)
 	{
-		MeldeRa.DocxDotCodeFormProc.SymbolCode sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.Unknown;
+		MeldeRa.DocxDotCodeFormProc.SymbolCode symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.Unknown;
 		switch (sc)
 		{
 		case HDFormProc.SymbolCode.Unknown:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.Unknown;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.Unknown;
 			break;
 		case HDFormProc.SymbolCode.Bullet:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.Bullet;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.Bullet;
 			break;
 		case HDFormProc.SymbolCode.EnDash:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.EnDash;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.EnDash;
 			break;
 		case HDFormProc.SymbolCode.EmDash:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.EmDash;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.EmDash;
 			break;
 		case HDFormProc.SymbolCode.SgType:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.SgType;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.SgType;
 			break;
 		case HDFormProc.SymbolCode.PgType:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.PgType;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.PgType;
 			break;
 		case HDFormProc.SymbolCode.NbSp:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.NbSp;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.NbSp;
 			break;
 		case HDFormProc.SymbolCode.RsQuote:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.RsQuote;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.RsQuote;
 			break;
 		case HDFormProc.SymbolCode.LsQuote:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.LsQuote;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.LsQuote;
 			break;
 		case HDFormProc.SymbolCode.RdQuote:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.RdQuote;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.RdQuote;
 			break;
 		case HDFormProc.SymbolCode.LdQuote:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.LdQuote;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.LdQuote;
 			break;
 		case HDFormProc.SymbolCode.Ellipsis:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.Ellipsis;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.Ellipsis;
 			break;
 		case HDFormProc.SymbolCode.NbHyphen:
-			sc2 = MeldeRa.DocxDotCodeFormProc.SymbolCode.NbHyphen;
+			symbol = MeldeRa.DocxDotCodeFormProc.SymbolCode.NbHyphen;
 			break;
 		}
-		bool result2 = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).Insert(sc2);
-		return result2;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).Insert(symbol);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool InsertFile(CDocxDotCmdFormProc* c, char* szFileName)
 	{
-		string szFileName2 = null;
-		szFileName2 = new string(szFileName);
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).InsertFile(szFileName2);
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).InsertFile(new string(szFileName));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool nd(CDocxDotCmdFormProc* c, int* pc, HDFormProc.IDotCmdFormProc.DestDepthOption destDepthOption, HDFormProc.IDotCmdFormProc.BoundaryType* pBoundaryType)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginTable(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginTable();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginTable();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginCell(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginCell();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).BeginCell();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndCell(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndCell();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndCell();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndRow(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndRow();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndRow();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndTable(CDocxDotCmdFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndTable();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).EndTable();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool InTable(CDocxDotCmdFormProc* c)
 	{
-		bool result = ((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).InTable();
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).InTable();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool AppendDefaultBreak(CDocxDotCmdFormProc* c, char* szText)
 	{
-		bool result = GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).AppendDefaultBreak(new string(szText));
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).AppendDefaultBreak(new string(szText));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SetDocVar(CDocxDotCmdFormProc* c, char* szName, char* szValue)
 	{
-		bool result = ((MeldeRa.DocxBaseFormProc)GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40))).SetDocVar(new string(szName), new string(szValue));
-		return result;
+		return GcRootDeref((GcRootDocxDotCodeFormProc*)((int)c + 40)).SetDocVar(new string(szName), new string(szValue));
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxFormProc GcRootGet(GcRootDocxFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxFormProc result = (MeldeRa.DocxFormProc)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxFormProc)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
 	internal unsafe static GcRootDocxDotCodeFormProc* GcRootConstruct(GcRootDocxDotCodeFormProc* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -724,9 +661,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxDotCodeFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -734,37 +670,30 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootDocxDotCodeFormProc* GcRootAssign(GcRootDocxDotCodeFormProc* c, MeldeRa.DocxDotCodeFormProc t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxDotCodeFormProc* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxDotCodeFormProc GcRootGet(GcRootDocxDotCodeFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxDotCodeFormProc result = (MeldeRa.DocxDotCodeFormProc)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxDotCodeFormProc)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxDotCodeFormProc GcRootDeref(GcRootDocxDotCodeFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxDotCodeFormProc result = (MeldeRa.DocxDotCodeFormProc)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxDotCodeFormProc)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
 	internal unsafe static GcRootDocxFormProcMkr* GcRootConstruct(GcRootDocxFormProcMkr* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -772,9 +701,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxFormProcMkr* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -782,37 +710,30 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootDocxFormProcMkr* GcRootAssign(GcRootDocxFormProcMkr* c, MeldeRa.DocxFormProcMkr t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxFormProcMkr* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxFormProcMkr GcRootGet(GcRootDocxFormProcMkr* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxFormProcMkr result = (MeldeRa.DocxFormProcMkr)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxFormProcMkr)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxFormProcMkr GcRootDeref(GcRootDocxFormProcMkr* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxFormProcMkr result = (MeldeRa.DocxFormProcMkr)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxFormProcMkr)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
 	internal unsafe static GcRootDocxTblRowDef* GcRootConstruct(GcRootDocxTblRowDef* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -820,9 +741,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxTblRowDef* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -830,34 +750,28 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootDocxTblRowDef* GcRootAssign(GcRootDocxTblRowDef* c, MeldeRa.DocxDotCodeFormProc.DocxTblRowDef t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxTblRowDef* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxDotCodeFormProc.DocxTblRowDef GcRootGet(GcRootDocxTblRowDef* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxDotCodeFormProc.DocxTblRowDef result = (MeldeRa.DocxDotCodeFormProc.DocxTblRowDef)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxDotCodeFormProc.DocxTblRowDef)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxDotCodeFormProc.DocxTblRowDef GcRootDeref(GcRootDocxTblRowDef* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxDotCodeFormProc.DocxTblRowDef result = (MeldeRa.DocxDotCodeFormProc.DocxTblRowDef)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxDotCodeFormProc.DocxTblRowDef)handle.Target;
 	}
 
 	internal unsafe static std.wstring* WStringAssign(std.wstring* c, std.wstring* _Right)
 	{
-		int _0 = 1;
+		int allocatorsEqual = 1;
 		std.wstring* result;
 		if (c == (void*)_Right)
 		{
@@ -865,16 +779,16 @@ internal partial class Module1
 		}
 		else
 		{
-			int num;
-			if (_0 == 0)
+			int allocatorsDiffer;
+			if (allocatorsEqual == 0)
 			{
-				num = 1;
+				allocatorsDiffer = 1;
 			}
 			else
 			{
-				num = 0;
+				allocatorsDiffer = 0;
 			}
-			if ((byte)num != 0 && 8u <= (uint)(*(int*)((int)_Right + 20)))
+			if (allocatorsDiffer != 0 && 8u <= (uint)(*(int*)((int)_Right + 20)))
 			{
 				WStringAssign(c, _Right, 0u, npos);
 				result = c;
@@ -884,8 +798,8 @@ internal partial class Module1
 				WStringTidy(c, true, 0u);
 				if ((uint)(*(int*)((int)_Right + 20)) < 8u)
 				{
-					uint num2 = (uint)(*(int*)((int)_Right + 16) + 1);
-					memmove(c, (void*)_Right, num2 * 2);
+					uint length = (uint)(*(int*)((int)_Right + 16) + 1);
+					memmove(c, (void*)_Right, length * 2);
 				}
 				else
 				{
@@ -909,8 +823,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static GcRootDocxFieldExtractor* GcRootConstruct(GcRootDocxFieldExtractor* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -918,9 +831,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxFieldExtractor* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -928,20 +840,16 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootDocxFieldExtractor* GcRootAssign(GcRootDocxFieldExtractor* c, MeldeRa.DocxFieldExtractor t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxFieldExtractor* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxFieldExtractor GcRootGet(GcRootDocxFieldExtractor* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxFieldExtractor result = (MeldeRa.DocxFieldExtractor)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxFieldExtractor)handle.Target;
 	}
 
 	internal unsafe static void IteratorBaseDestruct(std._Iterator_base12* c)
@@ -950,30 +858,18 @@ internal partial class Module1
 
 	internal unsafe static int pf(CDocXFormProc* c, char* buffer, int bufSize)
 	{
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsValid(CDocXFormProcMkr* c)
 	{
-		int result;
-		if (GcRootDeref((GcRootDocxFormProcMkr*)((int)c + 4)) != null)
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		bool result2 = (byte)result != 0;
-		return result2;
+		return GcRootDeref((GcRootDocxFormProcMkr*)((int)c + 4)) != null;
 	}
 
 	internal unsafe static MeldeRa.DocxFormProcMkr GetMkr(CDocXFormProcMkr* c)
 	{
-		MeldeRa.DocxFormProcMkr result = GcRootGet((GcRootDocxFormProcMkr*)((int)c + 4));
-		return result;
+		return GcRootGet((GcRootDocxFormProcMkr*)((int)c + 4));
 	}
 
 	internal unsafe static void SetAtTrailer(CDocXFormProcMkr* c, [MarshalAs(UnmanagedType.U1)] bool bAtTrailer)
@@ -984,18 +880,16 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsAtTrailer(CDocXFormProcMkr* c)
 	{
-		bool result = *(byte*)((int)c + 12) != 0;
-		return result;
+		return *(byte*)((int)c + 12) != 0;
 	}
 
 	internal unsafe static CDocXFormProc* DocXFormProcConstruct(CDocXFormProc* c, CDocXFormProc* formProc)
 	{
-		DocXFormProcCopy(c, formProc);
-		CDocXFormProc* result = c;
-		return result;
+		DocXFormProcAssign(c, formProc);
+		return c;
 	}
 
-	internal unsafe static void DocXFormProcCopy(CDocXFormProc* c, CDocXFormProc* formProc)
+	internal unsafe static void DocXFormProcAssign(CDocXFormProc* c, CDocXFormProc* formProc)
 	{
 		GcRootAssign((GcRootDocxFormProc*)((int)c + 184), GcRootGet((GcRootDocxFormProc*)((int)formProc + 184)));
 		*(int*)((int)c + 140) = *(int*)((int)formProc + 140);
@@ -1027,56 +921,45 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginHidden(CDocXFormProc* c)
 	{
-		bool result = GcRootDeref((GcRootDocxFormProc*)((int)c + 184)).BeginHidden();
-		return result;
+		return GcRootDeref((GcRootDocxFormProc*)((int)c + 184)).BeginHidden();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ru(CDocXFormProc* c)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool Paste(CDocXFormProc* c)
 	{
-		bool result;
 		if (GcRootGet((GcRootDocxFormProc*)((int)c + 184)) == null)
 		{
-			result = false;
+			return false;
 		}
-		else
-		{
-			result = GcRootDeref((GcRootDocxFormProc*)((int)c + 184)).Paste();
-		}
-		return result;
+		return GcRootDeref((GcRootDocxFormProc*)((int)c + 184)).Paste();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool rz(CDocXFormProc* c)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool sb(CDocXFormProc* c)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	internal unsafe static int sj(CDocXFormProc* c)
 	{
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	internal unsafe static FORMPROC_SPECIFIC_TYPE GetSpecificType(CDocXFormProc* c)
 	{
-		FORMPROC_SPECIFIC_TYPE result = FORMPROC_SPECIFIC_TYPE.FPST_DOCX_DOC;
-		return result;
+		return FORMPROC_SPECIFIC_TYPE.FPST_DOCX_DOC;
 	}
 
 	internal unsafe static void sl(CDocXFormProc* c, char* szTxt)
@@ -1085,28 +968,24 @@ internal partial class Module1
 
 	internal unsafe static HDFormProc.ISpanList* GetSpanList(CDocXFormProc* c)
 	{
-		HDFormProc.ISpanList* result = TextFormProcGetSpanList((CTextFormProc*)c);
-		return result;
+		return TextFormProcGetSpanList((CTextFormProc*)c);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool td(CDocXFormProc* c)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	internal unsafe static MeldeRa.DocxFormProc CreateFormProc(CDocXFormProc* c)
 	{
-		MeldeRa.DocxFormProc result = new MeldeRa.DocxFormProc();
-		return result;
+		return new MeldeRa.DocxFormProc();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool tr(CDocXFormProc* c)
 	{
-		bool result = true;
-		return result;
+		return true;
 	}
 
 	internal unsafe static void Clear(CDocxTextBuilder* c)
@@ -1116,137 +995,113 @@ internal partial class Module1
 
 	internal unsafe static MeldeRa.DocxTextBuilder GetTextBuilder(CDocxTextBuilder* c)
 	{
-		MeldeRa.DocxTextBuilder result = GcRootGet((GcRootDocxTextBuilder*)((int)c + 4));
-		return result;
+		return GcRootGet((GcRootDocxTextBuilder*)((int)c + 4));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool Insert(CDocxTextBuilder* c, char* szText)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).Insert(new string(szText));
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).Insert(new string(szText));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginRun(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginRun();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginRun();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndRun(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndRun();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndRun();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginEndOfRowText(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginEndOfRowText();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginEndOfRowText();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndEndOfRowText(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndEndOfRowText();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndEndOfRowText();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginBold(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginBold();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginBold();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginItalic(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginItalic();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginItalic();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginSuper(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginSuper();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginSuper();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginFgndColor(CDocxTextBuilder* c, byte byRed, byte byGreen, byte byBlue)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFgndColor(byRed, byGreen, byBlue);
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFgndColor(byRed, byGreen, byBlue);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginBgndColor(CDocxTextBuilder* c, byte byRed, byte byGreen, byte byBlue)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginBgndColor(byRed, byGreen, byBlue);
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginBgndColor(byRed, byGreen, byBlue);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginFootnote(CDocxTextBuilder* c, [MarshalAs(UnmanagedType.U1)] bool bIsEndNote, int id)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFootnote(bIsEndNote, id);
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFootnote(bIsEndNote, id);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndFootnote(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndFootnote();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndFootnote();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool InsertAutoFootnoteChar(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).InsertAutoFootnoteChar();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).InsertAutoFootnoteChar();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool BeginFootnoteRef(CDocxTextBuilder* c, [MarshalAs(UnmanagedType.U1)] bool bIsEndnote, int* pnId)
 	{
-		int id = default(int);
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFootnoteRef(bIsEndnote, out id);
-		bool result2;
+		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).BeginFootnoteRef(bIsEndnote, out int id);
 		*pnId = id;
-		result2 = result;
-		return result2;
+		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EndFootnoteRef(CDocxTextBuilder* c)
 	{
-		bool result = GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndFootnoteRef();
-		return result;
+		return GcRootDeref((GcRootDocxTextBuilder*)((int)c + 4)).EndFootnoteRef();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool FoldTemplateAsDocx(char* szInFileName, char* szOutFileName, IFieldParser* pParser, char* szError, int cbError)
 	{
-		MeldeRa.DocxMarkupViewProc docxMarkupViewProc = null;
-		docxMarkupViewProc = new MeldeRa.DocxMarkupViewProc();
-		bool result;
+		MeldeRa.DocxMarkupViewProc docxMarkupViewProc = new MeldeRa.DocxMarkupViewProc();
 		if (docxMarkupViewProc.OpenFile(new string(szInFileName)))
 		{
 			FoldTemplate(docxMarkupViewProc, pParser);
 			docxMarkupViewProc.SaveAs(new string(szOutFileName));
 			docxMarkupViewProc.Close();
-			result = true;
+			return true;
 		}
-		else
-		{
-			result = false;
-		}
-		return result;
+		return false;
 	}
 
 	internal unsafe static void FoldTemplate(MeldeRa.DocxMarkupViewProc docxMarkupViewProc, IFieldParser* pParser)
@@ -1256,9 +1111,7 @@ internal partial class Module1
 		GcRootAssign((GcRootDocxTextBuilder*)((int)(&cDocxTextBuilder) + 4), docxMarkupViewProc.CreateTextBuilder());
 		while (docxMarkupViewProc.GetNextField())
 		{
-			string fldTxt = null;
-			bool inTbl = false;
-			docxMarkupViewProc.GetFieldInfo(out fldTxt, out inTbl);
+			docxMarkupViewProc.GetFieldInfo(out string fldTxt, out bool inTbl);
 			fixed (char* szFldTxt = fldTxt)
 			{
 				ParseField(pParser, szFldTxt, inTbl, &cDocxTextBuilder);
@@ -1274,17 +1127,15 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static GcRootDocxFormProc* GcRootConstruct(GcRootDocxFormProc* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
 	[SpecialName]
 	internal unsafe static GcRootDocxFormProc* GcRootConstruct(GcRootDocxFormProc* c, GcRootDocxFormProc* r)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)r);
-		IntPtr intPtr2 = (IntPtr)GCHandle.Alloc(((GCHandle)intPtr).Target);
-		*(int*)c = (int)intPtr2.ToPointer();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)r);
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(handle.Target)).ToPointer();
 		return c;
 	}
 
@@ -1292,9 +1143,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -1302,28 +1152,23 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootDocxFormProc* GcRootAssign(GcRootDocxFormProc* c, MeldeRa.DocxFormProc t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxFormProc* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxFormProc GcRootDeref(GcRootDocxFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxFormProc result = (MeldeRa.DocxFormProc)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxFormProc)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
 	internal unsafe static GcRootDocxTextBuilder* GcRootConstruct(GcRootDocxTextBuilder* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -1331,9 +1176,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxTextBuilder* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -1341,29 +1185,23 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static GcRootDocxTextBuilder* GcRootAssign(GcRootDocxTextBuilder* c, MeldeRa.DocxTextBuilder t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxTextBuilder* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxTextBuilder GcRootGet(GcRootDocxTextBuilder* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxTextBuilder result = (MeldeRa.DocxTextBuilder)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxTextBuilder)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxTextBuilder GcRootDeref(GcRootDocxTextBuilder* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxTextBuilder result = (MeldeRa.DocxTextBuilder)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxTextBuilder)handle.Target;
 	}
 
 	internal unsafe static void va(std.p* c)
@@ -1389,8 +1227,7 @@ internal partial class Module1
 
 	internal unsafe static int wa(CDocxModelToHdTplFormProcMkr* c)
 	{
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	internal unsafe static void SetError(CDocxModelToHdTplFormProc* c, char* szError)
@@ -1401,8 +1238,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool Insert(CDocxModelToHdTplFormProc* c, char* szText)
 	{
-		bool result = GcRootDeref((GcRootDocxModelToHdTplFormProc*)((int)c + 4)).Insert(new string(szText));
-		return result;
+		return GcRootDeref((GcRootDocxModelToHdTplFormProc*)((int)c + 4)).Insert(new string(szText));
 	}
 
 	internal unsafe static void DeleteMkr(CDocxModelToHdTplFormProc* c, IMarkupToHDTplMkr* pMkr)
@@ -1419,8 +1255,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static GcRootDocxModelToHdTplFormProcMkr* GcRootConstruct(GcRootDocxModelToHdTplFormProcMkr* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -1428,9 +1263,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxModelToHdTplFormProcMkr* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -1438,28 +1272,23 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootDocxModelToHdTplFormProcMkr* GcRootAssign(GcRootDocxModelToHdTplFormProcMkr* c, MeldeRa.DocxModelToHdTplFormProcMkr t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxModelToHdTplFormProcMkr* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxModelToHdTplFormProcMkr GcRootGet(GcRootDocxModelToHdTplFormProcMkr* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxModelToHdTplFormProcMkr result = (MeldeRa.DocxModelToHdTplFormProcMkr)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxModelToHdTplFormProcMkr)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
 	internal unsafe static GcRootDocxModelToHdTplFormProc* GcRootConstruct(GcRootDocxModelToHdTplFormProc* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -1467,9 +1296,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootDocxModelToHdTplFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -1477,28 +1305,23 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootDocxModelToHdTplFormProc* GcRootAssign(GcRootDocxModelToHdTplFormProc* c, MeldeRa.DocxModelToHdTplFormProc t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootDocxModelToHdTplFormProc* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static MeldeRa.DocxModelToHdTplFormProc GcRootDeref(GcRootDocxModelToHdTplFormProc* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		MeldeRa.DocxModelToHdTplFormProc result = (MeldeRa.DocxModelToHdTplFormProc)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (MeldeRa.DocxModelToHdTplFormProc)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
 	internal unsafe static GcRootParserWrapper* GcRootConstruct(GcRootParserWrapper* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -1506,9 +1329,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void GcRootDestruct(GcRootParserWrapper* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -1516,70 +1338,64 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootParserWrapper* GcRootAssign(GcRootParserWrapper* c, CMarkupToHdTplParserWrapper t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
-		GcRootParserWrapper* result = c;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
+		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static CMarkupToHdTplParserWrapper GcRootGet(GcRootParserWrapper* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		CMarkupToHdTplParserWrapper result = (CMarkupToHdTplParserWrapper)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (CMarkupToHdTplParserWrapper)handle.Target;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static CMarkupToHdTplParserWrapper GcRootDeref(GcRootParserWrapper* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		CMarkupToHdTplParserWrapper result = (CMarkupToHdTplParserWrapper)gCHandle.Target;
-		return result;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (CMarkupToHdTplParserWrapper)handle.Target;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeLoadAllowed()
 	{
-		int num;
+		int dllMainReasonSet;
 		if (__native_dllmain_reason != uint.MaxValue)
 		{
-			num = 1;
+			dllMainReasonSet = 1;
 		}
 		else
 		{
-			num = 0;
+			dllMainReasonSet = 0;
 		}
-		if ((byte)num == 0)
+		if (dllMainReasonSet == 0)
 		{
 			return true;
 		}
-		int num2;
+		int vcclritReasonSet;
 		if (__native_vcclrit_reason != uint.MaxValue)
 		{
-			num2 = 1;
+			vcclritReasonSet = 1;
 		}
 		else
 		{
-			num2 = 0;
+			vcclritReasonSet = 0;
 		}
-		if ((byte)num2 != 0)
+		if (vcclritReasonSet != 0)
 		{
 			return true;
 		}
-		int num3;
-		if ((byte)((__native_dllmain_reason == 1) ? 1u : 0u) == 0 && (byte)((__native_dllmain_reason == 0) ? 1u : 0u) == 0)
+		int allowed;
+		if (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u)
 		{
-			num3 = 1;
+			allowed = 1;
 		}
 		else
 		{
-			num3 = 0;
+			allowed = 0;
 		}
-		return (byte)num3 != 0;
+		return allowed != 0;
 	}
 
 	internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
@@ -1605,9 +1421,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static Guid ToManagedGuid(_GUID* guid)
 	{
-		Guid result = default(Guid);
-		result = new Guid((uint)(*(int*)guid), *(ushort*)((int)guid + 4), *(ushort*)((int)guid + 6), *(byte*)((int)guid + 8), *(byte*)((int)guid + 9), *(byte*)((int)guid + 10), *(byte*)((int)guid + 11), *(byte*)((int)guid + 12), *(byte*)((int)guid + 13), *(byte*)((int)guid + 14), *(byte*)((int)guid + 15));
-		return result;
+		return new Guid((uint)(*(int*)guid), *(ushort*)((int)guid + 4), *(ushort*)((int)guid + 6), *(byte*)((int)guid + 8), *(byte*)((int)guid + 9), *(byte*)((int)guid + 10), *(byte*)((int)guid + 11), *(byte*)((int)guid + 12), *(byte*)((int)guid + 13), *(byte*)((int)guid + 14), *(byte*)((int)guid + 15));
 	}
 
 	[SecuritySafeCritical]
@@ -1621,16 +1435,16 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInitializationPending()
 	{
-		int num;
+		int pending;
 		if ((HasPerProcess() && !perProcessInitialized) || (HasNative() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
 		{
-			num = 1;
+			pending = 1;
 		}
 		else
 		{
-			num = 0;
+			pending = 0;
 		}
-		return (byte)num != 0;
+		return pending != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1721,9 +1535,9 @@ internal partial class Module1
 		}
 		if (Interlocked.Exchange(ref unloadHandled, 1) == 0)
 		{
-			bool num = Interlocked.Decrement(ref domainCount) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			RunAppExitCallbacks();
-			if (num)
+			if (lastDomain)
 			{
 				DefaultDomainUninitialize();
 			}
@@ -1737,9 +1551,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref domainCount) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			RunAppExitCallbacks();
-			if (flag)
+			if (lastDomain)
 			{
 				DefaultDomainUninitialize();
 			}
@@ -1772,7 +1586,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void LanguageSupportInitialize(LanguageSupport* c)
 	{
-		bool flag = false;
+		bool initStarted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -1784,13 +1598,13 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref domainCount);
-				flag = true;
+				initStarted = true;
 			}
 			InitializeModule(c);
 		}
 		catch (Exception innerException)
 		{
-			if (flag)
+			if (initStarted)
 			{
 				CleanupAfterFailure(c, innerException);
 			}
@@ -1798,7 +1612,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (initStarted)
 			{
 				CleanupAfterFailure(c, null);
 			}
@@ -1810,8 +1624,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static GcRootString* GcRootConstruct(GcRootString* c)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = (int)intPtr.ToPointer();
+		*(int*)c = (int)((IntPtr)GCHandle.Alloc(null)).ToPointer();
 		return c;
 	}
 
@@ -1819,9 +1632,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void GcRootDestruct(GcRootString* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Free();
 		*(int*)c = 0;
 	}
 
@@ -1829,18 +1641,16 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static GcRootString* GcRootAssign(GcRootString* c, string t)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Target = t;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		handle.Target = t;
 		return c;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static string GcRootGetString(GcRootString* c)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)c);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		return (string)gCHandle.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)c);
+		return (string)handle.Target;
 	}
 
 	[DebuggerStepThrough]
@@ -1849,8 +1659,7 @@ internal partial class Module1
 	{
 		if (lockHandle != null)
 		{
-			IntPtr intPtr = new IntPtr(lockHandle);
-			return (ValueType)GCHandle.FromIntPtr(intPtr);
+			return GCHandle.FromIntPtr(new IntPtr(lockHandle));
 		}
 		return null;
 	}
@@ -1868,16 +1677,16 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockCreated()
 	{
-		int num;
+		int created;
 		if (GetLockObject() == null)
 		{
-			num = 0;
+			created = 0;
 		}
 		else
 		{
-			num = 1;
+			created = 1;
 		}
-		return (byte)num != 0;
+		return created != 0;
 	}
 
 	[DebuggerStepThrough]
@@ -1923,28 +1732,28 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
-		int result = 0;
-		if (AcquireLockRef() == flag)
+		bool expected = true;
+		int initialized = 0;
+		if (AcquireLockRef() == expected)
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_m = (delegate*<void>*)EncodePointer((void*)intPtr);
+			IntPtr block = Marshal.AllocHGlobal(128);
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
 			__onexitend_m = __onexitbegin_m;
 			__exit_list_size = 32u;
-			result = 1;
+			initialized = 1;
 		}
-		return result;
+		return initialized;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
-		if (AcquireLockRef() == flag)
+		bool expected = true;
+		if (AcquireLockRef() == expected)
 		{
-			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer((void*)intPtr);
+			IntPtr block = Marshal.AllocHGlobal(128);
+			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
