@@ -561,8 +561,7 @@ internal partial class Module1 {
         ComboBoxCSDestruct((CComboBoxCS*)comboBox);
     }
     internal static unsafe CRuntimeClass* GetRuntimeClassInfo() {
-        CRuntimeClass* runtimeClass = GetBaseRuntimeClass();
-        return runtimeClass;
+        return GetBaseRuntimeClass();
     }
     internal static unsafe void PropertiesInitialize(CComponentFileProperties* sheet) {
         SheetAddPage((CPropertySheet*)sheet, (CPropertyPage*)((nint)sheet + 796));
@@ -647,8 +646,7 @@ internal partial class Module1 {
         return handled;
     }
     internal static unsafe AFX_MSGMAP* PropertiesGetMessageMap(CComponentFileProperties* sheet) {
-        AFX_MSGMAP* messageMap = GetPropertiesMessageMap();
-        return messageMap;
+        return GetPropertiesMessageMap();
     }
     internal static unsafe void PropertiesOnSysCommand(CComponentFileProperties* sheet, uint nID, int lParam) {
         if ((nID & 65520) == 61824) {
@@ -661,8 +659,7 @@ internal partial class Module1 {
         PropertiesApplyAndClose(sheet);
     }
     internal static unsafe int PropertiesOnCommand(CComponentFileProperties* sheet, uint wParam, int lParam) {
-        int result = SheetOnCommand((CPropertySheet*)sheet, wParam, lParam);
-        return result;
+        return SheetOnCommand((CPropertySheet*)sheet, wParam, lParam);
     }
     internal static unsafe void PropertiesCheckAll(CComponentFileProperties* sheet) {
         FilePageCheckAllOptions((CComponentFilePropertiesPage*)((nint)sheet + 6700), true);
@@ -806,8 +803,7 @@ internal partial class Module1 {
         }
     }
     internal static unsafe AFX_MSGMAP* FilePageGetMessageMap(CComponentFilePropertiesPage* page) {
-        AFX_MSGMAP* messageMap = GetPageMessageMap();
-        return messageMap;
+        return GetPageMessageMap();
     }
     internal static unsafe int FilePageOnInitDialog(CComponentFilePropertiesPage* page) {
         PageOnInitDialog((CPropertyPage*)page);
@@ -823,8 +819,7 @@ internal partial class Module1 {
             showOptions = 0;
         }
         PropertiesShowOptionButtons((CComponentFileProperties*)WndFromHandle(GetParent((HWND__*)(*(int*)((nint)page + 32)))), showOptions != 0);
-        int result = 1;
-        return result;
+        return 1;
     }
     internal static unsafe void FilePageReload(CComponentFilePropertiesPage* page) {
         FilePageLoad(page);
@@ -833,8 +828,7 @@ internal partial class Module1 {
     internal static unsafe int FilePageOnKillActive(CComponentFilePropertiesPage* page) {
         PageOnKillActive((CPropertyPage*)page);
         WndUpdateData((CWnd*)page, 1);
-        int result = 1;
-        return result;
+        return 1;
     }
     internal static unsafe void FilePageRefresh(CComponentFilePropertiesPage* page) {
         WndUpdateData((CWnd*)page, 1);
@@ -881,8 +875,7 @@ internal partial class Module1 {
         DDX_Text(pDX, 11122, (ATL.CString*)((nint)dialog + 152));
     }
     internal static unsafe AFX_MSGMAP* FolioPropDlgGetMessageMap(CCompManFolioPropDlg* dialog) {
-        AFX_MSGMAP* messageMap = GetFolioMessageMap();
-        return messageMap;
+        return GetFolioMessageMap();
     }
     // The pages share the sheet's component file data at +216: the file's accessor, then the fields that DDX binds.
     internal static unsafe void PropertiesAttachPages(CComponentFileProperties* sheet) {
@@ -1005,12 +998,11 @@ internal partial class Module1 {
     }
     [System.Security.SecuritySafeCritical]
     internal static unsafe System.Guid ToManagedGuid(_GUID* guid) {
-        System.Guid result = new System.Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
-        return result;
+        return new System.Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
     }
     [System.Security.SecuritySafeCritical]
     internal static unsafe int KeepAliveCallback(void* cookie) {
-        System.GC.KeepAlive((object)int.MaxValue);
+        System.GC.KeepAlive(int.MaxValue);
         return 0;
     }
     [System.Security.SecuritySafeCritical]
@@ -1137,13 +1129,13 @@ internal partial class Module1 {
             if (initStarted) {
                 CleanupAfterFailure(support, null);
             }
-            ThrowModuleLoadException(GcRootGetString((GcRootString*)support), (System.Exception)null);
+            ThrowModuleLoadException(GcRootGetString((GcRootString*)support), null);
         }
     }
     [System.Security.SecuritySafeCritical]
     [System.Diagnostics.DebuggerStepThrough]
     internal static unsafe GcRootString* GcRootConstruct(GcRootString* root) {
-        System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
         *(int*)root = (int)handle.ToPointer();
         return root;
     }
@@ -1160,7 +1152,7 @@ internal partial class Module1 {
     internal static unsafe GcRootString* GcRootAssign(GcRootString* root, string message) {
         nint handlePointer = new System.IntPtr(*(int*)root);
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePointer;
-        handle.Target = (object)message;
+        handle.Target = message;
         return root;
     }
     [System.Security.SecuritySafeCritical]
@@ -1262,7 +1254,6 @@ internal partial class Module1 {
         bool expected = true;
         delegate*<void>* end, begin;
         uint oldSize, byteSize;
-        int result;
         nint fallbackBlock;
         uint increment;
         nint newBlock;
@@ -1280,7 +1271,6 @@ internal partial class Module1 {
                     usedBytes = (int)((nint)end - (nint)begin);
                     if (*__pexit_list_size - 1 < (uint)(usedBytes >>> 2)) {
                         nint fallbackSize, fallbackOld, oldBlock, newSize;
-                        System.IntPtr fallbackPointer;
                         try {
                             byteSize = *__pexit_list_size * 4;
                             if (byteSize < 2048) {
@@ -1291,10 +1281,8 @@ internal partial class Module1 {
                             newSize = new System.IntPtr((int)(byteSize + growth));
                             oldBlock = new System.IntPtr(begin);
                             newBlock = System.Runtime.InteropServices.Marshal.ReAllocHGlobal(oldBlock, newSize);
-                            System.IntPtr newPointer;
-                            newPointer = newBlock;
-                            end = (delegate*<void>*)((nint)newPointer.ToPointer() + usedBytes);
-                            begin = (delegate*<void>*)newPointer.ToPointer();
+                            end = (delegate*<void>*)(newBlock + usedBytes);
+                            begin = (delegate*<void>*)newBlock;
                             oldSize = *__pexit_list_size;
                             if (512 < oldSize) {
                                 increment = 512;
@@ -1306,9 +1294,8 @@ internal partial class Module1 {
                             fallbackSize = new System.IntPtr(*(int*)__pexit_list_size * 4 + 8);
                             fallbackOld = new System.IntPtr(begin);
                             fallbackBlock = System.Runtime.InteropServices.Marshal.ReAllocHGlobal(fallbackOld, fallbackSize);
-                            fallbackPointer = fallbackBlock;
-                            end = (delegate*<void>*)((nint)fallbackPointer.ToPointer() - (nint)begin + (nint)end);
-                            begin = (delegate*<void>*)fallbackPointer.ToPointer();
+                            end = (delegate*<void>*)(fallbackBlock - (nint)begin + (nint)end);
+                            begin = (delegate*<void>*)fallbackBlock;
                             *(int*)__pexit_list_size = *(int*)__pexit_list_size + 2;
                         }
                     }
@@ -1326,8 +1313,7 @@ internal partial class Module1 {
                 return 0;
             }
         }
-        result = -1;
-        return result;
+        return -1;
     }
     [System.Security.SecurityCritical]
     [System.Diagnostics.DebuggerStepThrough]
