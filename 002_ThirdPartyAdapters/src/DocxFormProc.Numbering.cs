@@ -14,7 +14,7 @@ using M = DocumentFormat.OpenXml.Math;
 
 using cdp = DocumentFormat.OpenXml.CustomXmlDataProperties;
 using p = DocumentFormat.OpenXml.Packaging;
-using dll = DocumentFormat.OpenXml.Bibliography;
+using Bib = DocumentFormat.OpenXml.Bibliography;
 
 namespace MeldeRa
 {
@@ -578,26 +578,26 @@ namespace MeldeRa
 
 		private void MergeBibliographies(CustomXmlPart src, CustomXmlPart dst)
 		{
-			dll.Sources siSrcSources = new dll.Sources();
-			dll.Sources siDstSources = new dll.Sources();
+			Bib.Sources siSrcSources = new Bib.Sources();
+			Bib.Sources siDstSources = new Bib.Sources();
 
 			siSrcSources.Load(src);
 			siDstSources.Load(dst);
 
-			List<dll.Source> sourcesToCopy = new List<dll.Source>(siSrcSources.Count());
+			List<Bib.Source> sourcesToCopy = new List<Bib.Source>(siSrcSources.Count());
 
 			//
 			// Add the src sources to the dst sources (skip sources that already exist in the dest)
 			//
-			foreach (dll.Source source in siSrcSources)
+			foreach (Bib.Source source in siSrcSources)
 			{
-				dll.Source dstSource = GetSource(GetSourceGuid(source), siDstSources);
+				Bib.Source dstSource = GetSource(GetSourceGuid(source), siDstSources);
 				if (dstSource == null)
 				{
 					//
 					// Not found, we need to add it
 					//
-					dstSource = (dll.Source)source.CloneNode(true);
+					dstSource = (Bib.Source)source.CloneNode(true);
 					sourcesToCopy.Add(dstSource);
 				}
 			}
@@ -605,7 +605,7 @@ namespace MeldeRa
 			//
 			// Add the new sources to the sources
 			//
-			foreach (dll.Source source in sourcesToCopy)
+			foreach (Bib.Source source in sourcesToCopy)
 			{
 				siDstSources.AppendChild<DocumentFormat.OpenXml.Bibliography.Source>(source);
 			}
@@ -620,9 +620,9 @@ namespace MeldeRa
 			}
 		}
 
-		private dll.Source GetSource(string guid, dll.Sources sources)
+		private Bib.Source GetSource(string guid, Bib.Sources sources)
 		{
-			foreach (dll.Source source in sources)
+			foreach (Bib.Source source in sources)
 			{
 				if (GetSourceGuid(source) == guid)
 					return source;
@@ -630,7 +630,7 @@ namespace MeldeRa
 			return null;
 		}
 
-		private string GetSourceGuid(dll.Source source)
+		private string GetSourceGuid(Bib.Source source)
 		{
 			if (source.GuidString == null)
 				return "";
